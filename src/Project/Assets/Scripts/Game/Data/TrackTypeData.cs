@@ -1,0 +1,7 @@
+using UnityEngine;
+
+public class TrackTypeData : MonoBehaviour 
+{
+	public TrackType trackType;
+	public ExpectedConfigurationResult bestConfiguration;
+}
