@@ -38,7 +38,7 @@ public class TutorialMenuScreen : BasicScreen {
 			focusedPane = careerState.HighestUnlockedTutorialIndex;
 			
 			if(careerState.HighestUnlockedTutorialIndex == 0) {
-				this.GameState.SetSponsorAndManufacturer(TutorialState.defaultSponsor, Car.Manufacturer.Chevy, save: false);
+				this.GameState.SetSponsorAndManufacturer(TutorialState.defaultSponsor, Car.Manufacturer.Chevy, preview: true);
 				// The personal assistant will want to welcome the player on tutorial 1
 				Game.TriggerTutorialPopupWithLines("TUTORIAL_INTRO", OwnerCrewChiefPopup.TriggerOptions.ForceTutorial);
 			} else {
@@ -162,7 +162,7 @@ public class TutorialMenuScreen : BasicScreen {
 			break;
 		default:  
 			// If a tutorial is mis-configured, we'll just pretend the player won.
-			Invoke("OnTutorialComplete", 1);
+			Invoke("OnTutorialCompleteForCurrentWeekend", 1);
 			break;
 		case 1:
 		case 2:
@@ -202,8 +202,8 @@ public class TutorialMenuScreen : BasicScreen {
 	void ActuallyStartTutorial1() {
 		this.GameState.SetupForNextTutorialRace();
 		
-		this.GameState.StartNewRaceWeekend(doTuningSimulation: false, hasGarageBeenVisited: false, 
-										   randomSeed: CurrentRandomSeed);
+		this.GameState.StartNewRaceWeekend(useEnergy: false, consumeBoosts: false, 
+										   seedOverride: CurrentRandomSeed);
 		
 		var race = this.GameState.Data.tutorialRaces[0];
 		int grid = race.maxCompetitors-1;
@@ -224,6 +224,10 @@ public class TutorialMenuScreen : BasicScreen {
 	
 	public void OnTutorialComplete(RaceWeekend raceWeekend) {
 		TutorialResultsScreen.ChangeToScreen(frontEnd);
+	}
+	
+	void OnTutorialCompleteForCurrentWeekend() {
+		OnTutorialComplete(this.GameState.RaceWeekend);
 	}
 	
 	public void OnTutorialResultsAcknowledged(int tutorialBeingCompleted, int rating) {
@@ -296,7 +300,7 @@ public class TutorialMenuScreen : BasicScreen {
 	void OnSkipButton() {
 		TutorialState.UnlockTutorial(tutorialPanes.Length - 1);
 		TutorialState.UnlockCareer();
-		this.GameState.SetSponsorAndManufacturer("Sprint", Car.Manufacturer.Chevy, save: false);
+		this.GameState.SetSponsorAndManufacturer("Sprint", Car.Manufacturer.Chevy, preview: true);
 		this.GameState.SetDriverAndTeamName("Player", "Team NASCAR");
 		
 		var sharableNewsPopup = SharableNewsPopup.FindInstance(frontEnd);

@@ -178,7 +178,7 @@ public class InAppPurchaseValidator : MonoBehaviour, IInAppPurchaseValidator
 	
 	public bool IsValidStoreID (int storeID)
 	{
-		return platformSpecificValidator.CheckValidity();
+		return platformSpecificValidator.IsValidStoreID(storeID);
 	}
 	
 	public IList<PurchasableBucksPack> PurchasableBucksPacks

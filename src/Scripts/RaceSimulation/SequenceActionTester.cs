@@ -106,7 +106,7 @@ public class SequenceActionTester : MonoBehaviour
             currentSequence.SetSimulator(raceActionSimulator);
             currentSequence.OnCompletion = OnSequenceComplete;
 
-            trackSetup.ChangeActionSequence(currentSequence);
+            trackSetup.ChangeActionSequence(currentSequence, null);
         }
         else
         {

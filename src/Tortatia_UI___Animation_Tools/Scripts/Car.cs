@@ -9,7 +9,8 @@ public class Car : MonoBehaviour {
 		Unknown,
 		Ford,
 		Chevy,
-		Toyota
+		Toyota,
+		Invalid
 	}
 	
 	[ContextMenu("Re-apply Car Materials")]

@@ -72,9 +72,21 @@ class BinaryBlobKeyStore : InMemoryKeyStore
 	{
 		string output = input;
 		
-		output = output.Replace("%A", ";");
-		output = output.Replace("%B", ":");
-		output = output.Replace("%%", "%");
+		// one pass, left to right, so that an escaped "%" followed by "A" or "B" is not read as ";" or ":"
+		System.Text.StringBuilder sb = new System.Text.StringBuilder();
+		for (int i = 0; i < output.Length; i++)
+		{
+			if (output[i] == '%' && i + 1 < output.Length)
+			{
+				i++;
+				sb.Append(output[i] == 'A' ? ';' : output[i] == 'B' ? ':' : output[i]);
+			}
+			else
+			{
+				sb.Append(output[i]);
+			}
+		}
+		output = sb.ToString();
 		
 		return output;
 	}

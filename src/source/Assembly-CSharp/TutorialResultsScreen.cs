@@ -135,7 +135,7 @@ public class TutorialResultsScreen : BasicScreen
 		
 		if (GameState.CurrentDriver.racePosition == 0)
 		{
-			SocialProfile.S_Instance().EarnedAchievementProgress(SocialProfile.Achievements.ACH_INDEPENDENT, 100.0f);
+			SocialProfile.S_Instance().EarnedAchievementProgress((int)SocialProfile.AchievementID_e.A_SPEEDWEEKS_WIN, 100.0f);
 		}
 
 		TriggerAnalytics("RaceResult-Tutorial", "tutorial"+tutorialBeingCompleted, GameState.CurrentDriver.racePosition);

@@ -78,7 +78,7 @@ public class SocialProfile : MonoBehaviour
     {
         if (platformSpecificInstance != null)
         {
-            platformSpecificInstance.PlatformSpecificAwardAchievementProgess(achievementID, progress);
+            platformSpecificInstance.EarnedAchievementProgress(achievementID, progress);
         }
     }
 }

@@ -4,7 +4,7 @@ using System.Collections.Generic;
 
 public class Analytics
 {
-    private bool m_bLoggingEnabled = Game.finalBuild;
+    private bool m_bLoggingEnabled = !Game.finalBuild;
 
     public Analytics()
     {
@@ -28,6 +28,8 @@ public class Analytics
         TEC_GAMEPLAY_OTHER,
         TEC_QUALIFYING,
         TEC_ECONOMY,
+        TEC_BUCKS,
+        TEC_PURCHASE,
 
         TEC_MAX
     };
@@ -90,7 +92,7 @@ public class Analytics
     }
 
     public void TrackEvent(TrackingEventCategories_e category, string action, string label, int val,
-        string eventName, Dictionary<string,object> eventParams, Dictionary<string,object> customParams)
+        string eventName, Dictionary<string,object> eventParams, Dictionary<string,object> customParams = null)
     {
         if (DeltaDNAInstance.S_Instance() != null) 
         {

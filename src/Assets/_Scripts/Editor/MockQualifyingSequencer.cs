@@ -85,7 +85,7 @@ public class MockQualifyingSequencer : MonoBehaviour
 
     void SetupForStage(int stageIndex)
     {
-        Simulator.Reset(   TuningSimulator.Mode.SoundCheck, 
+        Simulator.Reset(   0, 
                         stageIndex,
                         stageResults, 
                         (int)Time.realtimeSinceStartup, 

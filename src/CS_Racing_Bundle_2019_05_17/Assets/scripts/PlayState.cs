@@ -675,7 +675,7 @@ public abstract class PlayState : MonoBehaviour, IPlayState
 
             do
             {
-                var rivalIndex = UnityEngine.Random.Range(minPlayerIndex, maxPlayerIndex);
+                var rivalIndex = UnityEngine.Random.Range(minPlayerIndex, maxPlayerIndex + 1);
                 currentRival = sortedDrivers[rivalIndex].DriverNumber;
                 DebugOut.Log(String.Format("Picking {0} as a rivalry", currentRival));
             } while (currentRival == CurrentDriverNumber || recentRivals.Contains(currentRival));

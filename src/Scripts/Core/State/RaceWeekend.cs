@@ -363,7 +363,7 @@ public class RaceWeekend : MonoBehaviour
 
         if (playedProperly && isPerfect)
         {
-            SocialProfile.S_Instance().EarnedAchievementProgress(SocialProfile.AchievementTypeRV.PerfectTuning, 100.0f);
+            SocialProfile.S_Instance().EarnedAchievementProgress((int)SocialProfile.AchievementID_e.A_AWESOME_QUALIFYING, 100.0f);
         }
 
         FeedTuningResultsIntoSimulation();
@@ -485,7 +485,7 @@ public class RaceWeekend : MonoBehaviour
 				{"rewindType", "RACEEVENT"}
 			};
 
-            Analytics.S_Instance().TrackEvent(Analytics.TrackingEventCategories_e.TEC_QUALIFYING, "Rewind Tuning", "Rewind", TrackTypes.TrackType_e.TT_USER_ACTION, "rewindGameplay", null, facts);
+            Analytics.S_Instance().TrackEvent(Analytics.TrackingEventCategories_e.TEC_QUALIFYING, "Rewind Tuning", "Rewind", (int)TrackTypes.TrackType_e.TT_USER_ACTION, "rewindGameplay", null, facts);
         }
     }
 

@@ -219,7 +219,7 @@ public class GameState : MonoBehaviour {
 
     public void SyncRaceShopCars() {
         DriverState driverRepresentingPlayer = CurrentDriver;
-        if (CurrentDriver == null || CurrentDriver.Manufacturer == Car.Manufacturer.Invalid || CurrentDriver.Vinyl == null) {
+        if (CurrentDriver == null || CurrentDriver.Manufacturer == Car.Manufacturer.Unknown || CurrentDriver.Vinyl == null) {
             driverRepresentingPlayer = driverManager.GetDriverByNumber(kFrontEndDriver);
         }
 

@@ -1,6 +1,5 @@
 using UnityEngine;
 
-using Dravilia.NetBase;
 
 class SocialProfileIOS : SocialProfilePlatformSpecifc
 {

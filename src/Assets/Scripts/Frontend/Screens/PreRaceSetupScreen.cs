@@ -97,7 +97,7 @@ public class PreRaceSetupScreen : BasicScreen
     {
         get
         {
-            return GameState.PlayState.TutorialInProgress == PlayerState.TutorialProgress.OnlyRaceStarted;
+            return GameState.PlayState.TutorialInProgress == (int)PlayerState.TutorialProgress.OnlyRaceStarted;
         }
     }
 

@@ -1,5 +1,5 @@
 using UnityEngine;
-using Analytics;
+using static Analytics;
 
 public class SharePopup : BasicPopup {
 	public delegate void OnConfirmedDelegate();

@@ -117,13 +117,13 @@ public class ExpectedPlacingHelper
 		{
 		case ResultQuality.WellBelowExpectations:
 		default:
-			if (interactiveResultWasPositive)
+			if (!interactiveResultWasPositive)
 			{
 				return ChooseRandomLine("RESULTSUMMARY_WELLBELOWEXPECTATIONS_NEG");
 			}
 			return ChooseRandomLine("RESULTSUMMARY_WELLBELOWEXPECTATIONS_POS");
 		case ResultQuality.BelowExpectations:
-			if (interactiveResultWasPositive)
+			if (!interactiveResultWasPositive)
 			{
 				return ChooseRandomLine("RESULTSUMMARY_BELOWEXPECTATIONS_NEG");
 			}
@@ -261,6 +261,7 @@ public class ExpectedPlacingHelper
 		bool isLast = CurrentExpectedPosition == driverManager.m_racingDrivers.Count - 1;
 		string prefix = (isLast ? "EXPECTATIONS_LAST" : "EXPECTATIONS");
 		List<string> stringsWithPrefix = StringDB.Instance.GetStringsWithPrefix(prefix);
+		if (!isLast) stringsWithPrefix.RemoveAll(s => s.StartsWith("EXPECTATIONS_LAST"));
 		string key = stringsWithPrefix[UnityEngine.Random.Range(0, stringsWithPrefix.Count)];
 		return StringDB.Get(key).Replace("[ESTIMATE]", PositionFormatter.FormattedPlacing(CurrentExpectedPosition));
 	}

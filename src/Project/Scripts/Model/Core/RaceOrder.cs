@@ -148,7 +148,7 @@ public class RaceOrder : MonoBehaviour
     private Boolean ApplyDeltaToDriver(DriverState driver, Int32 delta)
     {
         // Find the original index.
-        Int32 originalIndex = Array.IndexOf(this.order, driver);
+        Int32 originalIndex = this.driverOrder.IndexOf(driver.DriverNumber);
         if (originalIndex < 0)
         {
             DebugOut.LogError(String.Format("Trying to apply a delta for {0} ({1}) who isn't present in the race order",

@@ -2,7 +2,6 @@ using System;
 using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
-using Assets.SocialServices.pc_tw_ServiceWraps.Twitter;
 
 
 /// <summary>
@@ -36,6 +35,8 @@ public class TwitterServices : MonoBehaviour
 	#region Twitter
 	public void Login(OnlineServices.ActionComplete success, OnlineServices.ActionComplete failure)
 	{
+		loginSuccess = success;
+		loginFailure = failure;
 	    if (TwitterCombo.isLoggedIn())
 		{
 			success();

@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 
 using UnityEngine;
-using Dravilia.NetBase;
 
 /**********************************/
 public abstract class SocialProfilePlatformSpecifc : MonoBehaviour

@@ -12,7 +12,7 @@ public class ResearchDevelopmentBar : MonoBehaviour
     [ContextMenu("SyncChildren")]
     public void SyncChildren()
     {
-        if (attribute != null && specialisation != UpgradeSpecialisation.Type.NONE)
+        if (attribute != null && specialisation != UpgradeSpecialisation.Type.None)
         {
             if (attribute.IsUpgrading(specialisation))
             {

@@ -75,7 +75,7 @@ public class ResearchProgressBar : MonoBehaviour
                 {
                     progressBar.gameObject.SetActive(true);
                     progressBar.barType = ProgressBar.BarType.Variable;                    
-                    if (specialisation != UpgradeSpecialisation.Type.NONE)
+                    if (specialisation != UpgradeSpecialisation.Type.None)
                         progressBar.progress = attribute.SpecialisationProgress(specialisation);
                     else
                         progressBar.progress = attribute.AverageLevel;

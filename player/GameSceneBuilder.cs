@@ -1,0 +1,183 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
+
+namespace Player
+{
+    /// <summary>
+    /// GameScene, as the scene file held it: the Game root with the state, data and front end, the
+    /// simulators of the race weekend, the services, and every screen and popup on an object named by
+    /// the id the code uses. The inspector's cross-references are set here or by SceneTools.</summary>
+    public static class GameSceneBuilder
+    {
+        /// <summary>Screen ids the code changes to, by class; other screens and popups are named after their class.</summary>
+        static readonly Dictionary<string, string> kIds = new Dictionary<string, string>
+        {
+            { "MainMenuScreen", "main" },
+            { "RaceShopScreen", "raceshop" },
+            { "RaceLoadingScreen", "race.loading" },
+            { "TeirSelectScreen", "season.teirselect" },
+            { "TeamSelectScreen", "season.teamselect" },
+            { "TutorialMenuScreen", "tutorial.select" },
+            { "TutorialResultsScreen", "tutorial.results" },
+            { "PaintShopScreen", "paintshop" },
+            { "UpgradeOverviewScreen", "upgrade.overview" },
+            { "TrainingOverviewScreen", "training.overview" },
+            { "PreRaceSetupScreen", "prerace.setup" },
+            { "MapScreen", "map.screen" },
+            { "TuningScreen", "tuning.stages" },
+            { "RaceModeScreen", "race.stages" },
+            { "QualifyingScreen", "race.prerace" },
+            { "RaceSummaryScreen", "race.summary" },
+            { "RaceResultsScreen", "race.results" },
+            { "PostRaceStandingsScreen", "postrace.standings" },
+            { "SeasonVictoryScreen", "season.victory" },
+            { "StandingsScreen", "standings" },
+            { "DebugScreen", "debug" },
+            { "NameEntryScreen", "name.entry" },
+            { "EstimationPopup", "estimation.popup" },
+        };
+
+        public static void Build()
+        {
+            GameObject game = Levels.Inactive("Game");
+            Game gameComponent = game.AddComponent<Game>();
+
+            // State, data and the mechanics that hang off them.
+            GameObject stateObject = Levels.Child(game, "GameState");
+            GameState state = stateObject.AddComponent<GameState>();
+            Add(stateObject, "UserProfile", "CareerState", "SeasonState", "TestState");
+            GameObject dataObject = Levels.Child(game, "GameData");
+            GameData data = dataObject.AddComponent<GameData>();
+            Add(Levels.Child(game, "EnergyMechanics"), "EnergyMechanics");
+            DriverManager driverManager = Levels.Child(game, "DriverManager").AddComponent<DriverManager>();
+
+            // The race weekend and its simulators.
+            GameObject weekendObject = Levels.Child(game, "RaceWeekend");
+            Add(weekendObject, "RaceWeekend", "SimulationState");
+            Add(Levels.Child(weekendObject, "QualifyingSimulator"), "QualifyingSimulator");
+            GameObject raceObject = Levels.Child(weekendObject, "RaceSimulator");
+            RaceSimulator raceSimulator = raceObject.AddComponent<RaceSimulator>();
+            Add(raceObject, "RaceSimulation", "RaceActionSimulator", "RaceSequences", "RaceOrder");
+            SequenceTransitionHelper transitionHelper = Levels.Child(raceObject, "transitionHelperUI").AddComponent<SequenceTransitionHelper>();
+            transitionHelper.screenWipe = Levels.Child(transitionHelper.gameObject, "screenWipe").AddComponent<ScreenWipe>();
+            raceSimulator.transitionHelperUI = transitionHelper;
+            raceSimulator.target = weekendObject;
+            raceSimulator.onRaceCompleteMessage = "OnRaceComplete";
+
+            // Services.
+            GameObject services = Levels.Child(game, "Services");
+            ServerListener serverListener = Levels.Child(services, "ServerListener").AddComponent<ServerListener>();
+            //serverListener.serverAddress = Levels.ServerUrl;
+            Add(Levels.Child(services, "StringDB"), "StringDB");
+            Add(Levels.Child(services, "SocialProfile"), "SocialProfile");
+            Add(Levels.Child(services, "SocialNetwork"), "SocialNetwork");
+            Add(Levels.Child(services, "OnlineServices"), "OnlineServices");
+            Add(Levels.Child(services, "InAppPurchaseValidator"), "InAppPurchaseValidator");
+            Add(Levels.Child(services, "DeltaDNAInstance"), "DeltaDNAInstance");
+            Add(Levels.Child(services, "Notification"), "Notification");
+            Add(Levels.Child(services, "AudioController"), "AudioController");
+            Add(Levels.Child(game, "CreditsPackProvider"), "StandardCreditsPackProvider");
+            StringDB stringDB = services.transform.FindChild("StringDB").GetComponent<StringDB>();
+            stringDB.textFiles = new TextAsset[] { (TextAsset)Resources.Load("StringDB") };
+            // The studio's NGUI looks label text up in the string table and plays the button sounds.
+            UILabel.Localise = StringDB.Get;
+            UIButtonSound.PlayEvent = AudioController.PlayEvent;
+
+            // The front end: its own parts, then every screen and popup.
+            GameObject ui = Levels.Child(game, "FrontEnd");
+            FrontEnd frontEnd = ui.AddComponent<FrontEnd>();
+            Add(ui, "CameraTapDetector");
+            BackgroundLevelManager levelManager = Levels.Child(ui, "BackgroundLevelManager").AddComponent<BackgroundLevelManager>();
+            levelManager.wipeUI = Levels.Child(levelManager.gameObject, "wipeUI").AddComponent<ScreenWipe>();
+            Add(Levels.Child(ui, "StatusBarUI"), "StatusBarUI");
+            Add(Levels.Child(ui, "NotificationUI"), "NotificationUI");
+            Add(Levels.Child(ui, "MapBackdrop"), "MapBackdrop");
+            Add(Levels.Child(ui, "OptionsMenu"), "OptionsMenu");
+            Add(Levels.Child(ui, "PopupBackdrop"), "PopupBackdrop");
+            Add(Levels.Child(ui, "FPSHelper"), "FPSHelper");
+            foreach (Type type in ScreenTypes())
+            {
+                string id;
+                if (!kIds.TryGetValue(type.Name, out id)) id = type.Name;
+                GameObject screen = Levels.Child(ui, id);
+                screen.AddComponent(type);
+                Add(screen, "InteractiveScreen");
+            }
+            // The tuning results are the tuning screen's second object; the summary has its own wipe.
+            GameObject tuningResults = Levels.Child(ui, "tuning.results");
+            tuningResults.AddComponent<TuningScreen>();
+            Add(tuningResults, "InteractiveScreen");
+            // The tuning mini-game and the race's overview sit on the screens that show them.
+            Add(Levels.Child(ui.transform.FindChild("tuning.stages").gameObject, "TuningSimulator"), "TuningSimulator");
+            GameObject raceStages = ui.transform.FindChild("race.stages").gameObject;
+            Add(Levels.Child(raceStages, "overviewUI"), "OverviewUI");
+            Add(Levels.Child(raceStages, "raceTicker"), "RaceTicker");
+            Add(Levels.Child(raceStages, "pittingUI"), "PittingUI");
+            Add(Levels.Child(raceStages, "driverStandingsUI"), "StandingsListControl");
+            RaceSummaryScreen summary = ui.transform.FindChild("race.summary").GetComponent<RaceSummaryScreen>();
+            summary.wipeUI = Levels.Child(summary.gameObject, "wipeUI").AddComponent<ScreenWipe>();
+
+            // The content: drivers, teams, tracks, races, sponsors and upgrade attributes.
+            GameContent.Build(game, data, driverManager);
+            GameContent.WireCareer(stateObject.GetComponent<CareerState>(), data.carPrefabManager);
+
+            gameComponent.FrontEnd = frontEnd;
+            gameComponent.State = state;
+            gameComponent.Data = data;
+            SceneTools.FillInspectorFields(new GameObject[] { game });
+            // The prefabs the code instantiates.
+            ui.GetComponentsInChildren<TeirSelectMenu>(true)[0].teirPanelPrefab = Prefab("TeirPanel", "TeirSelectPanel");
+            ui.GetComponentsInChildren<PaintShopScreen>(true)[0].sponsorItemPrefab = Prefab("SponsorItem", "SponsorItem");
+            TuningSimulator tuningSimulator = ui.GetComponentsInChildren<TuningSimulator>(true)[0];
+            tuningSimulator.prefabTraceBar = Prefab("TraceBar", "UISprite");
+            tuningSimulator.prefabTargetRange = Prefab("TargetRange", "UISprite");
+            foreach (OverviewMap map in game.GetComponentsInChildren<OverviewMap>(true)) map.mapDriverPrefab = Prefab("MapDriver", "OverviewMapDriver");
+            foreach (PurchaseCarousel carousel in ui.GetComponentsInChildren<PurchaseCarousel>(true)) carousel.PackPrefab = Prefab("Pack", "PurchaseablePackDisplay");
+            // The editor's "Setup" step of these screens.
+            ui.GetComponentsInChildren<TeirSelectScreen>(true)[0].Setup();
+            ui.GetComponentsInChildren<UpgradeOverviewScreen>(true)[0].Setup();
+            ui.GetComponentsInChildren<PostRaceStandingsScreen>(true)[0].Setup();
+            Levels.Finish(game);
+
+            // A scene per track, for the level loads of the race weekend.
+            foreach (TrackDetails track in data.detailsForTracks)
+            {
+                if (!string.IsNullOrEmpty(track.sceneName)) EngineHost.RegisterLevel(track.sceneName, Levels.BuildTrack);
+            }
+        }
+
+        static IEnumerable<Type> ScreenTypes()
+        {
+            return typeof(Game).Assembly.GetTypes()
+                .Where(t => !t.IsAbstract && (typeof(BasicScreen).IsAssignableFrom(t) || typeof(BasicPopup).IsAssignableFrom(t)))
+                .OrderBy(t => t.Name);
+        }
+
+        /// <summary>A prefab: a template that gets no messages until it is instantiated.</summary>
+        static GameObject Prefab(string name, params string[] typeNames)
+        {
+            GameObject prefab = new GameObject(name);
+            EngineHost.MakePrefab(prefab);
+            Add(prefab, typeNames);
+            SceneTools.FillInspectorFields(new GameObject[] { prefab });
+            return prefab;
+        }
+
+        /// <summary>Adds the named components of the game (or NGUI), as a scene object carried them.</summary>
+        static void Add(GameObject go, params string[] typeNames)
+        {
+            foreach (string typeName in typeNames)
+            {
+                Type type = typeof(Game).Assembly.GetType(typeName) ?? typeof(UILabel).Assembly.GetType(typeName);
+                if (type == null)
+                {
+                    Debug.LogError("GameScene: no class " + typeName + " in this build");
+                    continue;
+                }
+                go.AddComponent(type);
+            }
+        }
+    }
+}

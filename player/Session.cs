@@ -1,0 +1,194 @@
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Text;
+using UnityEngine;
+
+namespace Player
+{
+    /// <summary>
+    /// One run of the game: boots it and carries out the typed commands. The program and the tests
+    /// both drive the game through this class.</summary>
+    public class Session
+    {
+        public string LogPath { get; private set; }
+        public string ServerUrl { get; private set; }
+        public readonly List<string> Log = new List<string>();
+
+        private StreamWriter m_logWriter;
+        private GameServer.ConfigServer m_server;
+        private int m_logMark;
+
+        /// <summary>
+        /// Starts the config server stand-in (unless serverUrl is given), registers the level builders
+        /// and loads the boot scene, which loads GameScene.</summary>
+        public void Boot(string serverUrl, Action<string> echo)
+        {
+            EngineHost.Reset();
+            ServiceStandIns.ResetForTests();
+            Directory.CreateDirectory(Application.persistentDataPath);
+            LogPath = Path.Combine(Application.persistentDataPath, "player.log");
+            m_logWriter = new StreamWriter(LogPath, false);
+            m_logWriter.AutoFlush = true;
+            EngineHost.LogSink = delegate(string line)
+            {
+                Log.Add(line);
+                m_logWriter.WriteLine(line);
+                if (echo != null) echo(line);
+            };
+
+            if (serverUrl == null)
+            {
+                m_server = GameServer.ConfigServer.Start(Path.Combine(AppContext.BaseDirectory, "GameServer", "data.txt"));
+                serverUrl = m_server.Url;
+            }
+            ServerUrl = serverUrl;
+            Levels.ServerUrl = serverUrl;
+            Levels.RegisterAll();
+
+            Application.LoadLevel(Levels.kBootScene);
+            EngineHost.Run(1.0f);
+            m_logMark = Log.Count;
+        }
+
+        public void Shutdown()
+        {
+            if (m_server != null) m_server.Stop();
+            m_server = null;
+            EngineHost.LogSink = null;
+            if (m_logWriter != null) m_logWriter.Dispose();
+            m_logWriter = null;
+        }
+
+        /// <summary>
+        /// Carries out one typed command and returns what it prints.</summary>
+        public string Execute(string line)
+        {
+            StringBuilder output = new StringBuilder();
+            string[] words = line.Trim().Split(new char[] { ' ' }, 2);
+            string command = words[0];
+            string rest = words.Length > 1 ? words[1].Trim() : "";
+            m_logMark = Log.Count;
+            try
+            {
+                switch (command)
+                {
+                    case "click": NGUIInput(rest, delegate(GameObject go) { UICamera.Click(go); }, output); break;
+                    case "press": NGUIInput(rest, delegate(GameObject go) { UICamera.Press(go, true); }, output); break;
+                    case "release": NGUIInput(rest, delegate(GameObject go) { UICamera.Press(go, false); }, output); break;
+                    case "send": Send(rest, output); break;
+                    case "type": TypeText(rest, output); break;
+                    case "wait": EngineHost.Run(float.Parse(rest, CultureInfo.InvariantCulture)); break;
+                    case "screen": Screen(output); break;
+                    case "gui": Gui(rest, output); break;
+                    case "add": AddComponent(rest, output); break;
+                    case "quit": Application.Quit(); break;
+                    default: output.Append("error: unknown command '" + command + "' (click, press, release, send, type, wait, screen, gui, add, quit)"); break;
+                }
+            }
+            catch (Exception e)
+            {
+                output.Append("error: " + e.GetType().Name + ": " + e.Message);
+            }
+            // What went wrong inside the game during the command is shown as well.
+            for (int i = m_logMark; i < Log.Count; i++)
+            {
+                if (Log[i].StartsWith("E: "))
+                {
+                    if (output.Length > 0) output.Append('\n');
+                    output.Append(Log[i]);
+                }
+            }
+            m_logMark = Log.Count;
+            return output.ToString();
+        }
+
+        void NGUIInput(string path, Action<GameObject> input, StringBuilder output)
+        {
+            GameObject go = SceneTools.Find(path);
+            if (go == null) { output.Append("error: no such object '" + path + "'"); return; }
+            if (!go.activeInHierarchy) { output.Append("error: '" + path + "' is not active"); return; }
+            input(go);
+            EngineHost.Step();
+        }
+
+        void Send(string rest, StringBuilder output)
+        {
+            string[] words = rest.Split(new char[] { ' ' }, 3);
+            if (words.Length < 2) { output.Append("error: send PATH MESSAGE [ARG]"); return; }
+            GameObject go = SceneTools.Find(words[0]);
+            if (go == null) { output.Append("error: no such object '" + words[0] + "'"); return; }
+            string arg = words.Length > 2 ? words[2] : null;
+            if (!SceneTools.SendMessageWithText(go, words[1], arg))
+            {
+                output.Append("error: no handler '" + words[1] + "' on '" + words[0] + "'");
+                return;
+            }
+            EngineHost.Step();
+        }
+
+        void TypeText(string rest, StringBuilder output)
+        {
+            string[] words = rest.Split(new char[] { ' ' }, 2);
+            GameObject go = SceneTools.Find(words[0]);
+            if (go == null) { output.Append("error: no such object '" + words[0] + "'"); return; }
+            UIInput input = go.GetComponent<UIInput>();
+            if (input == null) { output.Append("error: '" + words[0] + "' has no UIInput"); return; }
+            input.text = words.Length > 1 ? words[1] : "";
+            EngineHost.Step();
+        }
+
+        void Gui(string text, StringBuilder output)
+        {
+            if (text.Length == 0)
+            {
+                output.Append("gui: " + string.Join(" | ", EngineHost.GuiTexts.ToArray()));
+                return;
+            }
+            EngineHost.PressGui(text);
+            EngineHost.Step();
+        }
+
+        void AddComponent(string rest, StringBuilder output)
+        {
+            string[] words = rest.Split(new char[] { ' ' }, 2);
+            if (words.Length < 2) { output.Append("error: add PATH COMPONENT"); return; }
+            GameObject go = SceneTools.Find(words[0]);
+            if (go == null) { output.Append("error: no such object '" + words[0] + "'"); return; }
+            Type type = typeof(Game).Assembly.GetType(words[1]);
+            if (type == null || !typeof(Component).IsAssignableFrom(type)) { output.Append("error: no component class '" + words[1] + "'"); return; }
+            go.AddComponent(type);
+            EngineHost.Step();
+        }
+
+        void Screen(StringBuilder output)
+        {
+            FrontEnd frontEnd = FrontEnd.S_Instance();
+            if (frontEnd == null || frontEnd.CurrentScreen == null)
+            {
+                output.Append("screen: (none)  level: " + Application.loadedLevelName);
+                return;
+            }
+            List<Component> shown = new List<Component>();
+            shown.Add(frontEnd.CurrentScreen);
+            output.Append("screen: " + frontEnd.CurrentScreenName);
+            List<BasicPopup> popups = SceneTools.PopupStack(frontEnd);
+            output.Append("\npopups: " + (popups.Count == 0 ? "(none)" : string.Join(", ", popups.Select(p => p.name).ToArray())));
+            shown.AddRange(popups.Cast<Component>());
+            if (frontEnd.statusBarUI != null && frontEnd.statusBarUI.gameObject.activeInHierarchy) shown.Add(frontEnd.statusBarUI);
+            foreach (Component part in shown)
+            {
+                foreach (UILabel label in part.GetComponentsInChildren<UILabel>())
+                {
+                    if (label.gameObject.activeInHierarchy && !string.IsNullOrEmpty(label.text))
+                    {
+                        output.Append("\n  " + SceneTools.PathOf(label.gameObject) + ": " + label.text.Replace("\n", " / "));
+                    }
+                }
+            }
+        }
+    }
+}

@@ -1,0 +1,2 @@
+// Called when the purchase history could not be restored from the store
+public delegate void InAppPurchaseFirstTimeSetupFailDelegate();
