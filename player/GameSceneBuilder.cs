@@ -69,7 +69,7 @@ namespace Player
             // Services.
             GameObject services = Levels.Child(game, "Services");
             ServerListener serverListener = Levels.Child(services, "ServerListener").AddComponent<ServerListener>();
-            //serverListener.serverAddress = Levels.ServerUrl;
+            serverListener.m_serverUrl = Levels.ServerUrl;
             Add(Levels.Child(services, "StringDB"), "StringDB");
             Add(Levels.Child(services, "SocialProfile"), "SocialProfile");
             Add(Levels.Child(services, "SocialNetwork"), "SocialNetwork");
