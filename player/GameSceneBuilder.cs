@@ -44,28 +44,6 @@ namespace Player
             GameObject game = Levels.Inactive("Game");
             Game gameComponent = game.AddComponent<Game>();
 
-            // State, data and the mechanics that hang off them.
-            GameObject stateObject = Levels.Child(game, "GameState");
-            GameState state = stateObject.AddComponent<GameState>();
-            Add(stateObject, "UserProfile", "CareerState", "SeasonState", "TestState");
-            GameObject dataObject = Levels.Child(game, "GameData");
-            GameData data = dataObject.AddComponent<GameData>();
-            Add(Levels.Child(game, "EnergyMechanics"), "EnergyMechanics");
-            DriverManager driverManager = Levels.Child(game, "DriverManager").AddComponent<DriverManager>();
-
-            // The race weekend and its simulators.
-            GameObject weekendObject = Levels.Child(game, "RaceWeekend");
-            Add(weekendObject, "RaceWeekend", "SimulationState");
-            Add(Levels.Child(weekendObject, "QualifyingSimulator"), "QualifyingSimulator");
-            GameObject raceObject = Levels.Child(weekendObject, "RaceSimulator");
-            RaceSimulator raceSimulator = raceObject.AddComponent<RaceSimulator>();
-            Add(raceObject, "RaceSimulation", "RaceActionSimulator", "RaceSequences", "RaceOrder");
-            SequenceTransitionHelper transitionHelper = Levels.Child(raceObject, "transitionHelperUI").AddComponent<SequenceTransitionHelper>();
-            transitionHelper.screenWipe = Levels.Child(transitionHelper.gameObject, "screenWipe").AddComponent<ScreenWipe>();
-            raceSimulator.transitionHelperUI = transitionHelper;
-            raceSimulator.target = weekendObject;
-            raceSimulator.onRaceCompleteMessage = "OnRaceComplete";
-
             // Services.
             GameObject services = Levels.Child(game, "Services");
             ServerListener serverListener = Levels.Child(services, "ServerListener").AddComponent<ServerListener>();
@@ -85,12 +63,36 @@ namespace Player
             UILabel.Localise = StringDB.Get;
             UIButtonSound.PlayEvent = AudioController.PlayEvent;
 
+            // State, data and the mechanics that hang off them.
+            GameObject stateObject = Levels.Child(game, "GameState");
+            GameState state = stateObject.AddComponent<GameState>();
+            Add(stateObject, "UserProfile", "CareerState", "SeasonState", "TestState");
+            GameObject dataObject = Levels.Child(game, "GameData");
+            GameData data = dataObject.AddComponent<GameData>();
+            Add(Levels.Child(game, "EnergyMechanics"), "EnergyMechanics");
+            DriverManager driverManager = Levels.Child(game, "DriverManager").AddComponent<DriverManager>();
+
+            // The race weekend and its simulators.
+            GameObject weekendObject = Levels.Child(game, "RaceWeekend");
+            Add(weekendObject, "RaceWeekend", "SimulationState");
+            Add(Levels.Child(weekendObject, "QualifyingSimulator"), "QualifyingSimulator");
+            GameObject raceObject = Levels.Child(weekendObject, "RaceSimulator");
+            RaceSimulator raceSimulator = raceObject.AddComponent<RaceSimulator>();
+            Add(raceObject, "RaceSimulation", "RaceActionSimulator", "RaceSequences", "RaceOrder");
+            SequenceTransitionHelper transitionHelper = Levels.Child(raceObject, "transitionHelperUI").AddComponent<SequenceTransitionHelper>();
+            transitionHelper.screenWipe = Levels.Child(transitionHelper.gameObject, "screenWipe").AddComponent<ScreenWipe>();
+            transitionHelper.screenWipe.observer = transitionHelper.gameObject;
+            raceSimulator.transitionHelperUI = transitionHelper;
+            raceSimulator.target = weekendObject;
+            raceSimulator.onRaceCompleteMessage = "OnRaceComplete";
+
             // The front end: its own parts, then every screen and popup.
             GameObject ui = Levels.Child(game, "FrontEnd");
             FrontEnd frontEnd = ui.AddComponent<FrontEnd>();
             Add(ui, "CameraTapDetector");
             BackgroundLevelManager levelManager = Levels.Child(ui, "BackgroundLevelManager").AddComponent<BackgroundLevelManager>();
             levelManager.wipeUI = Levels.Child(levelManager.gameObject, "wipeUI").AddComponent<ScreenWipe>();
+            levelManager.wipeUI.observer = levelManager.gameObject;
             Add(Levels.Child(ui, "StatusBarUI"), "StatusBarUI");
             Add(Levels.Child(ui, "NotificationUI"), "NotificationUI");
             Add(Levels.Child(ui, "MapBackdrop"), "MapBackdrop");
@@ -127,13 +129,34 @@ namespace Player
             gameComponent.State = state;
             gameComponent.Data = data;
             SceneTools.FillInspectorFields(new GameObject[] { game });
+            // The menus' panes and the scene buttons of the menus and options popups.
+            MenuScene.Build(ui);
+            // Scrolling lists: the draggable panel carries its clipping, its grid and the centring of its items.
+            foreach (PanelScrollMenu scrollMenu in game.GetComponentsInChildren<PanelScrollMenu>(true)) ScrollList(scrollMenu);
+            foreach (TeirSelectMenu menu in game.GetComponentsInChildren<TeirSelectMenu>(true)) menu.grid = menu.scrollMenu.contentPanel.GetComponent<UIGrid>();
+            foreach (TeamSelectMenu menu in game.GetComponentsInChildren<TeamSelectMenu>(true)) menu.grid = menu.scrollMenu.contentPanel.GetComponent<UIGrid>();
+            foreach (PaintShopScreen paintShop in game.GetComponentsInChildren<PaintShopScreen>(true)) paintShop.sponsorContainer = paintShop.scrollMenu.contentPanel.gameObject;
+
             // The prefabs the code instantiates.
             ui.GetComponentsInChildren<TeirSelectMenu>(true)[0].teirPanelPrefab = Prefab("TeirPanel", "TeirSelectPanel");
             ui.GetComponentsInChildren<PaintShopScreen>(true)[0].sponsorItemPrefab = Prefab("SponsorItem", "SponsorItem");
             TuningSimulator tuningSimulator = ui.GetComponentsInChildren<TuningSimulator>(true)[0];
             tuningSimulator.prefabTraceBar = Prefab("TraceBar", "UISprite");
-            tuningSimulator.prefabTargetRange = Prefab("TargetRange", "UISprite");
-            foreach (OverviewMap map in game.GetComponentsInChildren<OverviewMap>(true)) map.mapDriverPrefab = Prefab("MapDriver", "OverviewMapDriver");
+            tuningSimulator.prefabTargetRange = Prefab("TargetRange", "UISlicedSprite", "TweenScale", "TweenPosition");
+            // The tuning screen's three stage lamps, and the accelerator pedal: held, it revs the engine; let go, it drops.
+            tuningSimulator.stageResultIndicators = new TuningStageIndicator[3];
+            for (int i = 0; i < 3; i++)
+            {
+                TuningStageIndicator indicator = Levels.Child(tuningSimulator.gameObject, "stage" + (i + 1)).AddComponent<TuningStageIndicator>();
+                indicator.stageIndex = i;
+                SceneTools.FillInspectorFields(new GameObject[] { indicator.gameObject });
+                tuningSimulator.stageResultIndicators[i] = indicator;
+            }
+            Pedal(tuningSimulator.acceleratorPedal, tuningSimulator.gameObject, "OnAcceleratorTouchStart", "OnAcceleratorTouchEnd");
+            // A map driver is touched through the collider on its own object.
+            GameObject mapDriver = Prefab("MapDriver", "OverviewMapDriver", "UnityEngine.BoxCollider");
+            mapDriver.GetComponent<OverviewMapDriver>().touchCollider = mapDriver.GetComponent<BoxCollider>();
+            foreach (OverviewMap map in game.GetComponentsInChildren<OverviewMap>(true)) map.mapDriverPrefab = mapDriver;
             foreach (PurchaseCarousel carousel in ui.GetComponentsInChildren<PurchaseCarousel>(true)) carousel.PackPrefab = Prefab("Pack", "PurchaseablePackDisplay");
             // The editor's "Setup" step of these screens.
             ui.GetComponentsInChildren<TeirSelectScreen>(true)[0].Setup();
@@ -153,6 +176,31 @@ namespace Player
             return typeof(Game).Assembly.GetTypes()
                 .Where(t => !t.IsAbstract && (typeof(BasicScreen).IsAssignableFrom(t) || typeof(BasicPopup).IsAssignableFrom(t)))
                 .OrderBy(t => t.Name);
+        }
+
+        /// <summary>A pedal the player holds: the scene's two UIButtonMessages, on press and on release.</summary>
+        public static void Pedal(GameObject pedal, GameObject target, string onPressed, string onReleased)
+        {
+            UIButtonMessage press = pedal.AddComponent<UIButtonMessage>();
+            press.target = target;
+            press.functionName = onPressed;
+            press.trigger = UIButtonMessage.Trigger.OnPress;
+            UIButtonMessage release = pedal.AddComponent<UIButtonMessage>();
+            release.target = target;
+            release.functionName = onReleased;
+            release.trigger = UIButtonMessage.Trigger.OnRelease;
+        }
+
+        static void ScrollList(PanelScrollMenu scrollMenu)
+        {
+            GameObject content = scrollMenu.contentPanel.gameObject;
+            if (content.GetComponent<UIPanel>() == null) content.AddComponent<UIPanel>();
+            if (content.GetComponent<UIGrid>() == null) content.AddComponent<UIGrid>();
+            if (scrollMenu.centerOnChild.gameObject != content)
+            {
+                UnityEngine.Object.DestroyImmediate(scrollMenu.centerOnChild.gameObject);
+                scrollMenu.centerOnChild = content.AddComponent<UICenterOnChild>();
+            }
         }
 
         /// <summary>A prefab: a template that gets no messages until it is instantiated.</summary>

@@ -130,8 +130,157 @@ namespace Player
             }
         }
 
+        /// <summary>
+        /// What the developer did in the inspector after dropping a tool script on an object: each still-null field
+        /// is pointed at what the tool looks for. Given FIELD=PATH pairs first; then a component field gets the one
+        /// on the object itself or under it, else on its parents, else the scene's only (or first) one; a TrackSetup
+        /// that no loaded scene holds makes the front end load the track scene of the tool's race (else the first
+        /// race), as the test scene held one; a GameObject field gets the object itself; a component array gets
+        /// those under the object; a GameObject array the children of the object's child named like the field.
+        /// Strings, lists and plain classes get Unity's defaults. Returns one line per field set or left unset.</summary>
+        public static List<string> WireTool(Component tool, Dictionary<string, string> given)
+        {
+            List<string> lines = new List<string>();
+            GameObject owner = tool.gameObject;
+            for (Type type = tool.GetType(); type != null && type != typeof(MonoBehaviour); type = type.BaseType)
+            {
+                if (type.Assembly != typeof(Game).Assembly) continue;
+                foreach (FieldInfo field in type.GetFields(kInstance))
+                {
+                    bool serialised = (field.IsPublic && !field.IsNotSerialized && !field.IsInitOnly) || field.IsDefined(typeof(SerializeField), false);
+                    if (!serialised || field.IsLiteral) continue;
+                    object value = field.GetValue(tool);
+                    if (value is UnityEngine.Object ? (bool)(UnityEngine.Object)value : value != null) continue;
+                    Type ft = field.FieldType;
+                    object made = null;
+                    string path;
+                    if (given.TryGetValue(field.Name, out path))
+                    {
+                        GameObject target = Find(path);
+                        if (target == null) { lines.Add(field.Name + ": no such object '" + path + "'"); continue; }
+                        made = ft == typeof(GameObject) ? (object)target : typeof(Component).IsAssignableFrom(ft) ? target.GetComponent(ft) : null;
+                    }
+                    else if (Array.IndexOf(kOwnParts, ft.Name) >= 0)
+                    {
+                        made = owner.GetComponent(ft);
+                        if (made == null)
+                        {
+                            Component part = EngineHost.AddComponentWithInspector(owner, ft, null);
+                            WireTool(part, new Dictionary<string, string>());
+                            made = part;
+                        }
+                    }
+                    else if (typeof(Component).IsAssignableFrom(ft))
+                    {
+                        made = Nearest(owner, ft);
+                        if (made == null && ft == typeof(TrackSetup)) made = LoadTrackFor(tool);
+                    }
+                    else if (ft == typeof(GameObject))
+                    {
+                        if (!field.Name.ToLowerInvariant().Contains("prefab")) made = owner;
+                    }
+                    else if (ft.IsArray && typeof(Component).IsAssignableFrom(ft.GetElementType()))
+                    {
+                        Component[] under = owner.GetComponentsInChildren(ft.GetElementType(), true);
+                        Array array = Array.CreateInstance(ft.GetElementType(), under.Length);
+                        Array.Copy(under, array, under.Length);
+                        made = array;
+                    }
+                    else if (ft == typeof(GameObject[]))
+                    {
+                        Transform holder = null;
+                        for (int c = 0; c < owner.transform.childCount; c++)
+                            if (string.Equals(owner.transform.GetChild(c).name, field.Name, StringComparison.OrdinalIgnoreCase)) holder = owner.transform.GetChild(c);
+                        List<GameObject> children = new List<GameObject>();
+                        if (holder != null) for (int c = 0; c < holder.childCount; c++) children.Add(holder.GetChild(c).gameObject);
+                        made = children.ToArray();
+                    }
+                    else
+                    {
+                        made = Make(field, owner, new List<Component>(), 0);
+                        if (made != null) field.SetValue(tool, made);
+                        continue;
+                    }
+                    if (made == null || (made is UnityEngine.Object && !(bool)(UnityEngine.Object)made))
+                    {
+                        lines.Add(field.Name + ": not set");
+                        continue;
+                    }
+                    field.SetValue(tool, made);
+                    if (made is Array) lines.Add(field.Name + ": " + ((Array)made).Length + " object(s)");
+                    else lines.Add(field.Name + ": " + PathOf(made is GameObject ? (GameObject)made : ((Component)made).gameObject));
+                }
+            }
+            // A tool that loads a track scene itself: the weekend is set up for that track first, as the game does.
+            BackgroundLevelManager loader = FieldOf<BackgroundLevelManager>(tool);
+            TrackDetails track = FieldOf<TrackDetails>(tool);
+            if (loader != null && track != null && UnityEngine.Object.FindObjectOfType(typeof(TrackSetup)) == null) PrepareWeekendFor(null, track);
+            return lines;
+        }
+
+        /// <summary>Parts that a test scene gave the tool for itself: the one in GameScene belongs to the race
+        /// weekend (RaceSimulator ticks it), so the tool gets its own on its object.</summary>
+        static readonly string[] kOwnParts = { "RaceSimulation" };
+
+        static T FieldOf<T>(Component tool) where T : Component
+        {
+            foreach (FieldInfo field in tool.GetType().GetFields(kInstance))
+                if (field.FieldType == typeof(T) && field.GetValue(tool) as T != null) return (T)field.GetValue(tool);
+            return null;
+        }
+
+        /// <summary>
+        /// A track scene tells the race weekend it is there (TrackSetup.Start); the weekend is set up for the
+        /// track's first race and the current driver, as GameState does before a weekend's track loads.</summary>
+        static RaceDetails PrepareWeekendFor(RaceDetails race, TrackDetails track)
+        {
+            GameData data = (GameData)UnityEngine.Object.FindObjectOfType(typeof(GameData));
+            GameState state = (GameState)UnityEngine.Object.FindObjectOfType(typeof(GameState));
+            if (data == null || state == null || state.RaceWeekend == null) return null;
+            foreach (RaceDetails candidate in data.races)
+                if (race == null && (track == null || candidate.trackDetails == track)) race = candidate;
+            DriverManager drivers = (DriverManager)UnityEngine.Object.FindObjectOfType(typeof(DriverManager));
+            DriverState driver = state.CurrentDriver ?? (drivers != null ? drivers.GetDriverByNumber(0) : null);
+            if (race == null || driver == null) return race;
+            // Out of play the weekend has no play state: the test scenes' one (GameState.initialMode = Test), which saves nothing.
+            if (state.PlayState == null) state.RaceWeekend.SetPlayState(state.testState);
+            state.RaceWeekend.SetupForRace(race, driver, Game.DefaultKeyStore);
+            return race;
+        }
+
+        /// <summary>The component of that type on the object or under it, else on its parents, else the scene's first.</summary>
+        static Component Nearest(GameObject owner, Type type)
+        {
+            Component[] under = owner.GetComponentsInChildren(type, true);
+            Component found = under.Length > 0 ? under[0] : null;
+            for (Transform t = owner.transform.parent; found == null && t != null; t = t.parent) found = t.GetComponent(type);
+            if (found == null)
+            {
+                foreach (GameObject go in AllObjects())
+                {
+                    found = go.GetComponent(type);
+                    if (found != null) break;
+                }
+            }
+            return found;
+        }
+
+        /// <summary>The track scene of the tool's race (a RaceDetails field already set), else of the first race,
+        /// loaded by the front end's level manager as the game loads tracks; its TrackSetup.</summary>
+        static Component LoadTrackFor(Component tool)
+        {
+            RaceDetails race = PrepareWeekendFor(FieldOf<RaceDetails>(tool), null);
+            FrontEnd frontEnd = FrontEnd.S_Instance();
+            if (race == null || race.trackDetails == null || frontEnd == null || frontEnd.backgroundLevelManager == null) return null;
+            frontEnd.backgroundLevelManager.LoadLevel(race.trackDetails.sceneName);
+            return UnityEngine.Object.FindObjectOfType(typeof(TrackSetup)) as Component;
+        }
+
         /// <summary>Parts of other scenes, which a reference from GameScene does not create.</summary>
         static readonly string[] kSceneTypes = { "TrackSetup", "RaceShopCar", "RaceShopConfig", "Game", "GameState", "FrontEnd" };
+
+        /// <summary>The objects made here as parts of a prefab; they are no scene object a reference may point at.</summary>
+        static readonly HashSet<GameObject> s_made = new HashSet<GameObject>();
 
         static object Make(FieldInfo field, GameObject owner, List<Component> scene, int depth)
         {
@@ -141,14 +290,17 @@ namespace Player
             if (ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>)) return Activator.CreateInstance(ft);
             if (typeof(Component).IsAssignableFrom(ft))
             {
-                List<Component> matches = scene.Where(c => c != null && ft.IsInstanceOfType(c)).ToList();
-                if (matches.Count == 1) return matches[0];
-                if (matches.Count > 1 || depth > 4 || Array.IndexOf(kSceneTypes, ft.Name) >= 0 || typeof(BasicScreen).IsAssignableFrom(ft) || typeof(BasicPopup).IsAssignableFrom(ft) || ft.IsAbstract) return null;
+                // A part (a widget, a button) is never shared: each field gets its own, as in a prefab.
+                bool part = ft.Assembly != typeof(Game).Assembly || ft == typeof(MenuButton2);
+                List<Component> matches = scene.Where(c => c != null && ft.IsInstanceOfType(c) && !s_made.Contains(c.gameObject)).ToList();
+                if (!part && matches.Count == 1) return matches[0];
+                if ((!part && matches.Count > 1) || depth > 4 || Array.IndexOf(kSceneTypes, ft.Name) >= 0 || typeof(BasicScreen).IsAssignableFrom(ft) || typeof(BasicPopup).IsAssignableFrom(ft) || ft.IsAbstract) return null;
                 GameObject child = new GameObject(field.Name);
                 child.transform.parent = owner.transform;
-                Component part = ft == typeof(Transform) ? child.transform : child.AddComponent(ft);
-                if (ft.Assembly == typeof(Game).Assembly) Fill(part, child, scene, depth + 1);
-                return part;
+                s_made.Add(child);
+                Component made = ft == typeof(Transform) ? child.transform : child.AddComponent(ft);
+                if (ft.Assembly == typeof(Game).Assembly) Fill(made, child, scene, depth + 1);
+                return made;
             }
             if (ft == typeof(GameObject))
             {

@@ -91,7 +91,7 @@ namespace Player
             }
             catch (Exception e)
             {
-                output.Append("error: " + e.GetType().Name + ": " + e.Message);
+                output.Append("error: " + e.GetType().Name + ": " + e.Message); Console.Error.WriteLine(e); // DEVTOOLS-TEMP
             }
             // What went wrong inside the game during the command is shown as well.
             for (int i = m_logMark; i < Log.Count; i++)
@@ -154,13 +154,24 @@ namespace Player
 
         void AddComponent(string rest, StringBuilder output)
         {
-            string[] words = rest.Split(new char[] { ' ' }, 2);
-            if (words.Length < 2) { output.Append("error: add PATH COMPONENT"); return; }
+            string[] words = rest.Split(new char[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+            if (words.Length < 2) { output.Append("error: add PATH COMPONENT [FIELD=PATH ...]"); return; }
             GameObject go = SceneTools.Find(words[0]);
             if (go == null) { output.Append("error: no such object '" + words[0] + "'"); return; }
             Type type = typeof(Game).Assembly.GetType(words[1]);
             if (type == null || !typeof(Component).IsAssignableFrom(type)) { output.Append("error: no component class '" + words[1] + "'"); return; }
-            go.AddComponent(type);
+            // As in the editor: the script dropped on the object, its inspector fields set, then play.
+            Dictionary<string, string> given = new Dictionary<string, string>();
+            for (int i = 2; i < words.Length; i++)
+            {
+                int equals = words[i].IndexOf('=');
+                if (equals <= 0) { output.Append("error: '" + words[i] + "' is not FIELD=PATH"); return; }
+                given[words[i].Substring(0, equals)] = words[i].Substring(equals + 1);
+            }
+            List<string> wired = null;
+            EngineHost.AddComponentWithInspector(go, type, delegate(Component tool) { wired = SceneTools.WireTool(tool, given); });
+            output.Append("added " + type.Name + " to " + SceneTools.PathOf(go));
+            foreach (string line in wired) output.Append("\n  " + line);
             EngineHost.Step();
         }
 
@@ -183,9 +194,9 @@ namespace Player
             {
                 foreach (UILabel label in part.GetComponentsInChildren<UILabel>())
                 {
-                    if (label.gameObject.activeInHierarchy && !string.IsNullOrEmpty(label.text))
+                    if (label.gameObject.activeInHierarchy && label.enabled && !string.IsNullOrEmpty(label.text))
                     {
-                        output.Append("\n  " + SceneTools.PathOf(label.gameObject) + ": " + label.text.Replace("\n", " / "));
+                        output.Append("\n  " + SceneTools.PathOf(label.gameObject) + ": " + label.shownText.Replace("\n", " / "));
                     }
                 }
             }

@@ -100,8 +100,9 @@ public class UILabel : UIWidget
 	public static System.Func<string, string> Localise;
 
 	// The studio's change. False (the default, as a label comes from the scene): the text given to `text` is a
-	// StringDB id and the label shows its localised string (through Localise). True: the caller has already localised
-	// the text (StringDB.Get(...), often with replacements or ToUpper) and the label shows it exactly as given.
+	// StringDB id and the label shows its localised string (through Localise), looked up when it is shown, as NGUI
+	// processes a label's text when it draws it. True: the caller has already localised the text (StringDB.Get(...),
+	// often with replacements or ToUpper) and the label shows it exactly as given.
 	public bool mPreLocalised = false;
 
 	public UIFont font;
@@ -112,15 +113,17 @@ public class UILabel : UIWidget
 	public string text
 	{
 		get { return mText; }
-		set
+		set { mText = (value == null) ? "" : value; }
+	}
+
+	// What the label shows (stand-in only: the player prints it).
+	public string shownText
+	{
+		get
 		{
-			if (value == null) value = "";
-			if (!mPreLocalised && value.Length > 0 && Localise != null)
-			{
-				value = Localise(value);
-				if (value == null) value = "";
-			}
-			mText = value;
+			if (mPreLocalised || mText.Length == 0 || Localise == null) return mText;
+			string shown = Localise(mText);
+			return (shown == null) ? "" : shown;
 		}
 	}
 

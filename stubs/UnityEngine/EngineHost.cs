@@ -49,6 +49,20 @@ namespace UnityEngine
         }
 
         /// <summary>
+        /// Attaches a script as the editor does: `inspector` sets its fields first, then it wakes (Awake, OnEnable)
+        /// if the object is active; Start comes before its first Update.
+        /// </summary>
+        public static Component AddComponentWithInspector(GameObject go, Type type, Action<Component> inspector)
+        {
+            if (type == typeof(Transform)) return go.m_transform;
+            Component c = CreateComponent(go, type);
+            go.m_components.Add(c);
+            if (inspector != null) inspector(c);
+            if (!c.m_destroyed) ComponentAdded(c);
+            return c;
+        }
+
+        /// <summary>
         /// Makes a GameObject tree a prefab template, as an asset outside the scene: never active in the hierarchy,
         /// not found, no messages, kept across level loads. Instantiate gives active copies (by their activeSelf).
         /// </summary>

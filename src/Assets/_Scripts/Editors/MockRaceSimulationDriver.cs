@@ -14,6 +14,7 @@ public class MockRaceSimulationDriver : MonoBehaviour
 
     float               m_totalRaceTime = 0;
     int                 m_totalRaceEvents = 0;
+    bool                m_reported = false;
 
     // Use this for initialization
     void Start()
@@ -64,6 +65,15 @@ public class MockRaceSimulationDriver : MonoBehaviour
                 }
                 remainingDt = 0;
             }
+        }
+
+        // Headless: nobody plays the first sequence, so the race is forced on as RaceSimulator does for an unfinished one
+        raceSimulation.ForceIntoRacePhase();
+
+        if (raceSimulation.RacePhase == SimulationState.RacePhase.RP_RaceOver && !m_reported)
+        {
+            m_reported = true;
+            DebugOut.Log(string.Format("MockRaceSimulationDriver: {0} race events in {1} s of race time", m_totalRaceEvents, m_totalRaceTime));
         }
     }
 }

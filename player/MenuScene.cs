@@ -1,0 +1,214 @@
+using System;
+using UnityEngine;
+
+namespace Player
+{
+    /// <summary>
+    /// The menus of GameScene's front end as the scene held them: the main menu's scrolling panes (tutorial, career
+    /// and the five season tiers), the tutorial menu's panes, and the scene buttons whose target and function were
+    /// set in the inspector (the main menu's settings button, the options, name and audio popups, the status bar's
+    /// back and energy buttons). Runs after SceneTools.FillInspectorFields: the parts it made for these fields are
+    /// replaced; every field of the new parts that their code reads without a null check is set here.</summary>
+    public static class MenuScene
+    {
+        /// <summary>Tutorial panes: title and description ids (StringDB), one per GameData.tutorialRaces entry.</summary>
+        static readonly string[,] kTutorials =
+        {
+            { "TUTORIALMENU_TITLE_1", "TUTORIALMENU_DESCRIPTION_1" },
+            { "TUTORIALMENU_TITLE_2", "TUTORIALMENU_DESCRIPTION_2" },
+            { "TUTORIALMENU_TITLE_3", "TUTORIALMENU_DESCRIPTION_3" },
+            { "TUTORIALMENU_TITLE_4", "TUTORIALMENU_DESCRIPTION_4" },
+        };
+
+        const int kSeasonTiers = 5;    // MainMenuScreen.OnSeasonTier0Click .. OnSeasonTier4Click
+
+        public static void Build(GameObject ui)
+        {
+            MainMenu(Screen<MainMenuScreen>(ui, "main"), ui);
+            TutorialMenu(Screen<TutorialMenuScreen>(ui, "tutorial.select"));
+            Options(Screen<OptionsPopup>(ui, "OptionsPopup"), Screen<MainMenuScreen>(ui, "main"));
+            NameChange(Screen<NameChangePopup>(ui, "NameChangePopup"));
+            AudioOptions(Screen<AudioOptionsPopup>(ui, "AudioOptionsPopup"));
+            StatusBar(ui.transform.FindChild("StatusBarUI").GetComponent<StatusBarUI>());
+        }
+
+        /// <summary>The part SceneTools made for a field that the scene sets up itself.</summary>
+        static void Replace(Component made)
+        {
+            if (made != null) UnityEngine.Object.DestroyImmediate(made.gameObject);
+        }
+
+        static void Replace(GameObject made)
+        {
+            if (made != null) UnityEngine.Object.DestroyImmediate(made);
+        }
+
+        static T Screen<T>(GameObject ui, string id) where T : Component
+        {
+            return ui.transform.FindChild(id).GetComponent<T>();
+        }
+
+        /// <summary>
+        /// The main menu: the panes sit in a grid inside the scrolling pane; each is tapped on its own collider, whose
+        /// UIButtonMessage sends OnPaneClicked to the pane. The panes are narrow enough for all seven to fit the
+        /// screen, so the scroller gives each of them focus.</summary>
+        static void MainMenu(MainMenuScreen main, GameObject ui)
+        {
+            Replace(main.scrollMenu);
+            Replace(main.tutorialPane);
+            Replace(main.careerPane);
+            Replace(main.optionButtons);
+            Replace(main.resetCareerButton);
+            Replace(main.resetSeasonButton);
+            GameObject scroll = Levels.Child(main.gameObject, "scrollMenu");
+            FixedWidthScrollPane scrollPane = scroll.AddComponent<FixedWidthScrollPane>();
+            scrollPane.paneWidth = 160;
+            scrollPane.fullWidthUI = scroll.AddComponent<FullWidthUI>();
+            scrollPane.clippingPanel = scroll.AddComponent<UIPanel>();
+            GameObject container = Levels.Child(scroll, "scrollContainer");
+            scrollPane.scrollContainer = container.AddComponent<TweenPosition>();
+            scrollPane.scrollContainer.enabled = false;
+            GameObject grid = Levels.Child(container, "paneGrid");
+            scrollPane.paneGrid = grid.AddComponent<UIGrid>();
+            main.scrollMenu = scrollPane;
+
+            main.tutorialPane = Pane(grid, "tutorialPane", "TUTORIALSCREEN_TITLE", "MAINMENU_TUTORIAL_SUBTITLE");
+            main.careerPane = Pane(grid, "careerPane", "CAREERSCREEN_TITLE", "MAINMENU_CAREER_SUBTITLE");
+            main.seasonPanes = new MainMenuPane[kSeasonTiers];
+            for (int i = 0; i < kSeasonTiers; i++)
+            {
+                main.seasonPanes[i] = Pane(grid, "seasonPane" + i, "SEASONSCREEN_TITLE", "MAINMENU_SEASON_TIER_" + (i + 1));
+            }
+
+            // The settings button opens the options popup through the front end's options menu.
+            main.optionButtons = Levels.Child(main.gameObject, "optionButtons");
+            OptionsMenu optionsMenu = ui.transform.FindChild("OptionsMenu").GetComponent<OptionsMenu>();
+            Button(main.optionButtons, "settingsButton", "SETTINGS", optionsMenu.gameObject, "OnOptionsButtonClick");
+        }
+
+        static MainMenuPane Pane(GameObject grid, string name, string titleKey, string subtitleKey)
+        {
+            GameObject go = Levels.Child(grid, name);
+            MainMenuPane pane = go.AddComponent<MainMenuPane>();
+            pane.tapCollider = go.AddComponent<BoxCollider>();
+            UIButtonMessage message = go.AddComponent<UIButtonMessage>();
+            message.target = go;
+            message.functionName = "OnPaneClicked";
+            pane.titleLabel = Label(go, "titleLabel", titleKey);
+            pane.subtitleLabel = Label(go, "subtitleLabel", subtitleKey);
+            return pane;
+        }
+
+        /// <summary>
+        /// The tutorial menu: a pane per tutorial race, tapped like the main menu's (TutorialMenuPane.OnPaneClicked);
+        /// tapping the focused pane starts that tutorial. The race and reshow buttons sit under the panes.</summary>
+        static void TutorialMenu(TutorialMenuScreen screen)
+        {
+            GameObject panes = Levels.Child(screen.gameObject, "panes");
+            screen.tutorialPanes = new TutorialMenuPane[kTutorials.GetLength(0)];
+            for (int i = 0; i < screen.tutorialPanes.Length; i++)
+            {
+                GameObject go = Levels.Child(panes, "tutorial" + (i + 1));
+                TutorialMenuPane pane = go.AddComponent<TutorialMenuPane>();
+                pane.displayName = kTutorials[i, 0];
+                pane.description = kTutorials[i, 1];
+                pane.tapCollider = go.AddComponent<BoxCollider>();
+                UIButtonMessage message = go.AddComponent<UIButtonMessage>();
+                message.target = go;
+                message.functionName = "OnPaneClicked";
+                pane.titleLabel = Levels.Child(go, "titleLabel").AddComponent<UILabel>();
+                screen.tutorialPanes[i] = pane;
+            }
+            GameObject buttons = Levels.Child(screen.gameObject, "buttons");
+            Button(buttons, "raceButton", "TUTORIALMENU_RACE_BUTTON", screen.gameObject, "OnRaceButton");
+            Button(buttons, "reshowButton", "TUTORIALMENU_RESHOW_BUTTON", screen.gameObject, "OnReshowTutorialButton");
+        }
+
+        /// <summary>
+        /// The options popup: reset season, reset career, change name and audio, in a grid. The reset buttons are the
+        /// ones the main menu locks while there is nothing to reset.</summary>
+        static void Options(OptionsPopup options, MainMenuScreen main)
+        {
+            Replace(options.grid);
+            Replace(options.seasonButton);
+            Replace(options.careerButton);
+            Replace(options.nameButton);
+            GameObject grid = Levels.Child(options.gameObject, "grid");
+            options.grid = grid.AddComponent<UIGrid>();
+            options.seasonButton = Button(grid, "seasonButton", "OPTIONS_RESET_SEASON", options.gameObject, "OnResetSeasonButtonClick");
+            options.careerButton = Button(grid, "careerButton", "OPTIONS_RESET_CAREER", options.gameObject, "OnResetCareerButtonClick");
+            options.nameButton = Button(grid, "nameButton", "OPTIONS_CHANGE_NAME", options.gameObject, "OnNameButttonClicked");
+            Button(grid, "audioButton", "OPTIONS_AUDIO", options.gameObject, "OnAudioButtonClick");
+            main.resetCareerButton = options.careerButton;
+            main.resetSeasonButton = options.seasonButton;
+        }
+
+        static void NameChange(NameChangePopup popup)
+        {
+            Label(popup.gameObject, "promptLabel", "NAME_CHANGE_PROMPT");
+            Button(popup.gameObject, "confirmButton", "CONFIRM", popup.gameObject, "OnConfirm");
+        }
+
+        static void AudioOptions(AudioOptionsPopup popup)
+        {
+            Replace(popup.onMusic);
+            Replace(popup.offMusic);
+            Replace(popup.onSFX);
+            Replace(popup.offSFX);
+            popup.onMusic = Button(popup.gameObject, "onMusic", "AUDIO_MUSIC_ON", popup.gameObject, "MusicOn");
+            popup.offMusic = Button(popup.gameObject, "offMusic", "AUDIO_MUSIC_OFF", popup.gameObject, "MusicOff");
+            popup.onSFX = Button(popup.gameObject, "onSFX", "AUDIO_SFX_ON", popup.gameObject, "SFXOn");
+            popup.offSFX = Button(popup.gameObject, "offSFX", "AUDIO_SFX_OFF", popup.gameObject, "SFXOff");
+            Button(popup.gameObject, "confirmButton", "CONFIRM", popup.gameObject, "OnConfirm");
+        }
+
+        /// <summary>
+        /// The status bar's back button and energy button: tapped, they send their message to the status bar.</summary>
+        static void StatusBar(StatusBarUI statusBar)
+        {
+            Replace(statusBar.backButtonCollider);
+            GameObject back = Levels.Child(statusBar.gameObject, "backButton");
+            statusBar.backButtonCollider = back.AddComponent<BoxCollider>();
+            back.AddComponent<UISprite>();
+            back.AddComponent<UIImageButton>();
+            Message(back, statusBar.gameObject, "OnBackButtonClick");
+            Replace(statusBar.energyButtonTinter);
+            GameObject energy = Levels.Child(statusBar.gameObject, "energyButton");
+            statusBar.energyButtonTinter = energy.AddComponent<UISprite>();
+            energy.AddComponent<BoxCollider>();
+            Message(energy, statusBar.gameObject, "OnEnergyButtonClick");
+        }
+
+        static void Message(GameObject go, GameObject target, string functionName)
+        {
+            UIButtonMessage message = go.AddComponent<UIButtonMessage>();
+            message.target = target;
+            message.functionName = functionName;
+        }
+
+        /// <summary>
+        /// A MenuButton2 as the scene's prefab made it: the backdrop on the button's own object takes the tap and its
+        /// UIButtonMessage (kept in step by MenuButton2.SyncChildren) sends the function to the target.</summary>
+        static MenuButton2 Button(GameObject parent, string name, string labelKey, GameObject target, string functionName)
+        {
+            GameObject go = Levels.Child(parent, name);
+            MenuButton2 button = go.AddComponent<MenuButton2>();
+            button.labelText = labelKey;
+            button.width = 200;
+            button.target = target;
+            button.functionName = functionName;
+            button.backdrop = go.AddComponent<UISlicedSprite>();
+            go.AddComponent<BoxCollider>();
+            go.AddComponent<UIButtonMessage>();
+            button.label = Levels.Child(go, "Label").AddComponent<UILabel>();
+            return button;
+        }
+
+        static UILabel Label(GameObject parent, string name, string key)
+        {
+            UILabel label = Levels.Child(parent, name).AddComponent<UILabel>();
+            label.text = key;
+            return label;
+        }
+    }
+}
