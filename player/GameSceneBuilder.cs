@@ -129,13 +129,13 @@ namespace Player
             gameComponent.State = state;
             gameComponent.Data = data;
             SceneTools.FillInspectorFields(new GameObject[] { game });
-            // The menus' panes and the scene buttons of the menus and options popups.
-            MenuScene.Build(ui);
             // Scrolling lists: the draggable panel carries its clipping, its grid and the centring of its items.
             foreach (PanelScrollMenu scrollMenu in game.GetComponentsInChildren<PanelScrollMenu>(true)) ScrollList(scrollMenu);
             foreach (TeirSelectMenu menu in game.GetComponentsInChildren<TeirSelectMenu>(true)) menu.grid = menu.scrollMenu.contentPanel.GetComponent<UIGrid>();
             foreach (TeamSelectMenu menu in game.GetComponentsInChildren<TeamSelectMenu>(true)) menu.grid = menu.scrollMenu.contentPanel.GetComponent<UIGrid>();
             foreach (PaintShopScreen paintShop in game.GetComponentsInChildren<PaintShopScreen>(true)) paintShop.sponsorContainer = paintShop.scrollMenu.contentPanel.gameObject;
+            // The shop: purchase button pairs, paint shop, upgrade and training panes, purchase packs, sharing.
+            StoreScene.Build(ui);
 
             // The prefabs the code instantiates.
             ui.GetComponentsInChildren<TeirSelectMenu>(true)[0].teirPanelPrefab = Prefab("TeirPanel", "TeirSelectPanel");
@@ -153,15 +153,23 @@ namespace Player
                 tuningSimulator.stageResultIndicators[i] = indicator;
             }
             Pedal(tuningSimulator.acceleratorPedal, tuningSimulator.gameObject, "OnAcceleratorTouchStart", "OnAcceleratorTouchEnd");
+            // The race's action sequences have their own accelerator and brake pedals.
+            Pedal(Levels.Child(raceObject, "acceleratorPedal"), raceObject, "OnAcceleratorPedalPressed", "OnAcceleratorPedalReleased");
+            Pedal(Levels.Child(raceObject, "brakePedal"), raceObject, "OnBrakePedalPressed", "OnBrakePedalReleased");
             // A map driver is touched through the collider on its own object.
             GameObject mapDriver = Prefab("MapDriver", "OverviewMapDriver", "UnityEngine.BoxCollider");
             mapDriver.GetComponent<OverviewMapDriver>().touchCollider = mapDriver.GetComponent<BoxCollider>();
             foreach (OverviewMap map in game.GetComponentsInChildren<OverviewMap>(true)) map.mapDriverPrefab = mapDriver;
+            // The layout marker that TestOverviewMapDriver's test layout mode puts round the track.
+            GameObject layoutMarker = Prefab("TestLayoutPosition", "OverviewMapTestLayoutPosition");
+            foreach (OverviewMap map in game.GetComponentsInChildren<OverviewMap>(true)) map.testLayoutPositionPrefab = layoutMarker;
             foreach (PurchaseCarousel carousel in ui.GetComponentsInChildren<PurchaseCarousel>(true)) carousel.PackPrefab = Prefab("Pack", "PurchaseablePackDisplay");
             // The editor's "Setup" step of these screens.
             ui.GetComponentsInChildren<TeirSelectScreen>(true)[0].Setup();
             ui.GetComponentsInChildren<UpgradeOverviewScreen>(true)[0].Setup();
             ui.GetComponentsInChildren<PostRaceStandingsScreen>(true)[0].Setup();
+            // The menus: main menu and tutorial panes, season selection, daily rewards, the options popups' buttons.
+            MenuScene.Build(ui);
             Levels.Finish(game);
 
             // A scene per track, for the level loads of the race weekend.

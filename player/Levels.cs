@@ -56,6 +56,8 @@ namespace Player
         static void BuildProfilingScene()
         {
             GameObject root = Inactive("ProfilingScene");
+            // What ProfilingDriver switches on and off: the cars, the track, its lights, the UI and the crowd.
+            foreach (string part in new string[] { "Cars", "Tracks", "Lights", "UIs", "crowds" }) Child(Child(root, part), part.TrimEnd('s'));
             Finish(root);
         }
 
@@ -67,20 +69,75 @@ namespace Player
             GameObject root = Inactive("Track");
             TrackSetup setup = root.AddComponent<TrackSetup>();
             GameObject sequences = Child(root, "Sequences");
-            foreach (string name in kSequenceNames) Sequence(sequences, name);
-            Sequence(root, "INTRO");
-            Sequence(root, "StartEngines");
-            Sequence(root, "Victory");
+            foreach (string name in kSequenceNames) Sequence(sequences, name, 7.0f, true);
+            Sequence(root, "INTRO", 5.0f, false);
+            Sequence(root, "StartEngines", 3.0f, false);
+            Sequence(root, "Victory", 5.0f, false);
             Child(root, "DefaultCamera").AddComponent<Camera>();
             Finish(root);
         }
 
-        static readonly string[] kSequenceNames = { "Start", "Overtake", "Defend", "Draft", "Pit", "Finish" };
+        /// <summary>The track's action sequences, named after their SequenceSpecification (TrackSetup finds the start,
+        /// the finish ("Final") and the pit stop by name).</summary>
+        static readonly string[] kSequenceNames = { "Start01", "PassStraight01", "PassOnBend01", "BumpDraft01", "BigOneStr01", "Pitting01", "FinalPush01" };
 
-        static void Sequence(GameObject parent, string name)
+        /// <summary>
+        /// An action sequence as the track's scene held it: its animation (the intro clip, then the win or the
+        /// fail clip), two cameras and four car slots. The clips' events drive the CameraSwitcher: the intro picks
+        /// the cameras; an interactive sequence opens the action window 2 s in (the inspector's actionWindowOpenTime)
+        /// and branches to win or fail at the intro's end, where the result shows and the sequence finishes; a
+        /// cut scene (intro, engines, victory) finishes at the intro's end.</summary>
+        static void Sequence(GameObject parent, string name, float introLength, bool interactive)
         {
             GameObject go = Child(parent, name);
-            go.AddComponent<CameraSwitcher>();
+            Animation animation = go.AddComponent<Animation>();
+            AnimatableObject animatable = go.AddComponent<AnimatableObject>();
+            animatable.IntroAnimation = Clip(animation, name, introLength, ClipEvent("SelectCamera", 0.0f, "Camera1"), ClipEvent("SelectCamera", introLength * 0.5f, "Camera2"),
+                interactive ? ClipEvent("BranchToSuccessOrFail", introLength, null) : ClipEvent("FinishSequence", introLength, null));
+            if (interactive)
+            {
+                animatable.WinAnimation = Clip(animation, name + "_win", 3.0f, ClipEvent("ShowActionResult", 0.5f, null), ClipEvent("FinishSequence", 3.0f, null));
+                animatable.FailAnimation = Clip(animation, name + "_fail", 3.0f, ClipEvent("ShowActionResult", 0.5f, null), ClipEvent("FinishSequence", 3.0f, null));
+            }
+            animation.clip = animatable.IntroAnimation;
+            animation.playAutomatically = false;
+            List<AnimatableObject> cameras = new List<AnimatableObject>();
+            foreach (string cameraName in new string[] { "Camera1", "Camera2" })
+            {
+                GameObject camera = Child(go, cameraName);
+                Child(camera, "Camera").AddComponent<Camera>();
+                cameras.Add(camera.AddComponent<AnimatableObject>());
+            }
+            List<SwappableCar> cars = new List<SwappableCar>();
+            for (int i = 1; i <= 4; i++)
+            {
+                SwappableCar car = Child(go, "Car" + i).AddComponent<SwappableCar>();
+                car.carInstance = Child(car.gameObject, "Model").transform;
+                cars.Add(car);
+            }
+            CameraSwitcher switcher = go.AddComponent<CameraSwitcher>();
+            switcher.sequenceCameras = cameras.ToArray();
+            switcher.sequenceCars = cars.ToArray();
+            if (interactive) switcher.actionWindowOpenTime = 2.0f;
+        }
+
+        static AnimationClip Clip(Animation animation, string name, float length, params AnimationEvent[] events)
+        {
+            AnimationClip clip = new AnimationClip();
+            clip.name = name;
+            clip.length = length;
+            foreach (AnimationEvent e in events) clip.AddEvent(e);
+            animation.AddClip(clip, name);
+            return clip;
+        }
+
+        static AnimationEvent ClipEvent(string function, float time, string parameter)
+        {
+            AnimationEvent e = new AnimationEvent();
+            e.functionName = function;
+            e.time = time;
+            if (parameter != null) e.stringParameter = parameter;
+            return e;
         }
 
         public static GameObject Inactive(string name)

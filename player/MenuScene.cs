@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using UnityEngine;
 
 namespace Player
@@ -30,6 +31,10 @@ namespace Player
             NameChange(Screen<NameChangePopup>(ui, "NameChangePopup"));
             AudioOptions(Screen<AudioOptionsPopup>(ui, "AudioOptionsPopup"));
             StatusBar(ui.transform.FindChild("StatusBarUI").GetComponent<StatusBarUI>());
+            DailyReward(Screen<DailyRewardPopup>(ui, "DailyRewardPopup"));
+            TeirSelect(Screen<TeirSelectScreen>(ui, "season.teirselect"));
+            TeamSelect(Screen<TeamSelectScreen>(ui, "season.teamselect"));
+            Standings(Screen<StandingsScreen>(ui, "standings"));
         }
 
         /// <summary>The part SceneTools made for a field that the scene sets up itself.</summary>
@@ -160,6 +165,155 @@ namespace Player
             popup.onSFX = Button(popup.gameObject, "onSFX", "AUDIO_SFX_ON", popup.gameObject, "SFXOn");
             popup.offSFX = Button(popup.gameObject, "offSFX", "AUDIO_SFX_OFF", popup.gameObject, "SFXOff");
             Button(popup.gameObject, "confirmButton", "CONFIRM", popup.gameObject, "OnConfirm");
+        }
+
+        /// <summary>
+        /// The daily reward calendar: a day of the week per reward pack (DailyRewardMechanics gives five a week), each
+        /// with its title, the count and icons of its items and its credits; the continue button closes it.</summary>
+        static void DailyReward(DailyRewardPopup popup)
+        {
+            Label(popup.gameObject, "titleLabel", "DAILYREWARD_TITLE");
+            GameObject days = Levels.Child(popup.gameObject, "days");
+            popup.days = new RewardDay[5];
+            for (int i = 0; i < popup.days.Length; i++)
+            {
+                GameObject go = Levels.Child(days, "day" + (i + 1));
+                RewardDay day = go.AddComponent<RewardDay>();
+                day.headerLabel = Levels.Child(go, "headerLabel").AddComponent<UILabel>();
+                day.count = Levels.Child(go, "count").AddComponent<UILabel>();
+                day.credits = Levels.Child(go, "credits").AddComponent<UILabel>();
+                day.boxImage = Levels.Child(go, "boxImage").AddComponent<UITexture>();
+                GameObject items = Levels.Child(go, "items");
+                day.itemSpriteCentre = items.transform;
+                day.itemSprites = new UISprite[4];
+                for (int s = 0; s < day.itemSprites.Length; s++) day.itemSprites[s] = Levels.Child(items, "item" + s).AddComponent<UISprite>();
+                popup.days[i] = day;
+            }
+            Button(popup.gameObject, "continueButton", "CONTINUE", popup.gameObject, "OnContinue");
+        }
+
+        /// <summary>
+        /// The season's tier select: the tier panels (made from the prefab by TeirSelectMenu.ParseTeirsFromString) are
+        /// tapped to centre them; under them a driver button for each driver of the tier (the server's tiers hold
+        /// nine), and the confirm button, which the menu passes on to the screen as OnDriverConfirmed.</summary>
+        static void TeirSelect(TeirSelectScreen screen)
+        {
+            TeirSelectMenu menu = screen.menu;
+            Panel(menu.teirPanelPrefab, "OnTeamPanelClick");
+            menu.driverButtons = DriverButtons(menu.gameObject, 9);
+            Replace(menu.confirmButton);
+            menu.confirmButton = Button(menu.gameObject, "confirmButton", "CONFIRM", menu.gameObject, "OnDriverConfirmed");
+            menu.onConfirmedTarget = screen.gameObject;
+            menu.onConfirmedFunctionName = "OnDriverConfirmed";
+        }
+
+        /// <summary>
+        /// The season's team select: a panel per team of the driver list (the player's own team left out) in the
+        /// scrolling grid, the first one centred at the start; its drivers' buttons, and the confirm button.</summary>
+        static void TeamSelect(TeamSelectScreen screen)
+        {
+            TeamSelectMenu menu = screen.menu;
+            List<TeamSelectPanel> panels = new List<TeamSelectPanel>();
+            int mostDrivers = 0;
+            foreach (TeamDetails team in menu.driverList.GetComponentsInChildren<TeamDetails>(true))
+            {
+                IList<DriverDetails> drivers = team.Drivers;
+                bool raced = drivers.Count > 0;
+                foreach (DriverDetails driver in drivers) raced &= !driver.IsPlayer && !driver.IsPaceCar;
+                if (!raced) continue;
+                GameObject go = Levels.Child(menu.grid.gameObject, team.name);
+                TeamSelectPanel panel = go.AddComponent<TeamSelectPanel>();
+                panel.teamDetails = team;
+                panel.backdrop = go.AddComponent<UISlicedSprite>();
+                Panel(go, "OnTeamPanelClick");
+                UILabel name = Levels.Child(go, "nameLabel").AddComponent<UILabel>();
+                name.mPreLocalised = true;
+                name.text = team.displayName;
+                panels.Add(panel);
+                mostDrivers = Math.Max(mostDrivers, drivers.Count);
+            }
+            menu.teamPanels = panels.ToArray();
+            menu.initialPanel = panels.Count > 0 ? panels[0] : null;
+            menu.driverButtons = DriverButtons(menu.gameObject, mostDrivers);
+            Replace(menu.confirmButton);
+            menu.confirmButton = Button(menu.gameObject, "confirmButton", "CONFIRM", menu.gameObject, "OnDriverConfirmed");
+            menu.onConfirmedTarget = screen.gameObject;
+            menu.onConfirmedFunctionName = "OnDriverConfirmed";
+        }
+
+        /// <summary>
+        /// The standings screen: the list's rows (enough to fill its clipped height, recycled as it scrolls) and the
+        /// player's latched row, each with position, name, points, points behind, change and wins; the season browser's
+        /// race panels, tapped to show that race.</summary>
+        static void Standings(StandingsScreen screen)
+        {
+            // The list of the screen's own (SceneTools pointed the field at the race screen's list, the only one it found).
+            StandingsListControl raceList = screen.mainPanel.listControl;
+            StandingsListControl list = Levels.Child(screen.mainPanel.gameObject, "listControl").AddComponent<StandingsListControl>();
+            list.driverManager = raceList != null ? raceList.driverManager : null;
+            screen.mainPanel.listControl = list;
+            GameObject clipped = Levels.Child(list.gameObject, "clippingPanel");
+            list.clippingPanel = clipped.AddComponent<UIPanel>();
+            GameObject unclipped = Levels.Child(list.gameObject, "unclippedPanel");
+            list.unclippedPanel = unclipped.AddComponent<UIPanel>();
+            int rows = Mathf.CeilToInt(list.clipHeight / (list.controlHeight + list.controlSpacingY)) + 1;
+            list.placeControls = new Component[rows];
+            for (int i = 0; i < rows; i++) list.placeControls[i] = StandingsRow(clipped, "row" + (i + 1));
+            list.latchedPlaceControl = StandingsRow(unclipped, "playerRow");
+
+            SeasonBrowser browser = screen.seasonBrowser;
+            browser.racePanels = new SeasonBrowserRacePanel[4];
+            for (int i = 0; i < browser.racePanels.Length; i++)
+            {
+                GameObject go = Levels.Child(browser.gameObject, "race" + (i + 1));
+                SeasonBrowserRacePanel panel = go.AddComponent<SeasonBrowserRacePanel>();
+                panel.trackName = Levels.Child(go, "trackName").AddComponent<UILabel>();
+                panel.raceNumber = Levels.Child(go, "raceNumber").AddComponent<UILabel>();
+                panel.barEnd = go.AddComponent<UISlicedSprite>();
+                Panel(go, "OnPanelClicked");
+                browser.racePanels[i] = panel;
+            }
+        }
+
+        static StandingsListItem StandingsRow(GameObject parent, string name)
+        {
+            GameObject go = Levels.Child(parent, name);
+            StandingsListItem row = go.AddComponent<StandingsListItem>();
+            go.AddComponent<BoxCollider>();
+            row.backdrop = go.AddComponent<UISlicedSprite>();
+            row.position = Levels.Child(go, "position").AddComponent<UILabel>();
+            row.positionBackdrop = row.position.gameObject.AddComponent<UISlicedSprite>();
+            row.driverName = Levels.Child(go, "driverName").AddComponent<UILabel>();
+            row.points = Levels.Child(go, "points").AddComponent<UILabel>();
+            row.pointsBehind = Levels.Child(go, "pointsBehind").AddComponent<UILabel>();
+            row.delta = Levels.Child(go, "delta").AddComponent<UILabel>();
+            row.winCount = Levels.Child(go, "winCount").AddComponent<UILabel>();
+            return row;
+        }
+
+        /// <summary>A panel tapped on its own collider, whose UIButtonMessage sends the function to the panel.</summary>
+        static void Panel(GameObject go, string functionName)
+        {
+            go.AddComponent<BoxCollider>();
+            Message(go, null, functionName);
+        }
+
+        /// <summary>Driver buttons (DriverSelectButton takes the tap itself), hidden until the menu gives them a driver.</summary>
+        static DriverSelectButton[] DriverButtons(GameObject menu, int count)
+        {
+            GameObject holder = Levels.Child(menu, "drivers");
+            DriverSelectButton[] buttons = new DriverSelectButton[count];
+            for (int i = 0; i < count; i++)
+            {
+                GameObject go = Levels.Child(holder, "driver" + (i + 1));
+                DriverSelectButton button = go.AddComponent<DriverSelectButton>();
+                go.AddComponent<BoxCollider>();
+                button.backdrop = go.AddComponent<UISlicedSprite>();
+                button.nameLabel = Levels.Child(go, "nameLabel").AddComponent<UILabel>();
+                button.numberLabel = Levels.Child(go, "numberLabel").AddComponent<UILabel>();
+                buttons[i] = button;
+            }
+            return buttons;
         }
 
         /// <summary>

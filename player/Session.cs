@@ -29,6 +29,8 @@ namespace Player
         {
             EngineHost.Reset();
             ServiceStandIns.ResetForTests();
+            // The device's language: US English, as the game's players had it (money labels use the current culture).
+            CultureInfo.CurrentCulture = CultureInfo.DefaultThreadCurrentCulture = new CultureInfo("en-US");
             Directory.CreateDirectory(Application.persistentDataPath);
             LogPath = Path.Combine(Application.persistentDataPath, "player.log");
             m_logWriter = new StreamWriter(LogPath, false);
@@ -91,7 +93,7 @@ namespace Player
             }
             catch (Exception e)
             {
-                output.Append("error: " + e.GetType().Name + ": " + e.Message); Console.Error.WriteLine(e); // DEVTOOLS-TEMP
+                output.Append("error: " + e.GetType().Name + ": " + e.Message);
             }
             // What went wrong inside the game during the command is shown as well.
             for (int i = m_logMark; i < Log.Count; i++)

@@ -220,7 +220,7 @@ public class DriverState : MonoBehaviour
     public string careerName;
     public string careerTeamName;
     public string sponsor;
-    public Car.Manufacturer manufacturer = Car.Manufacturer.Invalid;
+    public Car.Manufacturer manufacturer = Car.Manufacturer.Unknown;
 
     // Whether the driver takes part in the races of the current play mode
     public bool driving = true;
@@ -371,7 +371,7 @@ public class DriverState : MonoBehaviour
     {
         get
         {
-            if (manufacturer != Car.Manufacturer.Invalid)
+            if (manufacturer != Car.Manufacturer.Unknown)
             {
                 return manufacturer;
             }
@@ -379,7 +379,7 @@ public class DriverState : MonoBehaviour
             {
                 return details.team.manufacturer;
             }
-            return Car.Manufacturer.Invalid;
+            return Car.Manufacturer.Unknown;
         }
     }
 
@@ -1049,7 +1049,7 @@ public class DriverState : MonoBehaviour
         careerName = details != null && !details.IsPlayer ? details.displayName : string.Empty;
         careerTeamName = details != null && details.team != null ? details.team.displayName : string.Empty;
         sponsor = string.Empty;
-        manufacturer = Car.Manufacturer.Invalid;
+        manufacturer = Car.Manufacturer.Unknown;
         hasCachedLivery = false;
         driving = true;
         PlayerControlled = false;

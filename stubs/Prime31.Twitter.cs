@@ -116,6 +116,12 @@ public static class TwitterAndroid
             ServiceStandIns.NextFrame(delegate { TwitterManager.RaiseRequestDidFail("Not logged in to Twitter"); });
             return;
         }
+        if (string.IsNullOrEmpty(status) || status.Trim().Length == 0)
+        {
+            // statuses/update refuses a tweet with no text
+            ServiceStandIns.NextFrame(delegate { TwitterManager.RaiseRequestDidFail("Missing required parameter: status"); });
+            return;
+        }
         if (pathToImage != null && !File.Exists(pathToImage))
         {
             ServiceStandIns.NextFrame(delegate { TwitterManager.RaiseRequestDidFail("Image not found: " + pathToImage); });

@@ -1,5 +1,6 @@
 // Stands in for the Unity 4 engine's assets: Resources.Load from a folder of text files, TextAsset, textures
-// (Texture2D encodes a real blank PNG), Material/Shader, Font, AudioClip and AnimationClip.
+// (Texture2D encodes a real blank PNG), Material/Shader, Font, AudioClip and AnimationClip
+// (with its AnimationEvents).
 using System;
 using System.IO;
 using System.IO.Compression;
@@ -245,5 +246,32 @@ namespace UnityEngine
         public float length = 1f;
         public float frameRate = 30f;
         public WrapMode wrapMode;
+
+        // The clip's animation events, in time order: the functions the clip calls on its object as it plays.
+        readonly System.Collections.Generic.List<AnimationEvent> m_events = new System.Collections.Generic.List<AnimationEvent>();
+        public AnimationEvent[] events
+        {
+            get { return m_events.ToArray(); }
+            set { m_events.Clear(); if (value != null) foreach (AnimationEvent e in value) AddEvent(e); }
+        }
+        public void AddEvent(AnimationEvent evt)
+        {
+            int i = 0;
+            while (i < m_events.Count && m_events[i].time <= evt.time) i++;
+            m_events.Insert(i, evt);
+        }
+    }
+
+    // A function an animation clip calls, at a time of the clip, on every script of the animated object;
+    // the parameter given is the one the function takes (float, int, string, object or the event itself).
+    public sealed class AnimationEvent
+    {
+        public string functionName = "";
+        public float time;
+        public float floatParameter;
+        public int intParameter;
+        public string stringParameter = "";
+        public Object objectReferenceParameter;
+        public SendMessageOptions messageOptions = SendMessageOptions.RequireReceiver;
     }
 }

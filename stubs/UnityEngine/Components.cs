@@ -1,5 +1,5 @@
 // Stands in for the Unity 4 engine's built-in components: Renderer, Camera, Collider/BoxCollider,
-// ParticleSystem, Animation (plays a clip for its length in game time) and audio (AudioSource flags, game-time dspTime).
+// ParticleSystem, Animation (plays a clip for its length in game time, calling its animation events) and audio (AudioSource flags, game-time dspTime).
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -150,6 +150,7 @@ namespace UnityEngine
         internal Animation m_owner;
         internal float m_startTime = -1f;
         internal bool m_playing;
+        internal float m_eventTime = -1f;   // clip time up to which its events have been called
         public AnimationClip clip;
         public string name;
         public float speed = 1f;
@@ -236,8 +237,45 @@ namespace UnityEngine
             foreach (AnimationState s in m_states) { s.m_playing = false; s.enabled = false; }
             state.m_playing = true; state.enabled = true; state.weight = 1f;
             state.m_startTime = Time.time;
+            state.m_eventTime = -1f;
+            if (!s_animating.Contains(this)) s_animating.Add(this);
             return true;
         }
+
+        // ---- animation events: once a frame, after the scripts' Update, each playing clip calls the events it has
+        // reached (an event at the clip's end too) on its object, as Unity does when it evaluates the animations.
+        static readonly List<Animation> s_animating = new List<Animation>();
+
+        internal static void FireEvents()
+        {
+            foreach (Animation a in s_animating.ToArray())
+            {
+                if (Object.IsNull(a)) { s_animating.Remove(a); continue; }
+                if (!a.enabled || !a.gameObject.activeInHierarchy) continue;
+                bool stillPlaying = false;
+                foreach (AnimationState s in a.m_states.ToArray())
+                {
+                    if (!s.m_playing) continue;
+                    float from = s.m_eventTime;
+                    float to = Mathf.Min((Time.time - s.m_startTime) * s.speed, s.length);
+                    s.m_eventTime = to;
+                    if (s.clip != null)
+                    {
+                        foreach (AnimationEvent e in s.clip.events)
+                        {
+                            if (e.time <= from || e.time > to) continue;
+                            // an event that played a clip again or another clip, or switched the object off, ends these
+                            if (!s.m_playing || s.m_eventTime != to || Object.IsNull(a) || !a.gameObject.activeInHierarchy) break;
+                            EngineHost.SendAnimationEvent(a.gameObject, e);
+                        }
+                    }
+                    if (s.playing) stillPlaying = true;
+                }
+                if (!stillPlaying && !Object.IsNull(a) && !a.isPlaying) s_animating.Remove(a);
+            }
+        }
+
+        internal static void ResetAll() { s_animating.Clear(); }
         public bool Play(string animation, PlayMode mode) { return Play(animation); }
         public AnimationState CrossFade(string animation) { Play(animation); return this[animation]; }
         public AnimationState CrossFade(string animation, float fadeLength) { return CrossFade(animation); }

@@ -1,6 +1,7 @@
 // Stands in for the Unity 4 engine's player loop. Not a Unity API: the host side that the start (player/)
 // and the tests drive. It keeps every GameObject, calls the Unity messages by name through reflection
-// (Awake, OnEnable, Start, FixedUpdate, Update, LateUpdate, OnGUI, OnDisable, OnDestroy), runs Invoke and
+// (Awake, OnEnable, Start, FixedUpdate, Update, LateUpdate, OnRenderObject, OnGUI, OnDisable, OnDestroy), runs
+// animation events, Invoke and
 // coroutines, destroys at the end of the frame, loads levels through registered builders, and copies object
 // trees for Instantiate. One frame is 1/30 s of game time times Time.timeScale.
 using System;
@@ -123,7 +124,10 @@ namespace UnityEngine
                 foreach (MonoBehaviour b in Behaviours()) if (b.m_started && IsLive(b)) CallMessage(b, "Update");
                 RunInvokes();
                 RunCoroutines(false);
+                Animation.FireEvents();
                 foreach (MonoBehaviour b in Behaviours()) if (b.m_started && IsLive(b)) CallMessage(b, "LateUpdate");
+                // the cameras render: OnRenderObject after the scene is drawn
+                foreach (MonoBehaviour b in Behaviours()) if (b.m_started && IsLive(b)) CallMessage(b, "OnRenderObject");
                 ProcessDestroyQueue();
 
                 // OnGUI: one pass a frame, nothing drawn
@@ -188,6 +192,7 @@ namespace UnityEngine
             s_loadedLevelIndex = 0;
             s_levelLoadTime = 0f;
             QuitRequested = false;
+            Animation.ResetAll();
             Time.Reset();
             Random.Reset();
             PlayerPrefs.Reset();
@@ -320,6 +325,41 @@ namespace UnityEngine
             foreach (Component c in go.m_components.ToArray())
                 if (!c.m_destroyed) found |= Invoke(c, methodName, value, true);
             return found;
+        }
+
+        // An animation event: the function is called on every script of the animated object with the event's
+        // parameter of the type it takes (float, int, string, object reference, or the AnimationEvent itself).
+        internal static void SendAnimationEvent(GameObject go, AnimationEvent e)
+        {
+            bool found = false;
+            foreach (Component c in go.m_components.ToArray())
+            {
+                if (c.m_destroyed || !(c is MonoBehaviour)) continue;
+                MethodInfo[] methods = FindMethods(c.GetType(), e.functionName);
+                if (methods.Length == 0) continue;
+                found = true;
+                MethodInfo m = methods[0];
+                ParameterInfo[] ps = m.GetParameters();
+                object[] args = null;
+                if (ps.Length == 1)
+                {
+                    Type pt = ps[0].ParameterType;
+                    if (pt == typeof(float)) args = new object[] { e.floatParameter };
+                    else if (pt == typeof(int)) args = new object[] { e.intParameter };
+                    else if (pt == typeof(string)) args = new object[] { e.stringParameter };
+                    else if (pt == typeof(AnimationEvent)) args = new object[] { e };
+                    else if (typeof(Object).IsAssignableFrom(pt)) args = new object[] { e.objectReferenceParameter };
+                    else { Debug.LogError("AnimationEvent " + e.functionName + " has a parameter type that an event cannot send"); continue; }
+                }
+                else if (ps.Length > 1)
+                {
+                    Debug.LogError("AnimationEvent " + e.functionName + " takes more than one parameter");
+                    continue;
+                }
+                CallGuarded(m, c, args);
+            }
+            if (!found && e.messageOptions == SendMessageOptions.RequireReceiver)
+                Debug.LogError("AnimationEvent '" + e.functionName + "' on animation '" + go.name + "' has no receiver!");
         }
 
         internal static IEnumerator CallForEnumerator(MonoBehaviour owner, string methodName, object value)

@@ -9,8 +9,7 @@ public class Car : MonoBehaviour {
 		Unknown,
 		Ford,
 		Chevy,
-		Toyota,
-		Invalid
+		Toyota
 	}
 	
 	[ContextMenu("Re-apply Car Materials")]

@@ -266,7 +266,7 @@ public class GameState : MonoBehaviour {
         Analytics.S_Instance().TrackEvent(Analytics.TrackingEventCategories_e.TEC_GAMEPLAY_INTERSTITAL, "New Season", "Main Menu", 1,
             "newSeason", null);
 
-        if (GameObject.Find("season.teirselect") != null)
+        if (FrontEnd.FindScreen("season.teirselect") != null)
         {
             FrontEnd.ChangeScreen("season.teirselect");
         }

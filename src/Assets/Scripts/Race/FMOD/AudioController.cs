@@ -84,6 +84,7 @@ public class AudioController : MonoBehaviour
             return;
         }
 
+        DebugOut.Log("Audio event: " + eventName);
         if (!m_playingEvents.Contains(eventName))
         {
             m_playingEvents.Add(eventName);

@@ -73,7 +73,7 @@ public class TwitterServices : MonoBehaviour
 				}
 				else
 				{
-					TwitterAndroid.postStatusUpdate(string.Empty);
+					TwitterAndroid.postStatusUpdate(text);
 				}
 				
 				Analytics.S_Instance().TrackSocialInteraction(Analytics.SocialNetwork_e.Twitter, Analytics.SocialActions_e.PostText, text);

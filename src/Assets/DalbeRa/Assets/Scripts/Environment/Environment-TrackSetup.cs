@@ -19,7 +19,7 @@ public class TrackSetup : MonoBehaviour
 	
 	void Awake()
 	{
-		DebugOut.Log( String.Format( "TrackSetup.Awake" ) );
+		DebugOut.Log( String.Format( "TrackDetails.Awake" ) );
 		this.EstablishDefaults();
 		this.StopActionSequences();
 	}
