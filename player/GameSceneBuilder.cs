@@ -135,6 +135,9 @@ namespace Player
             foreach (TeamSelectMenu menu in game.GetComponentsInChildren<TeamSelectMenu>(true)) menu.grid = menu.scrollMenu.contentPanel.GetComponent<UIGrid>();
             foreach (PaintShopScreen paintShop in game.GetComponentsInChildren<PaintShopScreen>(true)) paintShop.sponsorContainer = paintShop.scrollMenu.contentPanel.gameObject;
             // The shop: purchase button pairs, paint shop, upgrade and training panes, purchase packs, sharing.
+            // The race weekend's parts: tuning lamps and pedal, the race's pedals, lists, ticker and map, the pre-race panes (before the
+            // shop's wiring, which also wires their bars and purchase buttons).
+            WeekendScene.Build(game, ui);
             StoreScene.Build(ui);
 
             // The prefabs the code instantiates.
@@ -143,23 +146,6 @@ namespace Player
             TuningSimulator tuningSimulator = ui.GetComponentsInChildren<TuningSimulator>(true)[0];
             tuningSimulator.prefabTraceBar = Prefab("TraceBar", "UISprite");
             tuningSimulator.prefabTargetRange = Prefab("TargetRange", "UISlicedSprite", "TweenScale", "TweenPosition");
-            // The tuning screen's three stage lamps, and the accelerator pedal: held, it revs the engine; let go, it drops.
-            tuningSimulator.stageResultIndicators = new TuningStageIndicator[3];
-            for (int i = 0; i < 3; i++)
-            {
-                TuningStageIndicator indicator = Levels.Child(tuningSimulator.gameObject, "stage" + (i + 1)).AddComponent<TuningStageIndicator>();
-                indicator.stageIndex = i;
-                SceneTools.FillInspectorFields(new GameObject[] { indicator.gameObject });
-                tuningSimulator.stageResultIndicators[i] = indicator;
-            }
-            Pedal(tuningSimulator.acceleratorPedal, tuningSimulator.gameObject, "OnAcceleratorTouchStart", "OnAcceleratorTouchEnd");
-            // The race's action sequences have their own accelerator and brake pedals.
-            Pedal(Levels.Child(raceObject, "acceleratorPedal"), raceObject, "OnAcceleratorPedalPressed", "OnAcceleratorPedalReleased");
-            Pedal(Levels.Child(raceObject, "brakePedal"), raceObject, "OnBrakePedalPressed", "OnBrakePedalReleased");
-            // A map driver is touched through the collider on its own object.
-            GameObject mapDriver = Prefab("MapDriver", "OverviewMapDriver", "UnityEngine.BoxCollider");
-            mapDriver.GetComponent<OverviewMapDriver>().touchCollider = mapDriver.GetComponent<BoxCollider>();
-            foreach (OverviewMap map in game.GetComponentsInChildren<OverviewMap>(true)) map.mapDriverPrefab = mapDriver;
             // The layout marker that TestOverviewMapDriver's test layout mode puts round the track.
             GameObject layoutMarker = Prefab("TestLayoutPosition", "OverviewMapTestLayoutPosition");
             foreach (OverviewMap map in game.GetComponentsInChildren<OverviewMap>(true)) map.testLayoutPositionPrefab = layoutMarker;
@@ -186,19 +172,6 @@ namespace Player
                 .OrderBy(t => t.Name);
         }
 
-        /// <summary>A pedal the player holds: the scene's two UIButtonMessages, on press and on release.</summary>
-        public static void Pedal(GameObject pedal, GameObject target, string onPressed, string onReleased)
-        {
-            UIButtonMessage press = pedal.AddComponent<UIButtonMessage>();
-            press.target = target;
-            press.functionName = onPressed;
-            press.trigger = UIButtonMessage.Trigger.OnPress;
-            UIButtonMessage release = pedal.AddComponent<UIButtonMessage>();
-            release.target = target;
-            release.functionName = onReleased;
-            release.trigger = UIButtonMessage.Trigger.OnRelease;
-        }
-
         static void ScrollList(PanelScrollMenu scrollMenu)
         {
             GameObject content = scrollMenu.contentPanel.gameObject;
@@ -212,7 +185,7 @@ namespace Player
         }
 
         /// <summary>A prefab: a template that gets no messages until it is instantiated.</summary>
-        static GameObject Prefab(string name, params string[] typeNames)
+        internal static GameObject Prefab(string name, params string[] typeNames)
         {
             GameObject prefab = new GameObject(name);
             EngineHost.MakePrefab(prefab);

@@ -6,9 +6,10 @@ namespace Player
 {
     /// <summary>
     /// The menus of GameScene's front end as the scene held them: the main menu's scrolling panes (tutorial, career
-    /// and the five season tiers), the tutorial menu's panes, and the scene buttons whose target and function were
-    /// set in the inspector (the main menu's settings button, the options, name and audio popups, the status bar's
-    /// back and energy buttons). Runs after SceneTools.FillInspectorFields: the parts it made for these fields are
+    /// and the five season tiers), the tutorial menu's panes, the daily reward calendar, the season's tier and team
+    /// selection, the standings list and season browser, and the scene buttons whose target and function were set in
+    /// the inspector (the main menu's settings button, the options, name and audio popups, the crew chief's continue,
+    /// the status bar's back and energy buttons). Runs after SceneTools.FillInspectorFields: the parts it made for these fields are
     /// replaced; every field of the new parts that their code reads without a null check is set here.</summary>
     public static class MenuScene
     {
@@ -32,20 +33,25 @@ namespace Player
             AudioOptions(Screen<AudioOptionsPopup>(ui, "AudioOptionsPopup"));
             StatusBar(ui.transform.FindChild("StatusBarUI").GetComponent<StatusBarUI>());
             DailyReward(Screen<DailyRewardPopup>(ui, "DailyRewardPopup"));
+            // The crew chief's lines: continue shows the next line, and closes the popup after the last.
+            TutorialPopup tutorialPopup = Screen<TutorialPopup>(ui, "TutorialPopup");
+            Button(tutorialPopup.gameObject, "continueButton", "CONTINUE", tutorialPopup.gameObject, "OnContinueButtonClick");
             TeirSelect(Screen<TeirSelectScreen>(ui, "season.teirselect"));
             TeamSelect(Screen<TeamSelectScreen>(ui, "season.teamselect"));
             Standings(Screen<StandingsScreen>(ui, "standings"));
         }
 
-        /// <summary>The part SceneTools made for a field that the scene sets up itself.</summary>
-        static void Replace(Component made)
+        /// <summary>
+        /// The part SceneTools made (a child of the owner) for a field that the scene sets up itself; a field it
+        /// pointed at an object elsewhere is only let go.</summary>
+        static void Replace(Component made, Component owner)
         {
-            if (made != null) UnityEngine.Object.DestroyImmediate(made.gameObject);
+            if (made != null) Replace(made.gameObject, owner);
         }
 
-        static void Replace(GameObject made)
+        static void Replace(GameObject made, Component owner)
         {
-            if (made != null) UnityEngine.Object.DestroyImmediate(made);
+            if (made != null && made.transform.parent == owner.transform) UnityEngine.Object.DestroyImmediate(made);
         }
 
         static T Screen<T>(GameObject ui, string id) where T : Component
@@ -59,12 +65,12 @@ namespace Player
         /// screen, so the scroller gives each of them focus.</summary>
         static void MainMenu(MainMenuScreen main, GameObject ui)
         {
-            Replace(main.scrollMenu);
-            Replace(main.tutorialPane);
-            Replace(main.careerPane);
-            Replace(main.optionButtons);
-            Replace(main.resetCareerButton);
-            Replace(main.resetSeasonButton);
+            Replace(main.scrollMenu, main);
+            Replace(main.tutorialPane, main);
+            Replace(main.careerPane, main);
+            Replace(main.optionButtons, main);
+            Replace(main.resetCareerButton, main);
+            Replace(main.resetSeasonButton, main);
             GameObject scroll = Levels.Child(main.gameObject, "scrollMenu");
             FixedWidthScrollPane scrollPane = scroll.AddComponent<FixedWidthScrollPane>();
             scrollPane.paneWidth = 160;
@@ -134,10 +140,10 @@ namespace Player
         /// ones the main menu locks while there is nothing to reset.</summary>
         static void Options(OptionsPopup options, MainMenuScreen main)
         {
-            Replace(options.grid);
-            Replace(options.seasonButton);
-            Replace(options.careerButton);
-            Replace(options.nameButton);
+            Replace(options.grid, options);
+            Replace(options.seasonButton, options);
+            Replace(options.careerButton, options);
+            Replace(options.nameButton, options);
             GameObject grid = Levels.Child(options.gameObject, "grid");
             options.grid = grid.AddComponent<UIGrid>();
             options.seasonButton = Button(grid, "seasonButton", "OPTIONS_RESET_SEASON", options.gameObject, "OnResetSeasonButtonClick");
@@ -151,15 +157,17 @@ namespace Player
         static void NameChange(NameChangePopup popup)
         {
             Label(popup.gameObject, "promptLabel", "NAME_CHANGE_PROMPT");
+            // The field shows what is typed, or the current name as its hint.
+            if (popup.inputBox.label == null) popup.inputBox.label = Levels.Child(popup.inputBox.gameObject, "label").AddComponent<UILabel>();
             Button(popup.gameObject, "confirmButton", "CONFIRM", popup.gameObject, "OnConfirm");
         }
 
         static void AudioOptions(AudioOptionsPopup popup)
         {
-            Replace(popup.onMusic);
-            Replace(popup.offMusic);
-            Replace(popup.onSFX);
-            Replace(popup.offSFX);
+            Replace(popup.onMusic, popup);
+            Replace(popup.offMusic, popup);
+            Replace(popup.onSFX, popup);
+            Replace(popup.offSFX, popup);
             popup.onMusic = Button(popup.gameObject, "onMusic", "AUDIO_MUSIC_ON", popup.gameObject, "MusicOn");
             popup.offMusic = Button(popup.gameObject, "offMusic", "AUDIO_MUSIC_OFF", popup.gameObject, "MusicOff");
             popup.onSFX = Button(popup.gameObject, "onSFX", "AUDIO_SFX_ON", popup.gameObject, "SFXOn");
@@ -201,7 +209,7 @@ namespace Player
             TeirSelectMenu menu = screen.menu;
             Panel(menu.teirPanelPrefab, "OnTeamPanelClick");
             menu.driverButtons = DriverButtons(menu.gameObject, 9);
-            Replace(menu.confirmButton);
+            Replace(menu.confirmButton, menu);
             menu.confirmButton = Button(menu.gameObject, "confirmButton", "CONFIRM", menu.gameObject, "OnDriverConfirmed");
             menu.onConfirmedTarget = screen.gameObject;
             menu.onConfirmedFunctionName = "OnDriverConfirmed";
@@ -235,7 +243,7 @@ namespace Player
             menu.teamPanels = panels.ToArray();
             menu.initialPanel = panels.Count > 0 ? panels[0] : null;
             menu.driverButtons = DriverButtons(menu.gameObject, mostDrivers);
-            Replace(menu.confirmButton);
+            Replace(menu.confirmButton, menu);
             menu.confirmButton = Button(menu.gameObject, "confirmButton", "CONFIRM", menu.gameObject, "OnDriverConfirmed");
             menu.onConfirmedTarget = screen.gameObject;
             menu.onConfirmedFunctionName = "OnDriverConfirmed";
@@ -275,7 +283,7 @@ namespace Player
             }
         }
 
-        static StandingsListItem StandingsRow(GameObject parent, string name)
+        internal static StandingsListItem StandingsRow(GameObject parent, string name)
         {
             GameObject go = Levels.Child(parent, name);
             StandingsListItem row = go.AddComponent<StandingsListItem>();
@@ -320,13 +328,13 @@ namespace Player
         /// The status bar's back button and energy button: tapped, they send their message to the status bar.</summary>
         static void StatusBar(StatusBarUI statusBar)
         {
-            Replace(statusBar.backButtonCollider);
+            Replace(statusBar.backButtonCollider, statusBar);
             GameObject back = Levels.Child(statusBar.gameObject, "backButton");
             statusBar.backButtonCollider = back.AddComponent<BoxCollider>();
             back.AddComponent<UISprite>();
             back.AddComponent<UIImageButton>();
             Message(back, statusBar.gameObject, "OnBackButtonClick");
-            Replace(statusBar.energyButtonTinter);
+            Replace(statusBar.energyButtonTinter, statusBar);
             GameObject energy = Levels.Child(statusBar.gameObject, "energyButton");
             statusBar.energyButtonTinter = energy.AddComponent<UISprite>();
             energy.AddComponent<BoxCollider>();

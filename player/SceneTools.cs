@@ -279,6 +279,22 @@ namespace Player
         /// <summary>Parts of other scenes, which a reference from GameScene does not create.</summary>
         static readonly string[] kSceneTypes = { "TrackSetup", "RaceShopCar", "RaceShopConfig", "Game", "GameState", "FrontEnd" };
 
+        /// <summary>The game's font, which every label of the scenes and prefabs is drawn with.</summary>
+        static UIFont s_font;
+        static UIFont SharedFont
+        {
+            get
+            {
+                if (s_font == null)
+                {
+                    GameObject go = new GameObject("Font");
+                    EngineHost.MakePrefab(go);
+                    s_font = go.AddComponent<UIFont>();
+                }
+                return s_font;
+            }
+        }
+
         /// <summary>The objects made here as parts of a prefab; they are no scene object a reference may point at.</summary>
         static readonly HashSet<GameObject> s_made = new HashSet<GameObject>();
 
@@ -299,6 +315,7 @@ namespace Player
                 child.transform.parent = owner.transform;
                 s_made.Add(child);
                 Component made = ft == typeof(Transform) ? child.transform : child.AddComponent(ft);
+                if (made is UILabel) ((UILabel)made).font = SharedFont;
                 if (ft.Assembly == typeof(Game).Assembly) Fill(made, child, scene, depth + 1);
                 return made;
             }

@@ -192,6 +192,13 @@ namespace Player
             output.Append("\npopups: " + (popups.Count == 0 ? "(none)" : string.Join(", ", popups.Select(p => p.name).ToArray())));
             shown.AddRange(popups.Cast<Component>());
             if (frontEnd.statusBarUI != null && frontEnd.statusBarUI.gameObject.activeInHierarchy) shown.Add(frontEnd.statusBarUI);
+            // A race's action sequence shows its own HUD (speed, target, countdown, result) over the track.
+            RaceSimulator race = UnityEngine.Object.FindObjectOfType(typeof(RaceSimulator)) as RaceSimulator;
+            if (race != null && race.ActiveSequence != null && race.actionSimulator != null)
+            {
+                output.Append("\nsequence: " + race.ActiveSequence.name);
+                shown.Add(race.actionSimulator);
+            }
             foreach (Component part in shown)
             {
                 foreach (UILabel label in part.GetComponentsInChildren<UILabel>())

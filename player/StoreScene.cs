@@ -43,7 +43,23 @@ namespace Player
             SharePopup(ui);
             // Every pair the scene held: its two buttons and where their purchases go.
             foreach (PurchaseButtonPair pair in ui.GetComponentsInChildren<PurchaseButtonPair>(true)) Pair(pair);
+            foreach (DevelopmentBar bar in ui.GetComponentsInChildren<DevelopmentBar>(true)) Segments(bar);
             ShareButtons(ui);
+        }
+
+        /// <summary>A level bar's five segments (DevelopmentBar.ExpectedNumberOfSegments): a cell each, holding the
+        /// fill and its border.</summary>
+        static void Segments(DevelopmentBar bar)
+        {
+            if (bar.segments != null && bar.segments.Length > 0) return;
+            bar.segments = new UISprite[5];
+            bar.borders = new UISprite[5];
+            for (int i = 0; i < 5; i++)
+            {
+                GameObject cell = Levels.Child(bar.gameObject, "segment" + (i + 1));
+                bar.segments[i] = Levels.Child(cell, "fill").AddComponent<UISprite>();
+                bar.borders[i] = Levels.Child(cell, "border").AddComponent<UISprite>();
+            }
         }
 
         static T Screen<T>(GameObject ui, string id) where T : Component

@@ -80,6 +80,12 @@ public class UIGrid : MonoBehaviour
 	// Inactive children take no cell.
 	public bool hideInactive = true;
 
+	// The grid lays out what it holds when it first shows (items made before that, as the menus make theirs).
+	void Start()
+	{
+		Reposition();
+	}
+
 	public void Reposition()
 	{
 		List<Transform> children = new List<Transform>();

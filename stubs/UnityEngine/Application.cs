@@ -61,11 +61,16 @@ namespace UnityEngine
 
     public static class PlayerPrefs
     {
-        // key -> (type i/f/s, value); loaded on first use, written through on every change
+        // key -> (type i/f/s, value); loaded on first use; a change is written at the end of the frame
+        // (EngineHost.Step calls Flush), at Save, and before a reset
         static Dictionary<string, KeyValuePair<char, string>> s_prefs;
+        static string s_path;
+        static bool s_dirty;
         const string kFile = "playerprefs.txt";
 
-        internal static void Reset() { s_prefs = null; }
+        internal static void Reset() { Flush(); s_prefs = null; s_path = null; }
+
+        internal static void Flush() { if (s_dirty) Write(); }
 
         static string FilePath { get { return Path.Combine(Application.persistentDataPath, kFile); } }
 
@@ -76,7 +81,7 @@ namespace UnityEngine
                 if (s_prefs == null)
                 {
                     s_prefs = new Dictionary<string, KeyValuePair<char, string>>();
-                    string path = FilePath;
+                    string path = s_path = FilePath;
                     if (File.Exists(path))
                     {
                         foreach (string line in File.ReadAllLines(path, Encoding.UTF8))
@@ -116,16 +121,17 @@ namespace UnityEngine
             StringBuilder sb = new StringBuilder();
             foreach (KeyValuePair<string, KeyValuePair<char, string>> kv in Prefs)
                 sb.Append(Escape(kv.Key)).Append('\t').Append(kv.Value.Key).Append('\t').Append(Escape(kv.Value.Value)).Append('\n');
-            string path = FilePath, tmp = path + ".tmp";
+            string path = s_path ?? FilePath, tmp = path + ".tmp";
             File.WriteAllText(tmp, sb.ToString(), Encoding.UTF8);
             File.Move(tmp, path, true);
+            s_dirty = false;
         }
 
         static void Set(string key, char type, string value)
         {
             if (key == null) throw new ArgumentNullException("key");
             Prefs[key] = new KeyValuePair<char, string>(type, value);
-            Write();
+            s_dirty = true;
         }
         static bool TryGet(string key, char type, out string value)
         {
@@ -136,8 +142,8 @@ namespace UnityEngine
         }
 
         public static bool HasKey(string key) { return key != null && Prefs.ContainsKey(key); }
-        public static void DeleteKey(string key) { if (key != null && Prefs.Remove(key)) Write(); }
-        public static void DeleteAll() { Prefs.Clear(); Write(); }
+        public static void DeleteKey(string key) { if (key != null && Prefs.Remove(key)) s_dirty = true; }
+        public static void DeleteAll() { Prefs.Clear(); s_dirty = true; }
         public static void Save() { Write(); }
 
         public static void SetInt(string key, int value) { Set(key, 'i', value.ToString(CultureInfo.InvariantCulture)); }

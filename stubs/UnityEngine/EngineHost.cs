@@ -120,14 +120,14 @@ namespace UnityEngine
                     if (!any) break;
                 }
 
-                foreach (MonoBehaviour b in Behaviours()) if (b.m_started && IsLive(b)) CallMessage(b, "FixedUpdate");
-                foreach (MonoBehaviour b in Behaviours()) if (b.m_started && IsLive(b)) CallMessage(b, "Update");
+                foreach (MonoBehaviour b in Behaviours()) if (b.m_started && Has(b, "FixedUpdate") && IsLive(b)) CallMessage(b, "FixedUpdate");
+                foreach (MonoBehaviour b in Behaviours()) if (b.m_started && Has(b, "Update") && IsLive(b)) CallMessage(b, "Update");
                 RunInvokes();
                 RunCoroutines(false);
                 Animation.FireEvents();
-                foreach (MonoBehaviour b in Behaviours()) if (b.m_started && IsLive(b)) CallMessage(b, "LateUpdate");
+                foreach (MonoBehaviour b in Behaviours()) if (b.m_started && Has(b, "LateUpdate") && IsLive(b)) CallMessage(b, "LateUpdate");
                 // the cameras render: OnRenderObject after the scene is drawn
-                foreach (MonoBehaviour b in Behaviours()) if (b.m_started && IsLive(b)) CallMessage(b, "OnRenderObject");
+                foreach (MonoBehaviour b in Behaviours()) if (b.m_started && Has(b, "OnRenderObject") && IsLive(b)) CallMessage(b, "OnRenderObject");
                 ProcessDestroyQueue();
 
                 // OnGUI: one pass a frame, nothing drawn
@@ -135,12 +135,13 @@ namespace UnityEngine
                 s_guiPressed = new List<string>();
                 s_guiTextsDrawing = new List<string>();
                 GUI.changed = false;
-                foreach (MonoBehaviour b in Behaviours()) if (b.m_started && IsLive(b)) CallMessage(b, "OnGUI");
+                foreach (MonoBehaviour b in Behaviours()) if (b.m_started && Has(b, "OnGUI") && IsLive(b)) CallMessage(b, "OnGUI");
                 s_guiTexts = s_guiTextsDrawing;
                 s_guiPressedThisPass = new List<string>();
 
                 RunCoroutines(true);
                 ProcessDestroyQueue();
+                PlayerPrefs.Flush();
 
                 while (s_deferredLoads.Count > 0)
                 {
@@ -229,6 +230,23 @@ namespace UnityEngine
         {
             s_behaviours.RemoveAll(b => b.m_destroyed);
             return s_behaviours.ToArray();
+        }
+
+        // Whether the behaviour's class has that frame message at all (looked up before the costlier liveness test)
+        static readonly string[] kFrameMessages = { "FixedUpdate", "Update", "LateUpdate", "OnRenderObject", "OnGUI" };
+        static readonly Dictionary<Type, int> s_frameMessages = new Dictionary<Type, int>();
+
+        static bool Has(MonoBehaviour b, string message)
+        {
+            Type type = b.GetType();
+            int flags;
+            if (!s_frameMessages.TryGetValue(type, out flags))
+            {
+                for (int i = 0; i < kFrameMessages.Length; i++)
+                    if (FindMethods(type, kFrameMessages[i]).Length > 0) flags |= 1 << i;
+                s_frameMessages[type] = flags;
+            }
+            return (flags & (1 << Array.IndexOf(kFrameMessages, message))) != 0;
         }
 
         static bool IsLive(Behaviour b)

@@ -1,0 +1,171 @@
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+
+namespace Player
+{
+    /// <summary>
+    /// The parts of GameScene that a race weekend uses, as the scene and its prefabs held them: the pre-race setup's
+    /// car part panes and area summary, the tuning screen's stage lamps and accelerator pedal, the race's own
+    /// accelerator and brake pedals, the race overview's driver list and ticker places, and the map's driver marker.</summary>
+    public static class WeekendScene
+    {
+        static readonly UpgradeAttributeType[] kCarAttributes =
+        {
+            UpgradeAttributeType.Engine, UpgradeAttributeType.Transmission, UpgradeAttributeType.Suspension,
+            UpgradeAttributeType.Brakes, UpgradeAttributeType.Aero, UpgradeAttributeType.Chassis,
+        };
+
+        static readonly UpgradeSpecialisation.Type[] kCarSpecialisations =
+        {
+            UpgradeSpecialisation.Type.General, UpgradeSpecialisation.Type.Specialisation1,
+            UpgradeSpecialisation.Type.Specialisation2, UpgradeSpecialisation.Type.Specialisation3,
+        };
+
+        public static void Build(GameObject game, GameObject ui)
+        {
+            PreRaceSetup(ui.GetComponentsInChildren<PreRaceSetupScreen>(true)[0]);
+            Tuning(ui.GetComponentsInChildren<TuningSimulator>(true)[0]);
+            RaceSimulator race = game.GetComponentsInChildren<RaceSimulator>(true)[0];
+            // An action sequence is driven with its own pedals: held, the car speeds up or brakes; let go, it stops.
+            Pedal(Levels.Child(race.gameObject, "acceleratorPedal"), race.gameObject, "OnAcceleratorPedalPressed", "OnAcceleratorPedalReleased");
+            Pedal(Levels.Child(race.gameObject, "brakePedal"), race.gameObject, "OnBrakePedalPressed", "OnBrakePedalReleased");
+            GameObject raceStages = ui.transform.FindChild("race.stages").gameObject;
+            RaceList(raceStages.transform.FindChild("driverStandingsUI").GetComponent<StandingsListControl>());
+            Ticker(raceStages.GetComponentsInChildren<RaceTicker>(true)[0]);
+            // The rewind buttons: in the race (the last action sequence), mid-tuning, on the tuning results and on the race summary.
+            OverviewUI overview = raceStages.GetComponentsInChildren<OverviewUI>(true)[0];
+            Rewind(overview.rewindButton != null ? overview.rewindButton.gameObject : Levels.Child(overview.gameObject, "rewindButton"), overview.gameObject,
+                "OnRewindPopupOpened", "OnRewindPopupCancelled", "OnRewindToPreviousActionSequence");
+            TuningSimulator tuning = ui.GetComponentsInChildren<TuningSimulator>(true)[0];
+            Rewind(Levels.Child(tuning.rewindPane, "rewindButton"), tuning.gameObject, "OnRewindButtonPressed", "OnRewindCancelled", "OnMidFlowRewind");
+            foreach (TuningResultsPopup results in ui.GetComponentsInChildren<TuningResultsPopup>(true))
+                Rewind(results.rewindButton != null ? results.rewindButton.gameObject : Levels.Child(results.gameObject, "rewindButton"), results.gameObject, null, null, "OnSuccessfulRewind");
+            RaceSummaryScreen summary = ui.GetComponentsInChildren<RaceSummaryScreen>(true)[0];
+            Rewind(Levels.Child(summary.gameObject, "rewindButton"), summary.gameObject, null, null, "OnSuccessfulRewind");
+            // A map driver is touched through the collider on its own object.
+            GameObject mapDriver = GameSceneBuilder.Prefab("MapDriver", "OverviewMapDriver", "UnityEngine.BoxCollider");
+            mapDriver.GetComponent<OverviewMapDriver>().touchCollider = mapDriver.GetComponent<BoxCollider>();
+            foreach (OverviewMap map in game.GetComponentsInChildren<OverviewMap>(true)) map.mapDriverPrefab = mapDriver;
+        }
+
+        /// <summary>
+        /// The pre-race setup: a pane per car part in the scrolling pane's grid, each with its four specialisation
+        /// bars (tapped: OnSpecialisationClicked, which equips that part); the summary's five area bars, which mark
+        /// the areas the track favours.</summary>
+        static void PreRaceSetup(PreRaceSetupScreen screen)
+        {
+            GameObject grid = (screen.scrollPane != null && screen.scrollPane.paneGrid != null) ? screen.scrollPane.paneGrid.gameObject : screen.gameObject;
+            List<UpgradeOverviewAttributePanel> panels = new List<UpgradeOverviewAttributePanel>();
+            foreach (UpgradeAttributeType type in kCarAttributes)
+            {
+                GameObject pane = Levels.Child(grid, type.ToString());
+                UpgradeOverviewAttributePanel panel = pane.AddComponent<UpgradeOverviewAttributePanel>();
+                panel.attributeType = type;
+                foreach (UpgradeSpecialisation.Type specialisation in kCarSpecialisations)
+                {
+                    GameObject bar = Levels.Child(pane, specialisation.ToString());
+                    bar.AddComponent<UpgradeOverviewSpecialisationPanel>().specialisation = specialisation;
+                    bar.AddComponent<BoxCollider>();
+                    UIButtonMessage message = bar.AddComponent<UIButtonMessage>();
+                    message.target = bar;
+                    message.functionName = "OnSpecialisationClicked";
+                }
+                SceneTools.FillInspectorFields(new GameObject[] { pane });
+                panel.Setup();
+                panels.Add(panel);
+            }
+            screen.attributePanels = panels.ToArray();
+
+            UpgradeAreaSummaryPanel summary = screen.summaryPanel;
+            List<UpgradeAreaPanel> areas = new List<UpgradeAreaPanel>();
+            foreach (DriverState.Area area in Enum.GetValues(typeof(DriverState.Area)))
+            {
+                UpgradeAreaPanel areaPanel = Levels.Child(summary.gameObject, area.ToString()).AddComponent<UpgradeAreaPanel>();
+                areaPanel.area = area;
+                SceneTools.FillInspectorFields(new GameObject[] { areaPanel.gameObject });
+                areas.Add(areaPanel);
+            }
+            summary.areaPanels = areas.ToArray();
+        }
+
+        /// <summary>The tuning screen's three stage lamps, and the accelerator pedal: held, it revs the engine; let go, it drops.</summary>
+        static void Tuning(TuningSimulator tuningSimulator)
+        {
+            tuningSimulator.stageResultIndicators = new TuningStageIndicator[3];
+            for (int i = 0; i < 3; i++)
+            {
+                TuningStageIndicator indicator = Levels.Child(tuningSimulator.gameObject, "stage" + (i + 1)).AddComponent<TuningStageIndicator>();
+                indicator.stageIndex = i;
+                SceneTools.FillInspectorFields(new GameObject[] { indicator.gameObject });
+                tuningSimulator.stageResultIndicators[i] = indicator;
+            }
+            Pedal(tuningSimulator.acceleratorPedal, tuningSimulator.gameObject, "OnAcceleratorTouchStart", "OnAcceleratorTouchEnd");
+        }
+
+        /// <summary>The race overview's driver list: rows enough to fill its clipped height, and the player's latched row.</summary>
+        static void RaceList(StandingsListControl list)
+        {
+            if (list.clippingPanel == null) list.clippingPanel = Levels.Child(list.gameObject, "clippingPanel").AddComponent<UIPanel>();
+            if (list.unclippedPanel == null) list.unclippedPanel = Levels.Child(list.gameObject, "unclippedPanel").AddComponent<UIPanel>();
+            list.placeControls = new Component[Mathf.CeilToInt(list.clipHeight / (list.controlHeight + list.controlSpacingY)) + 1];
+            for (int i = 0; i < list.placeControls.Length; i++) list.placeControls[i] = MenuScene.StandingsRow(list.clippingPanel.gameObject, "row" + (i + 1));
+            list.latchedPlaceControl = MenuScene.StandingsRow(list.unclippedPanel.gameObject, "playerRow");
+        }
+
+        /// <summary>The race ticker's places, which scroll along it with the drivers' names.</summary>
+        static void Ticker(RaceTicker ticker)
+        {
+            ticker.placeControls = new RaceTickerPlace[8];
+            for (int i = 0; i < ticker.placeControls.Length; i++)
+            {
+                RaceTickerPlace place = Levels.Child(ticker.placeListContainer.gameObject, "place" + (i + 1)).AddComponent<RaceTickerPlace>();
+                SceneTools.FillInspectorFields(new GameObject[] { place.gameObject });
+                ticker.placeControls[i] = place;
+            }
+        }
+
+        /// <summary>A rewind button: its MenuButton2 sends OnRewindButtonClick to the RewindButton beside it, which asks
+        /// for confirmation and then sends the owner's functions.</summary>
+        static void Rewind(GameObject go, GameObject target, string attempted, string cancelled, string successful)
+        {
+            MenuButton2 button = go.GetComponent<MenuButton2>();
+            if (button == null)
+            {
+                button = go.AddComponent<MenuButton2>();
+                button.labelText = "REWIND";
+                button.width = 200;
+                go.AddComponent<UISlicedSprite>();
+                SceneTools.FillInspectorFields(new GameObject[] { go });
+            }
+            // The button is tapped on its own object, which carries its backdrop and the message the button sets up.
+            if (button.backdrop == null || button.backdrop.gameObject != go)
+            {
+                if (button.backdrop != null) UnityEngine.Object.DestroyImmediate(button.backdrop.gameObject);
+                button.backdrop = go.GetComponent<UISlicedSprite>() ?? go.AddComponent<UISlicedSprite>();
+            }
+            if (go.GetComponent<BoxCollider>() == null) go.AddComponent<BoxCollider>();
+            if (go.GetComponent<UIButtonMessage>() == null) go.AddComponent<UIButtonMessage>();
+            button.target = go;
+            button.functionName = "OnRewindButtonClick";
+            RewindButton rewind = go.AddComponent<RewindButton>();
+            rewind.target = target;
+            rewind.attemptedRewindFunction = attempted ?? "";
+            rewind.cancelledRewindFunction = cancelled ?? "";
+            rewind.successfulRewindFunction = successful;
+        }
+
+        /// <summary>A pedal the player holds: the scene's two UIButtonMessages, on press and on release.</summary>
+        public static void Pedal(GameObject pedal, GameObject target, string onPressed, string onReleased)
+        {
+            UIButtonMessage press = pedal.AddComponent<UIButtonMessage>();
+            press.target = target;
+            press.functionName = onPressed;
+            press.trigger = UIButtonMessage.Trigger.OnPress;
+            UIButtonMessage release = pedal.AddComponent<UIButtonMessage>();
+            release.target = target;
+            release.functionName = onReleased;
+            release.trigger = UIButtonMessage.Trigger.OnRelease;
+        }
+    }
+}
