@@ -170,6 +170,10 @@ namespace Player
                             made = part;
                         }
                     }
+                    else if (ft == typeof(SequenceTransitionHelper))
+                    {
+                        made = OwnTransitionHelper(owner, field.Name);
+                    }
                     else if (typeof(Component).IsAssignableFrom(ft))
                     {
                         made = Nearest(owner, ft);
@@ -215,12 +219,49 @@ namespace Player
             BackgroundLevelManager loader = FieldOf<BackgroundLevelManager>(tool);
             TrackDetails track = FieldOf<TrackDetails>(tool);
             if (loader != null && track != null && UnityEngine.Object.FindObjectOfType(typeof(TrackSetup)) == null) PrepareWeekendFor(null, track);
+            // A tool that runs the race itself: the track test scene's simulator told the tool, not the weekend, that the race was over.
+            RaceSimulator race = FieldOf<RaceSimulator>(tool);
+            if (race != null && tool.GetType().GetMethod("OnRaceComplete", kInstance) != null)
+            {
+                race.target = tool.gameObject;
+                race.onRaceCompleteMessage = "OnRaceComplete";
+            }
             return lines;
+        }
+
+        /// <summary>
+        /// After the tool's first frame. A tool that has set a race up (RaceSimulator.SetupRaceInProgress): the track test
+        /// scene showed the race's UI, as the race weekend shows its screen (the one holding the simulator's overview)
+        /// when it sets a race up.</summary>
+        public static void ToolStarted(Component tool)
+        {
+            RaceSimulator race = FieldOf<RaceSimulator>(tool);
+            if (race == null || race.overviewUI == null || race.overviewUI.mainDriver == null) return;
+            FrontEnd frontEnd = FrontEnd.S_Instance();
+            BasicScreen screen = null;
+            for (Transform t = race.overviewUI.transform; screen == null && t != null; t = t.parent) screen = t.GetComponent<BasicScreen>();
+            if (frontEnd != null && screen != null && frontEnd.CurrentScreen != screen) frontEnd.ChangeScreen(screen.name);
         }
 
         /// <summary>Parts that a test scene gave the tool for itself: the one in GameScene belongs to the race
         /// weekend (RaceSimulator ticks it), so the tool gets its own on its object.</summary>
         static readonly string[] kOwnParts = { "RaceSimulation" };
+
+        /// <summary>
+        /// The wipe between sequences, which a test scene gave the tool under it: GameScene's one belongs to the race
+        /// (the race simulator follows its wipes, and it shows the race's overview), so the tool gets its own, made as
+        /// GameScene's is: the helper on a child named after the field, its ScreenWipe on a child of that, reporting to it.</summary>
+        static SequenceTransitionHelper OwnTransitionHelper(GameObject owner, string name)
+        {
+            GameObject go = new GameObject(name);
+            go.transform.parent = owner.transform;
+            GameObject wipe = new GameObject("screenWipe");
+            wipe.transform.parent = go.transform;
+            ScreenWipe screenWipe = wipe.AddComponent<ScreenWipe>();
+            screenWipe.observer = go;
+            return (SequenceTransitionHelper)EngineHost.AddComponentWithInspector(go, typeof(SequenceTransitionHelper),
+                delegate(Component helper) { ((SequenceTransitionHelper)helper).screenWipe = screenWipe; });
+        }
 
         static T FieldOf<T>(Component tool) where T : Component
         {
@@ -242,8 +283,14 @@ namespace Player
             DriverManager drivers = (DriverManager)UnityEngine.Object.FindObjectOfType(typeof(DriverManager));
             DriverState driver = state.CurrentDriver ?? (drivers != null ? drivers.GetDriverByNumber(0) : null);
             if (race == null || driver == null) return race;
-            // Out of play the weekend has no play state: the test scenes' one (GameState.initialMode = Test), which saves nothing.
-            if (state.PlayState == null) state.RaceWeekend.SetPlayState(state.testState);
+            // Out of play the weekend has no play state: the test scenes' GameState woke in their play mode
+            // (initialMode = Test, set in Awake), whose TestState saves nothing.
+            if (state.PlayState == null)
+            {
+                state.initialMode = GameState.PlayMode.Test;
+                typeof(GameState).GetProperty("CurrentPlayMode").SetValue(state, state.initialMode);
+                state.RaceWeekend.SetPlayState(state.testState);
+            }
             state.RaceWeekend.SetupForRace(race, driver, Game.DefaultKeyStore);
             return race;
         }

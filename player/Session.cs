@@ -148,6 +148,8 @@ namespace Player
             if (text.Length == 0)
             {
                 output.Append("gui: " + string.Join(" | ", EngineHost.GuiTexts.ToArray()));
+                // What the tools write (GUILayout.Label), one line each.
+                foreach (string label in EngineHost.GuiLabels) output.Append("\n  " + label);
                 return;
             }
             EngineHost.PressGui(text);
@@ -171,10 +173,11 @@ namespace Player
                 given[words[i].Substring(0, equals)] = words[i].Substring(equals + 1);
             }
             List<string> wired = null;
-            EngineHost.AddComponentWithInspector(go, type, delegate(Component tool) { wired = SceneTools.WireTool(tool, given); });
+            Component added = EngineHost.AddComponentWithInspector(go, type, delegate(Component tool) { wired = SceneTools.WireTool(tool, given); });
             output.Append("added " + type.Name + " to " + SceneTools.PathOf(go));
             foreach (string line in wired) output.Append("\n  " + line);
             EngineHost.Step();
+            SceneTools.ToolStarted(added);
         }
 
         void Screen(StringBuilder output)
@@ -194,9 +197,16 @@ namespace Player
             if (frontEnd.statusBarUI != null && frontEnd.statusBarUI.gameObject.activeInHierarchy) shown.Add(frontEnd.statusBarUI);
             // A race's action sequence shows its own HUD (speed, target, countdown, result) over the track.
             RaceSimulator race = UnityEngine.Object.FindObjectOfType(typeof(RaceSimulator)) as RaceSimulator;
-            if (race != null && race.ActiveSequence != null && race.actionSimulator != null)
+            if (race != null && race.ActiveSequence != null && race.actionSimulator != null && frontEnd.CurrentScreenName == "race.stages")
             {
                 output.Append("\nsequence: " + race.ActiveSequence.name);
+                shown.Add(race.actionSimulator);
+            }
+            else if (race != null && race.actionSimulator != null && UnityEngine.Object.FindObjectOfType(typeof(SequenceActionTester)) != null)
+            {
+                // The sequence tester plays the track's sequences one at a time (the one shown is the one active) with the race's HUD.
+                CameraSwitcher playing = UnityEngine.Object.FindObjectOfType(typeof(CameraSwitcher)) as CameraSwitcher;
+                if (playing != null) output.Append("\nsequence: " + playing.name);
                 shown.Add(race.actionSimulator);
             }
             foreach (Component part in shown)

@@ -31,6 +31,8 @@ namespace Player
             Pedal(Levels.Child(race.gameObject, "acceleratorPedal"), race.gameObject, "OnAcceleratorPedalPressed", "OnAcceleratorPedalReleased");
             Pedal(Levels.Child(race.gameObject, "brakePedal"), race.gameObject, "OnBrakePedalPressed", "OnBrakePedalReleased");
             GameObject raceStages = ui.transform.FindChild("race.stages").gameObject;
+            // The wipe between the overview and the action sequences is part of the race screen (the overview finds it there).
+            race.transitionHelperUI.transform.parent = raceStages.transform;
             RaceList(raceStages.transform.FindChild("driverStandingsUI").GetComponent<StandingsListControl>());
             Ticker(raceStages.GetComponentsInChildren<RaceTicker>(true)[0]);
             // The rewind buttons: in the race (the last action sequence), mid-tuning, on the tuning results and on the race summary.
@@ -109,8 +111,18 @@ namespace Player
             if (list.clippingPanel == null) list.clippingPanel = Levels.Child(list.gameObject, "clippingPanel").AddComponent<UIPanel>();
             if (list.unclippedPanel == null) list.unclippedPanel = Levels.Child(list.gameObject, "unclippedPanel").AddComponent<UIPanel>();
             list.placeControls = new Component[Mathf.CeilToInt(list.clipHeight / (list.controlHeight + list.controlSpacingY)) + 1];
-            for (int i = 0; i < list.placeControls.Length; i++) list.placeControls[i] = MenuScene.StandingsRow(list.clippingPanel.gameObject, "row" + (i + 1));
-            list.latchedPlaceControl = MenuScene.StandingsRow(list.unclippedPanel.gameObject, "playerRow");
+            for (int i = 0; i < list.placeControls.Length; i++) list.placeControls[i] = RaceRow(list.clippingPanel.gameObject, "row" + (i + 1));
+            list.latchedPlaceControl = RaceRow(list.unclippedPanel.gameObject, "playerRow");
+        }
+
+        /// <summary>A row of the race's driver list: place, name, and laps behind (or out, or in the pits); tapped to follow that driver.</summary>
+        static DriverListItem RaceRow(GameObject parent, string name)
+        {
+            GameObject go = Levels.Child(parent, name);
+            DriverListItem row = go.AddComponent<DriverListItem>();
+            go.AddComponent<BoxCollider>();
+            SceneTools.FillInspectorFields(new GameObject[] { go });
+            return row;
         }
 
         /// <summary>The race ticker's places, which scroll along it with the drivers' names.</summary>

@@ -40,6 +40,9 @@ namespace UnityEngine
         /// <summary>Texts of the IMGUI buttons, toggles and grid cells drawn in the last OnGUI pass.</summary>
         public static IList<string> GuiTexts { get { return s_guiTexts.AsReadOnly(); } }
 
+        /// <summary>Texts of the IMGUI labels and boxes drawn in the last OnGUI pass (what a tool shows, e.g. counts).</summary>
+        public static IList<string> GuiLabels { get { return s_guiLabels.AsReadOnly(); } }
+
         /// <summary>Every root object of the scene, active or not (prefab templates excluded).</summary>
         public static GameObject[] AllRootObjects()
         {
@@ -134,9 +137,11 @@ namespace UnityEngine
                 s_guiPressedThisPass = s_guiPressed;
                 s_guiPressed = new List<string>();
                 s_guiTextsDrawing = new List<string>();
+                s_guiLabelsDrawing = new List<string>();
                 GUI.changed = false;
                 foreach (MonoBehaviour b in Behaviours()) if (b.m_started && Has(b, "OnGUI") && IsLive(b)) CallMessage(b, "OnGUI");
                 s_guiTexts = s_guiTextsDrawing;
+                s_guiLabels = s_guiLabelsDrawing;
                 s_guiPressedThisPass = new List<string>();
 
                 RunCoroutines(true);
@@ -188,6 +193,7 @@ namespace UnityEngine
             s_guiPressed.Clear();
             s_guiPressedThisPass = new List<string>();
             s_guiTexts = new List<string>();
+            s_guiLabels = new List<string>();
             s_backPressed = s_backThisFrame = false;
             s_loadedLevelName = "";
             s_loadedLevelIndex = 0;
@@ -219,6 +225,8 @@ namespace UnityEngine
         internal static List<string> s_guiPressedThisPass = new List<string>();
         internal static List<string> s_guiTextsDrawing = new List<string>();
         static List<string> s_guiTexts = new List<string>();
+        internal static List<string> s_guiLabelsDrawing = new List<string>();
+        static List<string> s_guiLabels = new List<string>();
 
         internal static void Write(string prefix, object message)
         {

@@ -1,6 +1,7 @@
 // Stands in for the Unity 4 engine's immediate-mode GUI (GUI, GUILayout, GUIStyle, GUISkin), used only by
 // developer tools: nothing is drawn; a Button/Toggle whose text was named by EngineHost.PressGui(text)
-// answers pressed/flipped on the next OnGUI pass, and the texts drawn are listed in EngineHost.GuiTexts.
+// answers pressed/flipped on the next OnGUI pass, and the texts drawn are listed in EngineHost.GuiTexts
+// (buttons, toggles) and EngineHost.GuiLabels (labels, boxes).
 using System;
 using System.Collections.Generic;
 
@@ -104,13 +105,19 @@ namespace UnityEngine
             return false;
         }
 
-        public static void Label(Rect position, string text) { }
-        public static void Label(Rect position, string text, GUIStyle style) { }
+        // Shown: a label's or box's text, kept for EngineHost.GuiLabels.
+        internal static void Shown(string text)
+        {
+            if (!string.IsNullOrEmpty(text)) EngineHost.s_guiLabelsDrawing.Add(text);
+        }
+
+        public static void Label(Rect position, string text) { Shown(text); }
+        public static void Label(Rect position, string text, GUIStyle style) { Shown(text); }
         public static void Label(Rect position, Texture image) { }
-        public static void Label(Rect position, GUIContent content) { }
-        public static void Label(Rect position, GUIContent content, GUIStyle style) { }
-        public static void Box(Rect position, string text) { }
-        public static void Box(Rect position, string text, GUIStyle style) { }
+        public static void Label(Rect position, GUIContent content) { Shown(content != null ? content.text : null); }
+        public static void Label(Rect position, GUIContent content, GUIStyle style) { Shown(content != null ? content.text : null); }
+        public static void Box(Rect position, string text) { Shown(text); }
+        public static void Box(Rect position, string text, GUIStyle style) { Shown(text); }
         public static void DrawTexture(Rect position, Texture image) { }
         public static bool Button(Rect position, string text) { return Pressed(text); }
         public static bool Button(Rect position, string text, GUIStyle style) { return Pressed(text); }
@@ -163,10 +170,10 @@ namespace UnityEngine
         public static void FlexibleSpace() { }
         public static void Space(float pixels) { }
 
-        public static void Label(string text, params GUILayoutOption[] options) { }
-        public static void Label(string text, GUIStyle style, params GUILayoutOption[] options) { }
+        public static void Label(string text, params GUILayoutOption[] options) { GUI.Shown(text); }
+        public static void Label(string text, GUIStyle style, params GUILayoutOption[] options) { GUI.Shown(text); }
         public static void Label(Texture image, params GUILayoutOption[] options) { }
-        public static void Box(string text, params GUILayoutOption[] options) { }
+        public static void Box(string text, params GUILayoutOption[] options) { GUI.Shown(text); }
         public static bool Button(string text, params GUILayoutOption[] options) { return GUI.Pressed(text); }
         public static bool Button(string text, GUIStyle style, params GUILayoutOption[] options) { return GUI.Pressed(text); }
         public static bool Button(GUIContent content, params GUILayoutOption[] options) { return GUI.Pressed(content != null ? content.text : null); }
