@@ -137,11 +137,14 @@ namespace Player
         /// that no loaded scene holds makes the front end load the track scene of the tool's race (else the first
         /// race), as the test scene held one; a GameObject field gets the object itself; a component array gets
         /// those under the object; a GameObject array the children of the object's child named like the field.
-        /// Strings, lists and plain classes get Unity's defaults. Returns one line per field set or left unset.</summary>
+        /// Strings, lists and plain classes get Unity's defaults. A given object that is not shown (part of a screen not
+        /// open) is copied under the tool, shown, as the test scene held its own; a SequenceTransitionHelper is the tool's
+        /// own. Out of play, the GameState is put in the test scenes' play mode first. Returns one line per field set or left unset.</summary>
         public static List<string> WireTool(Component tool, Dictionary<string, string> given)
         {
             List<string> lines = new List<string>();
             GameObject owner = tool.gameObject;
+            EnterTestPlayMode((GameState)UnityEngine.Object.FindObjectOfType(typeof(GameState)));
             for (Type type = tool.GetType(); type != null && type != typeof(MonoBehaviour); type = type.BaseType)
             {
                 if (type.Assembly != typeof(Game).Assembly) continue;
@@ -153,11 +156,20 @@ namespace Player
                     if (value is UnityEngine.Object ? (bool)(UnityEngine.Object)value : value != null) continue;
                     Type ft = field.FieldType;
                     object made = null;
-                    string path;
+                    string path, copied = "";
                     if (given.TryGetValue(field.Name, out path))
                     {
                         GameObject target = Find(path);
                         if (target == null) { lines.Add(field.Name + ": no such object '" + path + "'"); continue; }
+                        if (!target.activeInHierarchy)
+                        {
+                            // A part of a screen that is not open: the test scene held its own copy of it (a prefab instance), shown, under the tool.
+                            string original = PathOf(target), name = target.name;
+                            target = (GameObject)UnityEngine.Object.Instantiate(target);
+                            target.name = name;
+                            target.transform.parent = owner.transform;
+                            copied = " (a copy of " + original + ")";
+                        }
                         made = ft == typeof(GameObject) ? (object)target : typeof(Component).IsAssignableFrom(ft) ? target.GetComponent(ft) : null;
                     }
                     else if (Array.IndexOf(kOwnParts, ft.Name) >= 0)
@@ -212,7 +224,7 @@ namespace Player
                     }
                     field.SetValue(tool, made);
                     if (made is Array) lines.Add(field.Name + ": " + ((Array)made).Length + " object(s)");
-                    else lines.Add(field.Name + ": " + PathOf(made is GameObject ? (GameObject)made : ((Component)made).gameObject));
+                    else lines.Add(field.Name + ": " + PathOf(made is GameObject ? (GameObject)made : ((Component)made).gameObject) + copied);
                 }
             }
             // A tool that loads a track scene itself: the weekend is set up for that track first, as the game does.
@@ -283,16 +295,21 @@ namespace Player
             DriverManager drivers = (DriverManager)UnityEngine.Object.FindObjectOfType(typeof(DriverManager));
             DriverState driver = state.CurrentDriver ?? (drivers != null ? drivers.GetDriverByNumber(0) : null);
             if (race == null || driver == null) return race;
-            // Out of play the weekend has no play state: the test scenes' GameState woke in their play mode
-            // (initialMode = Test, set in Awake), whose TestState saves nothing.
-            if (state.PlayState == null)
-            {
-                state.initialMode = GameState.PlayMode.Test;
-                typeof(GameState).GetProperty("CurrentPlayMode").SetValue(state, state.initialMode);
-                state.RaceWeekend.SetPlayState(state.testState);
-            }
+            EnterTestPlayMode(state);
             state.RaceWeekend.SetupForRace(race, driver, Game.DefaultKeyStore);
             return race;
+        }
+
+        /// <summary>
+        /// Out of play, a tool runs as in its test scene, whose GameState woke in the test play mode (initialMode = Test,
+        /// set in Awake; its TestState saves nothing), set up as GameState sets a play mode up (SetupPlayMode: the weekend's
+        /// play state, the drivers reset with the player's one, the racing drivers).</summary>
+        static void EnterTestPlayMode(GameState state)
+        {
+            if (state == null || state.PlayState != null) return;
+            state.initialMode = GameState.PlayMode.Test;
+            typeof(GameState).GetProperty("CurrentPlayMode").SetValue(state, state.initialMode);
+            typeof(GameState).GetMethod("SetupPlayMode", kInstance).Invoke(state, new object[] { state.testState });
         }
 
         /// <summary>The component of that type on the object or under it, else on its parents, else the scene's first.</summary>

@@ -173,5 +173,151 @@ namespace Tests
                 Assert.Contains("OnTestButton2Pressed", run.Session.Log);
             }
         }
+
+        // ------------------------------------------------------------------ tools that ran in a track test scene
+
+        /// <summary>
+        /// Runs the race the tool set up to its end: crew chief lines acknowledged, the playback at its fastest, and
+        /// every action sequence skipped with the tool's button but the last one, which plays out (a skipped last
+        /// sequence is stopped before it finishes, and the race waits for it to finish).</summary>
+        static void RaceToRestart(GameRun run, RaceSimulator race, TrackSetup track)
+        {
+            for (int frame = 0; frame < 30 * 600; frame++)
+            {
+                if (EngineHost.GuiTexts.Contains("Restart?")) return;
+                System.Collections.Generic.List<BasicPopup> popups = SceneTools.PopupStack(run.State.FrontEnd);
+                CameraSwitcher sequence = race.ActiveSequence;
+                if (popups.Count > 0 && popups[popups.Count - 1].name == "TutorialPopup") NoGameErrors(run.Do("click TutorialPopup/continueButton"));
+                else if (popups.Count > 0) NoGameErrors(run.Do("send " + popups[popups.Count - 1].name + " Continue"));
+                else if (sequence != null && !track.IsFinishSequence(sequence) && sequence != track.victorySequence) NoGameErrors(run.Do("gui Skip Sequence"));
+                else if (sequence == null && race.PlaybackRate < 32 && !race.SpeedControlsLocked) NoGameErrors(run.Do("send race.stages/overviewUI OnFastButtonClick"));
+                else EngineHost.Step();
+            }
+            throw new System.Exception("the race did not end");
+        }
+
+        [Fact]
+        public void MockRaceSequencerRacesOnTheTrackSkippingSequencesAndRestarts()
+        {
+            using (GameRun run = new GameRun())
+            {
+                run.Do("send DailyRewardPopup OnBackButton");
+                string added = run.Do("add Game MockRaceSequencer");
+                NoGameErrors(added);
+                Assert.Contains("trackSetup: Track", added);
+                Assert.Contains("raceSimulator: Game/RaceWeekend/RaceSimulator", added);
+                // As in its test scene: the test play mode, the race's screen, the race starting with its engines.
+                Assert.Equal(GameState.PlayMode.Test, run.State.CurrentPlayMode);
+                Assert.Equal("race.stages", run.Screen);
+                NoGameErrors(run.Do("wait 1"));
+                RaceSimulator race = Find<RaceSimulator>();
+                Assert.Equal("StartEngines", race.ActiveSequence.name);
+                Assert.Equal("gui: Skip Sequence", run.Do("gui"));
+
+                NoGameErrors(run.Do("gui Skip Sequence"));
+                NoGameErrors(run.Do("wait 2"));
+                Assert.Equal("Start01", race.ActiveSequence.name);
+                Assert.Contains("race.stages/raceTicker/progressLabel: LAP 1/60", run.Do("screen"));
+
+                RaceToRestart(run, race, Find<TrackSetup>());
+                // The race's end went to the tool, not to the weekend: no summary.
+                Assert.Equal("race.stages", run.Screen);
+                Assert.Equal(SimulationState.RacePhase.RP_RaceOver, race.raceSimulation.RacePhase);
+                Assert.Equal("gui: Restart? | Skip Sequence", run.Do("gui"));
+
+                NoGameErrors(run.Do("gui Restart?"));
+                NoGameErrors(run.Do("wait 1"));
+                Assert.Equal("StartEngines", race.ActiveSequence.name);
+                Assert.Equal("gui: Skip Sequence", run.Do("gui"));
+            }
+        }
+
+        [Fact]
+        public void SequenceActionTesterPlaysTheTracksSequencesWithTheRaceHud()
+        {
+            using (GameRun run = new GameRun())
+            {
+                run.Do("send DailyRewardPopup OnBackButton");
+                // A developer's profile has done the interactive sequences' first-time tutorial (the debug screen's button).
+                NoGameErrors(run.Do("send Game/FrontEnd ChangeScreen debug"));
+                NoGameErrors(run.Do("send Game/FrontEnd/debug MarkTutorialsAsSeen"));
+                NoGameErrors(run.Do("send Game/FrontEnd ChangeScreen main"));
+                string added = run.Do("add Game SequenceActionTester");
+                NoGameErrors(added);
+                Assert.Contains("track: Game/GameData/Tracks/Riverside Speedway", added);
+                // Its own wipe: the race's one would show the race overview, which has no race.
+                Assert.Contains("transitionHelperUI: Game/transitionHelperUI", added);
+                NoGameErrors(run.Do("wait 0.1"));
+                Assert.Equal("gui: Previous | Next | Always succeed\n  Start01", run.Do("gui"));
+                string screen = run.Do("screen");
+                Assert.Contains("sequence: Start01", screen);
+                Assert.Contains("Game/RaceWeekend/RaceSimulator/reasonLabel: Accelerate to ", screen);
+
+                NoGameErrors(run.Do("gui Next"));
+                NoGameErrors(run.Do("gui Next"));
+                Assert.Contains("sequence: PassOnBend01", run.Do("screen"));
+                NoGameErrors(run.Do("gui Previous"));
+                Assert.Contains("sequence: PassStraight01", run.Do("screen"));
+
+                // Played out, the sequence's result is the tester's (always a success when asked), then the next one plays.
+                NoGameErrors(run.Do("gui Always succeed"));
+                CameraSwitcher played = Find<CameraSwitcher>();
+                NoGameErrors(run.Do("wait 12"));
+                Assert.True(played.IsFinished);
+                Assert.True(played.SequenceWasSuccessful);
+                Assert.Contains("sequence: PassOnBend01", run.Do("screen"));
+            }
+        }
+
+        [Fact]
+        public void DetectLeaksListsTheObjectCountsByType()
+        {
+            using (GameRun run = new GameRun())
+            {
+                NoGameErrors(run.Do("add Game DetectLeaks"));
+                string[] lines = run.Do("gui").Split('\n');
+                int gameObjects = UnityEngine.Object.FindObjectsOfType(typeof(GameObject)).Length;
+                Assert.Contains("  UnityEngine.GameObject: " + gameObjects + "b", lines);
+                Assert.Contains("  DetectLeaks: 1b", lines);
+                // Most first.
+                int[] counts = lines.Skip(1).Select(l => int.Parse(l.Substring(l.LastIndexOf(' ') + 1).TrimEnd('b'))).ToArray();
+                Assert.Equal(counts.OrderByDescending(c => c).ToArray(), counts);
+            }
+        }
+
+        [Fact]
+        public void MockQualifyingSequencerTunesThroughItsThreeStagesToItsRestart()
+        {
+            using (GameRun run = new GameRun())
+            {
+                run.Do("send DailyRewardPopup OnBackButton");
+                // The tuning simulator of a screen that is not open: the tool gets its own copy, as its test scene held one.
+                string added = run.Do("add Game MockQualifyingSequencer QualifyingSimulatorObject=Game/FrontEnd/tuning.stages/TuningSimulator");
+                NoGameErrors(added);
+                Assert.Contains("QualifyingSimulatorObject: Game/TuningSimulator (a copy of Game/FrontEnd/tuning.stages/TuningSimulator)", added);
+                UILabel title = SceneTools.Find("Game/TuningSimulator/titleLabel").GetComponent<UILabel>();
+                Assert.Equal("PRESS THE PEDAL TO START", title.text);
+
+                // The pedal held down: each stage is missed, and the crew chief says so after the first.
+                NoGameErrors(run.Do("press Game/TuningSimulator/acceleratorPedal"));
+                System.Collections.Generic.List<string> said = new System.Collections.Generic.List<string>();
+                for (int frame = 0; frame < 30 * 120 && !EngineHost.GuiTexts.Contains("Restart?"); frame++)
+                {
+                    if (SceneTools.PopupStack(run.State.FrontEnd).Count == 0) { EngineHost.Step(); continue; }
+                    said.Add(SceneTools.Find("TutorialPopup/label").GetComponent<UILabel>().text);
+                    NoGameErrors(run.Do("click TutorialPopup/continueButton"));
+                }
+                Assert.Equal("gui: Restart?", run.Do("gui"));
+                Assert.Equal(new[] { "OnStageCompletion(0)", "OnStageCompletion(1)", "OnStageCompletion(2)" },
+                    run.Session.Log.Where(line => line.StartsWith("OnStageCompletion")).ToArray());
+                Assert.Equal("That tune didn't go well. Rewind and try again.", said.Distinct().Single());
+
+                NoGameErrors(run.Do("release Game/TuningSimulator/acceleratorPedal"));
+                NoGameErrors(run.Do("gui Restart?"));
+                NoGameErrors(run.Do("wait 0.1"));
+                Assert.Equal("gui: ", run.Do("gui"));
+                Assert.Equal("0%", SceneTools.Find("Game/TuningSimulator/scoreLabel").GetComponent<UILabel>().text);
+            }
+        }
     }
 }
