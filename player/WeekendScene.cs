@@ -30,6 +30,8 @@ namespace Player
             // An action sequence is driven with its own pedals: held, the car speeds up or brakes; let go, it stops.
             Pedal(Levels.Child(race.gameObject, "acceleratorPedal"), race.gameObject, "OnAcceleratorPedalPressed", "OnAcceleratorPedalReleased");
             Pedal(Levels.Child(race.gameObject, "brakePedal"), race.gameObject, "OnBrakePedalPressed", "OnBrakePedalReleased");
+            RevArc(race.actionSimulator.combinedActionMeter.revArc);
+            Hints(race.actionSimulator);
             GameObject raceStages = ui.transform.FindChild("race.stages").gameObject;
             // The wipe between the overview and the action sequences is part of the race screen (the overview finds it there).
             race.transitionHelperUI.transform.parent = raceStages.transform;
@@ -103,6 +105,35 @@ namespace Player
                 tuningSimulator.stageResultIndicators[i] = indicator;
             }
             Pedal(tuningSimulator.acceleratorPedal, tuningSimulator.gameObject, "OnAcceleratorTouchStart", "OnAcceleratorTouchEnd");
+        }
+
+        /// <summary>
+        /// The action meter's rev arc: its blocks, each an item turned along the arc carrying its sprite. The meter spans
+        /// the targets' 0.1..0.9 levels with half the widest target area (10 bars, the easiest difficulty) to spare at each
+        /// end, so the arc holds 50 blocks.</summary>
+        static void RevArc(ArrangeAlongArc arc)
+        {
+            for (int i = 0; i < kRevArcBlocks; i++)
+                Levels.Child(Levels.Child(arc.gameObject, "block" + (i + 1)), "sprite").AddComponent<UISprite>().spriteName = "block_dark";
+            arc.CollectChildren();
+            arc.ArrangeItems();
+        }
+
+        const int kRevArcBlocks = 50;
+
+        /// <summary>
+        /// The hints beside the meter while the speed is out of the target range: their lines, by how far out it is
+        /// (a proportion of the meter), and the gas hint's bars, which fill up to it.</summary>
+        static void Hints(RaceActionSimulator action)
+        {
+            GasIndicator gas = action.gasHintLabel;
+            gas.strings = new string[] { "MORE GAS", "MORE GAS!", "FLOOR IT!" };
+            gas.bars = new UISprite[4];
+            for (int i = 0; i < gas.bars.Length; i++) gas.bars[i] = Levels.Child(gas.gameObject, "bar" + (i + 1)).AddComponent<UISprite>();
+            BrakeIndicator brake = action.brakesHintLabel;
+            brake.strings = new string[] { "EASE OFF", "BRAKE", "BRAKE HARD!" };
+            brake.from = Color.white;
+            brake.to = Color.red;
         }
 
         /// <summary>The race overview's driver list: rows enough to fill its clipped height, and the player's latched row.</summary>

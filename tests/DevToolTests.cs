@@ -259,10 +259,11 @@ namespace Tests
                 NoGameErrors(run.Do("gui Previous"));
                 Assert.Contains("sequence: PassStraight01", run.Do("screen"));
 
-                // Played out, the sequence's result is the tester's (always a success when asked), then the next one plays.
+                // Played out (its action window runs its whole time, left alone), the sequence's result is the tester's
+                // (always a success when asked), then the next one plays.
                 NoGameErrors(run.Do("gui Always succeed"));
                 CameraSwitcher played = Find<CameraSwitcher>();
-                NoGameErrors(run.Do("wait 12"));
+                NoGameErrors(run.Do("wait 20"));
                 Assert.True(played.IsFinished);
                 Assert.True(played.SequenceWasSuccessful);
                 Assert.Contains("sequence: PassOnBend01", run.Do("screen"));
