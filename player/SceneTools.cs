@@ -61,6 +61,19 @@ namespace Player
             return path;
         }
 
+        /// <summary>The tuning's current target band, as the bar on screen shows it (" (target 0.40-0.55)"), or "".</summary>
+        public static string TuningTarget(TuningSimulator tuning)
+        {
+            IList ranges = (IList)typeof(TuningSimulator).GetField("activeRanges", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(tuning);
+            int current = (int)typeof(TuningSimulator).GetField("currentRange", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(tuning);
+            if (current >= ranges.Count) return "";
+            object range = ranges[current];
+            Type type = range.GetType();
+            float start = (float)type.GetField("rangeStart").GetValue(range);
+            float end = (float)type.GetField("rangeEnd").GetValue(range);
+            return start < 0 ? "" : string.Format(" (target {0:0.00}-{1:0.00})", start, end);
+        }
+
         public static List<BasicPopup> PopupStack(FrontEnd frontEnd)
         {
             FieldInfo field = typeof(FrontEnd).GetField("popupStack", BindingFlags.Instance | BindingFlags.NonPublic);

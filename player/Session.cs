@@ -209,6 +209,12 @@ namespace Player
                 if (playing != null) output.Append("\nsequence: " + playing.name);
                 shown.Add(race.actionSimulator);
             }
+            // The tuning's rev needle and its target bands are drawn, not written: say where the needle is.
+            TuningSimulator tuning = frontEnd.CurrentScreen.GetComponentInChildren<TuningSimulator>();
+            if (tuning != null)
+            {
+                output.Append(string.Format("\ntuning: revs {0:0.00}, {1}{2}", tuning.currentLevel, tuning.InRange ? "in the target" : "off the target", SceneTools.TuningTarget(tuning)));
+            }
             foreach (Component part in shown)
             {
                 foreach (UILabel label in part.GetComponentsInChildren<UILabel>())
