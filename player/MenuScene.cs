@@ -26,19 +26,19 @@ namespace Player
 
         public static void Build(GameObject ui)
         {
-            MainMenu(Screen<MainMenuScreen>(ui, "main"), ui);
-            TutorialMenu(Screen<TutorialMenuScreen>(ui, "tutorial.select"));
-            Options(Screen<OptionsPopup>(ui, "OptionsPopup"), Screen<MainMenuScreen>(ui, "main"));
-            NameChange(Screen<NameChangePopup>(ui, "NameChangePopup"));
-            AudioOptions(Screen<AudioOptionsPopup>(ui, "AudioOptionsPopup"));
+            MainMenu(SceneTools.Screen<MainMenuScreen>(ui, "main"), ui);
+            TutorialMenu(SceneTools.Screen<TutorialMenuScreen>(ui, "tutorial.select"));
+            Options(SceneTools.Screen<OptionsPopup>(ui, "OptionsPopup"), SceneTools.Screen<MainMenuScreen>(ui, "main"));
+            NameChange(SceneTools.Screen<NameChangePopup>(ui, "NameChangePopup"));
+            AudioOptions(SceneTools.Screen<AudioOptionsPopup>(ui, "AudioOptionsPopup"));
             StatusBar(ui.transform.FindChild("StatusBarUI").GetComponent<StatusBarUI>());
-            DailyReward(Screen<DailyRewardPopup>(ui, "DailyRewardPopup"));
+            DailyReward(SceneTools.Screen<DailyRewardPopup>(ui, "DailyRewardPopup"));
             // The crew chief's lines: continue shows the next line, and closes the popup after the last.
-            TutorialPopup tutorialPopup = Screen<TutorialPopup>(ui, "TutorialPopup");
+            TutorialPopup tutorialPopup = SceneTools.Screen<TutorialPopup>(ui, "TutorialPopup");
             Button(tutorialPopup.gameObject, "continueButton", "CONTINUE", tutorialPopup.gameObject, "OnContinueButtonClick");
-            TeirSelect(Screen<TeirSelectScreen>(ui, "season.teirselect"));
-            TeamSelect(Screen<TeamSelectScreen>(ui, "season.teamselect"));
-            Standings(Screen<StandingsScreen>(ui, "standings"));
+            TeirSelect(SceneTools.Screen<TeirSelectScreen>(ui, "season.teirselect"));
+            TeamSelect(SceneTools.Screen<TeamSelectScreen>(ui, "season.teamselect"));
+            Standings(SceneTools.Screen<StandingsScreen>(ui, "standings"));
         }
 
         /// <summary>
@@ -52,11 +52,6 @@ namespace Player
         static void Replace(GameObject made, Component owner)
         {
             if (made != null && made.transform.parent == owner.transform) UnityEngine.Object.DestroyImmediate(made);
-        }
-
-        static T Screen<T>(GameObject ui, string id) where T : Component
-        {
-            return ui.transform.FindChild(id).GetComponent<T>();
         }
 
         /// <summary>
@@ -303,7 +298,7 @@ namespace Player
         static void Panel(GameObject go, string functionName)
         {
             go.AddComponent<BoxCollider>();
-            Message(go, null, functionName);
+            SceneTools.Message(go, null, functionName);
         }
 
         /// <summary>Driver buttons (DriverSelectButton takes the tap itself), hidden until the menu gives them a driver.</summary>
@@ -333,19 +328,12 @@ namespace Player
             statusBar.backButtonCollider = back.AddComponent<BoxCollider>();
             back.AddComponent<UISprite>();
             back.AddComponent<UIImageButton>();
-            Message(back, statusBar.gameObject, "OnBackButtonClick");
+            SceneTools.Message(back, statusBar.gameObject, "OnBackButtonClick");
             Replace(statusBar.energyButtonTinter, statusBar);
             GameObject energy = Levels.Child(statusBar.gameObject, "energyButton");
             statusBar.energyButtonTinter = energy.AddComponent<UISprite>();
             energy.AddComponent<BoxCollider>();
-            Message(energy, statusBar.gameObject, "OnEnergyButtonClick");
-        }
-
-        static void Message(GameObject go, GameObject target, string functionName)
-        {
-            UIButtonMessage message = go.AddComponent<UIButtonMessage>();
-            message.target = target;
-            message.functionName = functionName;
+            SceneTools.Message(energy, statusBar.gameObject, "OnEnergyButtonClick");
         }
 
         /// <summary>

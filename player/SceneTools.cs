@@ -74,6 +74,21 @@ namespace Player
             return start < 0 ? "" : string.Format(" (target {0:0.00}-{1:0.00})", start, end);
         }
 
+        /// <summary>The screen or popup with that id under the front end, or null.</summary>
+        public static T Screen<T>(GameObject ui, string id) where T : Component
+        {
+            Transform t = ui.transform.FindChild(id);
+            return t != null ? t.GetComponent<T>() : null;
+        }
+
+        /// <summary>A scene button's UIButtonMessage: on a tap it sends the function to the target.</summary>
+        public static void Message(GameObject go, GameObject target, string functionName)
+        {
+            UIButtonMessage message = go.AddComponent<UIButtonMessage>();
+            message.target = target;
+            message.functionName = functionName;
+        }
+
         public static List<BasicPopup> PopupStack(FrontEnd frontEnd)
         {
             FieldInfo field = typeof(FrontEnd).GetField("popupStack", BindingFlags.Instance | BindingFlags.NonPublic);

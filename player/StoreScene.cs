@@ -13,13 +13,13 @@ namespace Player
     public static class StoreScene
     {
         /// <summary>The car parts the upgrade overview pages through, in the order of the lower bar's upgrades.</summary>
-        static readonly UpgradeAttributeType[] kCarAttributes =
+        internal static readonly UpgradeAttributeType[] kCarAttributes =
         {
             UpgradeAttributeType.Engine, UpgradeAttributeType.Transmission, UpgradeAttributeType.Suspension,
             UpgradeAttributeType.Brakes, UpgradeAttributeType.Aero, UpgradeAttributeType.Chassis,
         };
 
-        static readonly UpgradeSpecialisation.Type[] kCarSpecialisations =
+        internal static readonly UpgradeSpecialisation.Type[] kCarSpecialisations =
         {
             UpgradeSpecialisation.Type.General, UpgradeSpecialisation.Type.Specialisation1,
             UpgradeSpecialisation.Type.Specialisation2, UpgradeSpecialisation.Type.Specialisation3,
@@ -32,14 +32,14 @@ namespace Player
 
         public static void Build(GameObject ui)
         {
-            PaintShop(Screen<PaintShopScreen>(ui, "paintshop"));
-            UpgradeOverview(Screen<UpgradeOverviewScreen>(ui, "upgrade.overview"));
-            Training(Screen<TrainingOverviewScreen>(ui, "training.overview"));
-            Packs(Screen<BoostPurchasePopup>(ui, "BoostPurchasePopup"), "packs", 3);      // BoostPurchasePopup.kDefaultPackSpecifications
-            Packs(Screen<ComboPurchasePopup>(ui, "ComboPurchasePopup"), "packs", 6);      // the server's combo packs
-            Packs(Screen<CreditsPurchasePopup>(ui, "CreditsPurchasePopup"), "packs", 6);  // CreditsPurchasePopup.ImageAssetForPack
-            Packs(Screen<BucksPurchasePopup>(ui, "BucksPurchasePopup"), "packs", 6);      // BucksPurchasePopup.ImageAssetForPack
-            Packs(Screen<EnergyPopup>(ui, "EnergyPopup"), "packs", 3);                    // the server's energy packs
+            PaintShop(SceneTools.Screen<PaintShopScreen>(ui, "paintshop"));
+            UpgradeOverview(SceneTools.Screen<UpgradeOverviewScreen>(ui, "upgrade.overview"));
+            Training(SceneTools.Screen<TrainingOverviewScreen>(ui, "training.overview"));
+            Packs(SceneTools.Screen<BoostPurchasePopup>(ui, "BoostPurchasePopup"), "packs", 3);      // BoostPurchasePopup.kDefaultPackSpecifications
+            Packs(SceneTools.Screen<ComboPurchasePopup>(ui, "ComboPurchasePopup"), "packs", 6);      // the server's combo packs
+            Packs(SceneTools.Screen<CreditsPurchasePopup>(ui, "CreditsPurchasePopup"), "packs", 6);  // CreditsPurchasePopup.ImageAssetForPack
+            Packs(SceneTools.Screen<BucksPurchasePopup>(ui, "BucksPurchasePopup"), "packs", 6);      // BucksPurchasePopup.ImageAssetForPack
+            Packs(SceneTools.Screen<EnergyPopup>(ui, "EnergyPopup"), "packs", 3);                    // the server's energy packs
             SharePopup(ui);
             // Every pair the scene held: its two buttons and where their purchases go.
             foreach (PurchaseButtonPair pair in ui.GetComponentsInChildren<PurchaseButtonPair>(true)) Pair(pair);
@@ -60,12 +60,6 @@ namespace Player
                 bar.segments[i] = Levels.Child(cell, "fill").AddComponent<UISprite>();
                 bar.borders[i] = Levels.Child(cell, "border").AddComponent<UISprite>();
             }
-        }
-
-        static T Screen<T>(GameObject ui, string id) where T : Component
-        {
-            Transform t = ui.transform.FindChild(id);
-            return t != null ? t.GetComponent<T>() : null;
         }
 
         /// <summary>Moves the parts SceneTools made under the owner into the pane that shows them.</summary>
@@ -114,7 +108,7 @@ namespace Player
                     GameObject bar = Levels.Child(pane, specialisation.ToString());
                     bar.AddComponent<UpgradeOverviewSpecialisationPanel>().specialisation = specialisation;
                     bar.AddComponent<BoxCollider>();
-                    Message(bar, bar, "OnSpecialisationClicked");
+                    SceneTools.Message(bar, bar, "OnSpecialisationClicked");
                 }
                 SceneTools.FillInspectorFields(new GameObject[] { pane });
                 panel.Setup();
@@ -126,8 +120,8 @@ namespace Player
             if (scroll.observer != null && scroll.observer.transform.parent == scroll.transform) UnityEngine.Object.DestroyImmediate(scroll.observer);
             scroll.observer = screen.gameObject;
             scroll.onPaneChangeMessage = "OnCurrentPaneChanged";
-            if (scroll.leftTapControl != null) Message(scroll.leftTapControl.tapCollider.gameObject, scroll.gameObject, "OnScrollLeftClicked");
-            if (scroll.rightTapControl != null) Message(scroll.rightTapControl.tapCollider.gameObject, scroll.gameObject, "OnScrollRightClicked");
+            if (scroll.leftTapControl != null) SceneTools.Message(scroll.leftTapControl.tapCollider.gameObject, scroll.gameObject, "OnScrollLeftClicked");
+            if (scroll.rightTapControl != null) SceneTools.Message(scroll.rightTapControl.tapCollider.gameObject, scroll.gameObject, "OnScrollRightClicked");
         }
 
         /// <summary>
@@ -144,7 +138,7 @@ namespace Player
                 TrainingSidePanel side = go.AddComponent<TrainingSidePanel>();
                 side.attributeType = kTrainingAttributes[i];
                 go.AddComponent<BoxCollider>();
-                Message(go, go, "OnPanelClicked");
+                SceneTools.Message(go, go, "OnPanelClicked");
                 SceneTools.FillInspectorFields(new GameObject[] { go });
                 Under(side.boostPane, side.boostLabel);
                 screen.sidePanels[i] = side;
@@ -174,7 +168,7 @@ namespace Player
                 if (packType.GetMethod("OnSelectionClick", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public) != null)
                 {
                     go.AddComponent<BoxCollider>();
-                    Message(go, go, "OnSelectionClick");
+                    SceneTools.Message(go, go, "OnSelectionClick");
                 }
                 SceneTools.FillInspectorFields(new GameObject[] { go });
                 // A bucks pack's price button buys it from the store (BucksPack sets its target).
@@ -190,7 +184,7 @@ namespace Player
         /// then), each with its label. They sit under the popup.</summary>
         static void SharePopup(GameObject ui)
         {
-            SharePopup popup = Screen<SharePopup>(ui, "SharePopup");
+            SharePopup popup = SceneTools.Screen<SharePopup>(ui, "SharePopup");
             if (popup == null) return;
             foreach (string alert in new string[] { "GiftAlertFacebookBucks", "GiftAlertFacebookCredits", "GiftAlertTwitterBucks", "GiftAlertTwitterCredits" })
             {
@@ -215,7 +209,7 @@ namespace Player
             {
                 if (button.GetComponent<UIButtonMessage>() != null) continue;
                 button.gameObject.AddComponent<BoxCollider>();
-                Message(button.gameObject, button.gameObject, "OnButtonSharePressed");
+                SceneTools.Message(button.gameObject, button.gameObject, "OnButtonSharePressed");
             }
         }
 
@@ -329,13 +323,6 @@ namespace Player
             button.label = Levels.Child(go, "Label").AddComponent<UILabel>();
             if (bucks) button.icon = Levels.Child(go, "icon").AddComponent<UISprite>();
             return button;
-        }
-
-        static void Message(GameObject go, GameObject target, string functionName)
-        {
-            UIButtonMessage message = go.AddComponent<UIButtonMessage>();
-            message.target = target;
-            message.functionName = functionName;
         }
     }
 }

@@ -10,18 +10,6 @@ namespace Player
     /// accelerator and brake pedals, the race overview's driver list and ticker places, and the map's driver marker.</summary>
     public static class WeekendScene
     {
-        static readonly UpgradeAttributeType[] kCarAttributes =
-        {
-            UpgradeAttributeType.Engine, UpgradeAttributeType.Transmission, UpgradeAttributeType.Suspension,
-            UpgradeAttributeType.Brakes, UpgradeAttributeType.Aero, UpgradeAttributeType.Chassis,
-        };
-
-        static readonly UpgradeSpecialisation.Type[] kCarSpecialisations =
-        {
-            UpgradeSpecialisation.Type.General, UpgradeSpecialisation.Type.Specialisation1,
-            UpgradeSpecialisation.Type.Specialisation2, UpgradeSpecialisation.Type.Specialisation3,
-        };
-
         public static void Build(GameObject game, GameObject ui)
         {
             PreRaceSetup(ui.GetComponentsInChildren<PreRaceSetupScreen>(true)[0]);
@@ -61,12 +49,12 @@ namespace Player
         {
             GameObject grid = (screen.scrollPane != null && screen.scrollPane.paneGrid != null) ? screen.scrollPane.paneGrid.gameObject : screen.gameObject;
             List<UpgradeOverviewAttributePanel> panels = new List<UpgradeOverviewAttributePanel>();
-            foreach (UpgradeAttributeType type in kCarAttributes)
+            foreach (UpgradeAttributeType type in StoreScene.kCarAttributes)
             {
                 GameObject pane = Levels.Child(grid, type.ToString());
                 UpgradeOverviewAttributePanel panel = pane.AddComponent<UpgradeOverviewAttributePanel>();
                 panel.attributeType = type;
-                foreach (UpgradeSpecialisation.Type specialisation in kCarSpecialisations)
+                foreach (UpgradeSpecialisation.Type specialisation in StoreScene.kCarSpecialisations)
                 {
                     GameObject bar = Levels.Child(pane, specialisation.ToString());
                     bar.AddComponent<UpgradeOverviewSpecialisationPanel>().specialisation = specialisation;
