@@ -39,6 +39,52 @@ namespace Player
             TeirSelect(SceneTools.Screen<TeirSelectScreen>(ui, "season.teirselect"));
             TeamSelect(SceneTools.Screen<TeamSelectScreen>(ui, "season.teamselect"));
             Standings(SceneTools.Screen<StandingsScreen>(ui, "standings"));
+            ScreenButtons(ui);
+        }
+
+        /// <summary>
+        /// Buttons of the screens and popups whose target and function were set in the inspector: the screen or popup,
+        /// the button (in the screen's button bar where it has one), its label key, and the function it sends the screen.</summary>
+        static readonly string[,] kScreenButtons =
+        {
+            { "PurchaseConfirmPopup", "confirmButton", "CONFIRM", "OnConfirmButtonClick" },
+            { "TwitterConfirmPopup", "confirmButton", "CONFIRM", "OnConfirmButtonClick" },
+            { "SharePopup", "facebookButton", "SHARE_FACEBOOK", "OnButtonFacebook" },
+            { "SharePopup", "twitterButton", "SHARE_TWITTER", "OnButtonTwitter" },
+            { "LevelUpPopup", "continueButton", "CONTINUE", "OnContinueButton" },
+            { "RatingPopup", "rateNowButton", "RATING_RATE_NOW", "OnRateNowButton" },
+            { "map.screen", "continueButton", "CONTINUE", "OnContinueButton" },
+            { "estimation.popup", "continueButton", "CONTINUE", "OnContinueButton" },
+            { "tuning.stages", "autoTuneButton", "TUNING_AUTOTUNE", "OnAutoTuneButton" },
+            { "TuningResultsPopup", "continueButton", "CONTINUE", "OnContinueButton" },
+            { "race.summary", "continueButton", "CONTINUE", "OnContinueButton" },
+            { "race.results", "continueButton", "CONTINUE", "OnContinueButton" },
+            { "postrace.standings", "continueButton", "CONTINUE", "OnContinue" },
+            { "season.victory", "continueButton", "CONTINUE", "OnContinueButton" },
+        };
+
+        static void ScreenButtons(GameObject ui)
+        {
+            for (int i = 0; i < kScreenButtons.GetLength(0); i++)
+            {
+                GameObject screen = ui.transform.FindChild(kScreenButtons[i, 0]).gameObject;
+                ButtonBar[] bars = screen.GetComponentsInChildren<ButtonBar>(true);
+                Button(bars.Length > 0 ? bars[0].gameObject : screen, kScreenButtons[i, 1], kScreenButtons[i, 2], screen, kScreenButtons[i, 3]);
+            }
+            // Buttons that the screens' own fields hold.
+            PreRaceSetupScreen preRace = SceneTools.Screen<PreRaceSetupScreen>(ui, "prerace.setup");
+            StoreScene.Clickable(preRace.goRaceButton, preRace.gameObject, "OnProgressToRaceWeekendClick");
+            preRace.goRaceButton.labelText = "INTERACTION_GO";
+            RewindConfirmPopup rewind = SceneTools.Screen<RewindConfirmPopup>(ui, "RewindConfirmPopup");
+            StoreScene.Clickable(rewind.confirmButton, rewind.gameObject, "OnConfirmButtonClick");
+            BoostPurchasePopup boosts = SceneTools.Screen<BoostPurchasePopup>(ui, "BoostPurchasePopup");
+            boosts.comboButtonBackdrop.gameObject.AddComponent<BoxCollider>();
+            SceneTools.Message(boosts.comboButtonBackdrop.gameObject, boosts.gameObject, "OnComboButtonPressed");
+            // The crew chief's and owner's lines go on with the continue button, or with a tap anywhere when the popup asks for one.
+            OwnerCrewChiefPopup crewChief = SceneTools.Screen<OwnerCrewChiefPopup>(ui, "OwnerCrewChiefPopup");
+            Button(crewChief.continueButtonPanel, "continueButton", "CONTINUE", crewChief.gameObject, "Continue");
+            crewChief.tapToContinuePanel.AddComponent<BoxCollider>();
+            SceneTools.Message(crewChief.tapToContinuePanel, crewChief.gameObject, "Continue");
         }
 
         /// <summary>
@@ -90,6 +136,10 @@ namespace Player
             main.optionButtons = Levels.Child(main.gameObject, "optionButtons");
             OptionsMenu optionsMenu = ui.transform.FindChild("OptionsMenu").GetComponent<OptionsMenu>();
             Button(main.optionButtons, "settingsButton", "SETTINGS", optionsMenu.gameObject, "OnOptionsButtonClick");
+            // A long press on the menu opens the debug screen; the activator switches itself off in the final build.
+            DebugScreenActivator activator = main.gameObject.AddComponent<DebugScreenActivator>();
+            activator.frontEnd = ui.GetComponent<FrontEnd>();
+            activator.screen = SceneTools.Screen<DebugScreen>(ui, "debug");
         }
 
         static MainMenuPane Pane(GameObject grid, string name, string titleKey, string subtitleKey)
@@ -128,6 +178,8 @@ namespace Player
             GameObject buttons = Levels.Child(screen.gameObject, "buttons");
             Button(buttons, "raceButton", "TUTORIALMENU_RACE_BUTTON", screen.gameObject, "OnRaceButton");
             Button(buttons, "reshowButton", "TUTORIALMENU_RESHOW_BUTTON", screen.gameObject, "OnReshowTutorialButton");
+            // The developers' skip button, shown while the PlayerPrefs key debug.allowtutorialskip is set.
+            Button(screen.debugButtons, "skipButton", "TUTORIALMENU_SKIP_BUTTON", screen.gameObject, "OnSkipButton");
         }
 
         /// <summary>
@@ -334,6 +386,11 @@ namespace Player
             statusBar.energyButtonTinter = energy.AddComponent<UISprite>();
             energy.AddComponent<BoxCollider>();
             SceneTools.Message(energy, statusBar.gameObject, "OnEnergyButtonClick");
+            // The bucks and credits balances are tapped to open their stores.
+            statusBar.bucksButtonTinter.gameObject.AddComponent<BoxCollider>();
+            SceneTools.Message(statusBar.bucksButtonTinter.gameObject, statusBar.gameObject, "OnBucksButtonClick");
+            statusBar.creditsButtonTinter.gameObject.AddComponent<BoxCollider>();
+            SceneTools.Message(statusBar.creditsButtonTinter.gameObject, statusBar.gameObject, "OnCreditsButtonClicked");
         }
 
         /// <summary>

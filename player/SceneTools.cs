@@ -95,23 +95,53 @@ namespace Player
             return new List<BasicPopup>((List<BasicPopup>)field.GetValue(frontEnd));
         }
 
+        /// <summary>The editor's test drivers, which the developer drops on an object of the scene (`add`).</summary>
+        public static readonly string[] kDeveloperTools =
+        {
+            "MockRaceSimulationDriver", "MockStandingsTestDriver", "QualifyingSimulatorTestDriver", "TestOverviewMapDriver", "MockRaceTickerDriver",
+            "ProfilingDriver", "MenuTestDriver", "MockRaceSequencer", "SequenceActionTester", "MockQualifyingSequencer", "DetectLeaks",
+        };
+
+        /// <summary>The tools that live in a scene of their own, which the editor had open: that scene is loaded for them.</summary>
+        static readonly Dictionary<string, string> kToolScenes = new Dictionary<string, string> { { "ProfilingDriver", "ProfilingScene" } };
+
+        public static void LoadToolScene(Type tool)
+        {
+            string scene;
+            FrontEnd frontEnd = FrontEnd.S_Instance();
+            if (kToolScenes.TryGetValue(tool.Name, out scene) && Application.loadedLevelName != scene && frontEnd != null)
+                frontEnd.backgroundLevelManager.LoadLevel(scene);
+        }
+
+        /// <summary>The shown scene button (a UIButtonMessage, as MenuButton2 and the lower bar's items carry) that sends
+        /// the message to the object when tapped, or null.</summary>
+        public static UIButtonMessage ButtonSending(GameObject go, string message)
+        {
+            foreach (GameObject candidate in AllObjects())
+            {
+                if (!candidate.activeInHierarchy) continue;
+                foreach (UIButtonMessage button in candidate.GetComponents<UIButtonMessage>())
+                {
+                    if (button.enabled && button.functionName == message && (button.target != null ? button.target : button.gameObject) == go) return button;
+                }
+            }
+            return null;
+        }
+
         /// <summary>
-        /// A scene button's UIButtonMessage: SendMessage(message[, arg]) to the object, with the typed argument
-        /// converted to what the handler takes. False when no component has the handler.</summary>
-        public static bool SendMessageWithText(GameObject go, string message, string arg)
+        /// A developer tool's own handler on the object: SendMessage(message[, arg]) to it, with the typed argument
+        /// converted to what the handler takes. False when no developer tool there has the handler.</summary>
+        public static bool SendToTool(GameObject go, string message, string arg)
         {
             foreach (MonoBehaviour component in go.GetComponents<MonoBehaviour>())
             {
-                for (Type type = component.GetType(); type != null && type != typeof(MonoBehaviour); type = type.BaseType)
+                if (Array.IndexOf(kDeveloperTools, component.GetType().Name) < 0) continue;
+                foreach (MethodInfo method in component.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
                 {
-                    foreach (MethodInfo method in type.GetMethods(kInstance))
-                    {
-                        if (method.Name != message) continue;
-                        ParameterInfo[] parameters = method.GetParameters();
-                        if (parameters.Length == 0 && arg == null) { go.SendMessage(message); return true; }
-                        if (parameters.Length == 1 && arg != null) { go.SendMessage(message, Convert(arg, parameters[0].ParameterType)); return true; }
-                        if (parameters.Length == 1 && arg == null && parameters[0].ParameterType == typeof(GameObject)) { go.SendMessage(message, go); return true; }
-                    }
+                    if (method.Name != message) continue;
+                    ParameterInfo[] parameters = method.GetParameters();
+                    if (parameters.Length == 0 && arg == null) { go.SendMessage(message); return true; }
+                    if (parameters.Length == 1 && arg != null) { go.SendMessage(message, Convert(arg, parameters[0].ParameterType)); return true; }
                 }
             }
             return false;
@@ -272,14 +302,15 @@ namespace Player
         /// <summary>
         /// After the tool's first frame. A tool that has set a race up (RaceSimulator.SetupRaceInProgress): the track test
         /// scene showed the race's UI, as the race weekend shows its screen (the one holding the simulator's overview)
-        /// when it sets a race up.</summary>
+        /// when it sets a race up; a tool that fills the qualifying screen in: its test scene showed that screen.</summary>
         public static void ToolStarted(Component tool)
         {
             RaceSimulator race = FieldOf<RaceSimulator>(tool);
-            if (race == null || race.overviewUI == null || race.overviewUI.mainDriver == null) return;
+            // A tool that fills a screen in (QualifyingSimulatorTestDriver): its test scene was that screen, shown.
+            BasicScreen screen = FieldOf<QualifyingScreen>(tool);
+            if (race != null && race.overviewUI != null && race.overviewUI.mainDriver != null)
+                for (Transform t = race.overviewUI.transform; screen == null && t != null; t = t.parent) screen = t.GetComponent<BasicScreen>();
             FrontEnd frontEnd = FrontEnd.S_Instance();
-            BasicScreen screen = null;
-            for (Transform t = race.overviewUI.transform; screen == null && t != null; t = t.parent) screen = t.GetComponent<BasicScreen>();
             if (frontEnd != null && screen != null && frontEnd.CurrentScreen != screen) frontEnd.ChangeScreen(screen.name);
         }
 

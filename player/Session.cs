@@ -105,6 +105,7 @@ namespace Player
                 }
             }
             m_logMark = Log.Count;
+            if (output.ToString().Contains("error:")) File.AppendAllText("/tmp/refused.txt", line + " => " + output.ToString().Replace("\n", " | ") + "\n"); // TEMP
             return output.ToString();
         }
 
@@ -124,9 +125,15 @@ namespace Player
             GameObject go = SceneTools.Find(words[0]);
             if (go == null) { output.Append("error: no such object '" + words[0] + "'"); return; }
             string arg = words.Length > 2 ? words[2] : null;
-            if (!SceneTools.SendMessageWithText(go, words[1], arg))
+            // Only what a tap could send: a shown scene button's message to this object, or a developer tool's own handler.
+            UIButtonMessage button = SceneTools.ButtonSending(go, words[1]);
+            if (button != null && arg == null)
             {
-                output.Append("error: no handler '" + words[1] + "' on '" + words[0] + "'");
+                go.SendMessage(words[1], button.gameObject, SendMessageOptions.DontRequireReceiver);
+            }
+            else if (!SceneTools.SendToTool(go, words[1], arg))
+            {
+                output.Append("error: no button of the scene sends '" + words[1] + "' to '" + words[0] + "'");
                 return;
             }
             EngineHost.Step();
@@ -160,10 +167,11 @@ namespace Player
         {
             string[] words = rest.Split(new char[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
             if (words.Length < 2) { output.Append("error: add PATH COMPONENT [FIELD=PATH ...]"); return; }
+            Type type = typeof(Game).Assembly.GetType(words[1]);
+            if (type == null || Array.IndexOf(SceneTools.kDeveloperTools, words[1]) < 0) { output.Append("error: '" + words[1] + "' is not one of the developer tools (" + string.Join(", ", SceneTools.kDeveloperTools) + ")"); return; }
+            SceneTools.LoadToolScene(type);
             GameObject go = SceneTools.Find(words[0]);
             if (go == null) { output.Append("error: no such object '" + words[0] + "'"); return; }
-            Type type = typeof(Game).Assembly.GetType(words[1]);
-            if (type == null || !typeof(Component).IsAssignableFrom(type)) { output.Append("error: no component class '" + words[1] + "'"); return; }
             // As in the editor: the script dropped on the object, its inspector fields set, then play.
             Dictionary<string, string> given = new Dictionary<string, string>();
             for (int i = 2; i < words.Length; i++)

@@ -297,7 +297,7 @@ namespace Player
 
         /// <summary>A MenuButton2 made by SceneTools, tapped on its own object: the backdrop there carries the
         /// UIButtonMessage that MenuButton2.SyncChildren keeps in step with its target and function.</summary>
-        static void Clickable(MenuButton2 button, GameObject target, string functionName)
+        internal static void Clickable(MenuButton2 button, GameObject target, string functionName)
         {
             if (button == null) return;
             if (button.backdrop != null && button.backdrop.gameObject != button.gameObject) UnityEngine.Object.DestroyImmediate(button.backdrop.gameObject);

@@ -39,6 +39,17 @@ namespace Player
             GameObject mapDriver = GameSceneBuilder.Prefab("MapDriver", "OverviewMapDriver", "UnityEngine.BoxCollider");
             mapDriver.GetComponent<OverviewMapDriver>().touchCollider = mapDriver.GetComponent<BoxCollider>();
             foreach (OverviewMap map in game.GetComponentsInChildren<OverviewMap>(true)) map.mapDriverPrefab = mapDriver;
+            PlaybackControls(overview.playbackControlsPanel, overview.gameObject);
+        }
+
+        /// <summary>The overview's playback buttons: pause (its button tells the overview itself), slower and faster.</summary>
+        static void PlaybackControls(OverviewPlaybackControlsPanel panel, GameObject overview)
+        {
+            panel.pauseButton.gameObject.AddComponent<BoxCollider>();
+            panel.slowerButton.gameObject.AddComponent<BoxCollider>();
+            SceneTools.Message(panel.slowerButton.gameObject, overview, "OnSlowButtonClick");
+            panel.fasterButton.gameObject.AddComponent<BoxCollider>();
+            SceneTools.Message(panel.fasterButton.gameObject, overview, "OnFastButtonClick");
         }
 
         /// <summary>

@@ -74,7 +74,7 @@ namespace Tests
                 Assert.Equal(1, screen.raceWeekendSeed);
                 Assert.All(Find<DriverManager>().m_racingDrivers, d => Assert.True(d.qualifyingLap1 > 0f));
 
-                NoGameErrors(run.Do("send Game/FrontEnd ChangeScreen race.prerace"));
+                Assert.Equal("race.prerace", run.Screen);
                 NoGameErrors(run.Do("wait 3"));
                 string shown = run.Do("screen");
                 Assert.Contains("eventLabel: Qualifying for the " + run.State.Data.races[0].raceName, shown);
@@ -115,32 +115,27 @@ namespace Tests
         }
 
         [Fact]
-        public void DebugScreenButtonsChangeTheProfile()
+        public void TheTypedCommandsPassNoCheckOfTheGame()
         {
             using (GameRun run = new GameRun())
             {
-                // What DebugScreenActivator does in a non-final build.
-                NoGameErrors(run.Do("send Game/FrontEnd ChangeScreen debug"));
-                Assert.Equal("debug", run.Screen);
-                Assert.Contains("Unlock Season mode", run.Do("gui"));
-                NoGameErrors(run.Do("gui Unlock Season mode"));
-                Assert.True(run.State.Profile.unlockedSeasonMode);
-                NoGameErrors(run.Do("send Game/FrontEnd/debug AddBucks100"));
-                Assert.Contains("Game/FrontEnd/debug/bucks: 100", run.Do("screen"));
-            }
-        }
-
-        [Fact]
-        public void DebugScreenActivatorStaysOffInTheFinalBuild()
-        {
-            using (GameRun run = new GameRun())
-            {
-                run.Do("send DailyRewardPopup OnBackButton");
-                NoGameErrors(run.Do("add Game/FrontEnd/main DebugScreenActivator"));
+                // The debug screen is off in the final build: the long press on the menu does nothing, and no button sends its change of screen.
                 Assert.False(Find<DebugScreenActivator>().enabled);
                 run.Do("press Game/FrontEnd/main");
                 run.Do("wait 2");
                 Assert.Equal("main", run.Screen);
+                Assert.StartsWith("error: no button of the scene sends 'ChangeScreen'", run.Do("send Game/FrontEnd ChangeScreen debug"));
+                Assert.StartsWith("error: 'DebugScreen' is not one of the developer tools", run.Do("add Game DebugScreen"));
+                Assert.Equal("main", run.Screen);
+
+                // An import's success message is the purchase button's to send, once it is paid.
+                MenuTests.StartCareer(run);
+                run.Do("click raceshop/lowerBarMenu/UPGRADES");
+                UpgradeAttributeState aero = run.State.CurrentDriver.AttributeWithType(UpgradeAttributeType.Aero);
+                int level = aero.LevelForSpecialisation(UpgradeSpecialisation.Type.General);
+                Assert.StartsWith("error: no button of the scene sends 'OnImportPurchased'", run.Do("send Aero OnImportPurchased"));
+                Assert.Equal(level, aero.LevelForSpecialisation(UpgradeSpecialisation.Type.General));
+                Assert.Equal(0, run.State.Profile.playerBucks);
             }
         }
 
@@ -149,17 +144,13 @@ namespace Tests
         {
             using (GameRun run = new GameRun())
             {
-                NoGameErrors(run.Do("send Game/FrontEnd ChangeScreen ProfilingScreen"));
-                Assert.Equal("ProfilingScene", Application.loadedLevelName);
+                // The editor had its scene open.
                 NoGameErrors(run.Do("add ProfilingScene ProfilingDriver"));
-                Assert.Equal("gui: Back | Toggle Cars | Toggle Track | Toggle UI | Toggle Crowd", run.Do("gui"));
+                Assert.Equal("ProfilingScene", Application.loadedLevelName);
+                Assert.Equal("gui: Toggle Cars | Toggle Track | Toggle UI | Toggle Crowd", run.Do("gui"));
                 NoGameErrors(run.Do("gui Toggle Cars"));
                 Assert.False(SceneTools.Find("ProfilingScene/Cars/Car").activeSelf);
                 Assert.True(SceneTools.Find("ProfilingScene/crowds/crowd").activeSelf);
-
-                NoGameErrors(run.Do("gui Back"));
-                Assert.Equal("main", run.Screen);
-                Assert.Equal("RaceShop", Application.loadedLevelName);
             }
         }
 
@@ -201,7 +192,7 @@ namespace Tests
         {
             using (GameRun run = new GameRun())
             {
-                run.Do("send DailyRewardPopup OnBackButton");
+                run.Do("click StatusBarUI/backButton");
                 string added = run.Do("add Game MockRaceSequencer");
                 NoGameErrors(added);
                 Assert.Contains("trackSetup: Track", added);
@@ -237,11 +228,9 @@ namespace Tests
         {
             using (GameRun run = new GameRun())
             {
-                run.Do("send DailyRewardPopup OnBackButton");
-                // A developer's profile has done the interactive sequences' first-time tutorial (the debug screen's button).
-                NoGameErrors(run.Do("send Game/FrontEnd ChangeScreen debug"));
-                NoGameErrors(run.Do("send Game/FrontEnd/debug MarkTutorialsAsSeen"));
-                NoGameErrors(run.Do("send Game/FrontEnd ChangeScreen main"));
+                run.Do("click StatusBarUI/backButton");
+                // A developer's profile has done the interactive sequences' first-time tutorial.
+                RaceActionSimulator.MarkTutorialsAsSeen(run.State.Profile);
                 string added = run.Do("add Game SequenceActionTester");
                 NoGameErrors(added);
                 Assert.Contains("track: Game/GameData/Tracks/Riverside Speedway", added);
@@ -291,7 +280,7 @@ namespace Tests
         {
             using (GameRun run = new GameRun())
             {
-                run.Do("send DailyRewardPopup OnBackButton");
+                run.Do("click StatusBarUI/backButton");
                 // The tuning simulator of a screen that is not open: the tool gets its own copy, as its test scene held one.
                 string added = run.Do("add Game MockQualifyingSequencer QualifyingSimulatorObject=Game/FrontEnd/tuning.stages/TuningSimulator");
                 NoGameErrors(added);

@@ -33,8 +33,8 @@ namespace Tests
             CloseDailyReward(run);
             PlayerPrefs.SetInt(TutorialMenuScreen.kTutorialSkipDebugSetting, 1);
             EnterTutorials(run);
-            run.Do("send tutorial.select OnSkipButton");
-            run.Do("send SharableNewsPopup OnBackButton");
+            run.Do("click tutorial.select/debugButtons/skipButton");
+            run.Do("click StatusBarUI/backButton");
             run.Do("wait 2");
             Assert.Equal("main", run.Screen);
             run.Do("click careerPane");
@@ -178,7 +178,7 @@ namespace Tests
                 EnterTutorials(run);
                 run.Do("send tutorial.select OnSkipButton");
                 Assert.Contains("SharableNewsPopup/titleLabel: CAREER UNLOCKED", run.Do("screen"));
-                run.Do("send SharableNewsPopup OnBackButton");
+                run.Do("click StatusBarUI/backButton");
                 run.Do("wait 2");
                 Assert.False(((MainMenuScreen)run.State.FrontEnd.CurrentScreen).careerPane.locked);
                 run.Do("click careerPane");

@@ -73,30 +73,6 @@ namespace Tests
         }
 
         [Fact]
-        public void AScreenshotIsSavedAndSharedAsAPhoto()
-        {
-            using (GameRun run = StoreTests.Career())
-            {
-                // Game.screenshotsEnabled hides the race shop's screenshot button in this build; its handler
-                // is pressed directly, as the scene's button would
-                run.Do("send raceshop OnScreenShotButton");
-                run.Do("wait 1");
-                Assert.Equal(new[] { "SharableScreenShotPopup" }, StoreTests.Popups());
-                string[] shots = Directory.GetFiles(Path.Combine(run.DataDir, "screenshots"), "ELBETIA MGR *.png");
-                Assert.Single(shots);
-
-                run.Do("click SharableScreenShotPopup/shareButton");
-                Assert.Equal("Share your screenshot", StoreTests.Label("SharePopup/subtitleLabel"));
-                run.Do("send SharePopup OnButtonFacebook");
-                run.Do("wait 3");
-                Assert.Equal(new[] { "facebook photo (POST me/photos): A look inside my race shop in ELBETIA Manager! | image " + new FileInfo(shots[0]).Length + " bytes" }, SocialLog(run));
-                Assert.Equal("Your screenshot has been shared.", StoreTests.Label("NotificationPopup/label"));
-                // a photo share carries no gift
-                Assert.Equal(0, run.State.Profile.playerBucks);
-            }
-        }
-
-        [Fact]
         public void RatingIsOfferedAfterALevelUpUntilTheGameIsRated()
         {
             using (GameRun run = StoreTests.Career())
@@ -110,7 +86,7 @@ namespace Tests
 
                 // back in the race shop: the level-up, then the rating
                 run.Do("click raceshop/lowerBarMenu/SPONSORS");
-                run.Do("send paintshop OnBackButton");
+                run.Do("click StatusBarUI/backButton");
                 Assert.Equal(new[] { "LevelUpPopup" }, StoreTests.Popups());
                 run.Do("send LevelUpPopup OnContinueButton");
                 Assert.Equal(new[] { "RatingPopup" }, StoreTests.Popups());
@@ -122,7 +98,7 @@ namespace Tests
                 // rated: the next level-up brings no rating
                 profile.AddLevelProgress(profile.ProgressForNextLevel - profile.levelProgress + 1);
                 run.Do("click raceshop/lowerBarMenu/SPONSORS");
-                run.Do("send paintshop OnBackButton");
+                run.Do("click StatusBarUI/backButton");
                 run.Do("send LevelUpPopup OnContinueButton");
                 Assert.Empty(StoreTests.Popups());
             }

@@ -17,17 +17,7 @@ namespace Tests
         internal static GameRun Career()
         {
             GameRun run = new GameRun();
-            PlayerPrefs.SetInt("debug.allowtutorialskip", 1);
-            foreach (string command in new string[] {
-                "send DailyRewardPopup OnBackButton",
-                "send tutorialPane OnPaneClicked", "wait 1",
-                "send TutorialPopup OnBackButton",
-                "send tutorial.select OnSkipButton", "wait 1",
-                "send SharableNewsPopup OnBackButton", "wait 2",
-                "send careerPane OnPaneClicked", "wait 3" })
-            {
-                run.Do(command);
-            }
+            MenuTests.StartCareer(run);
             Assert.Equal("raceshop", run.Screen);
             return run;
         }
@@ -40,7 +30,7 @@ namespace Tests
             run.Do("click raceshop/lowerBarMenu/UPGRADES");
             run.Do("click Engine/Specialisation2");
             run.Do("click Engine/researchPurchasePanel/purchaseButtons/BucksButton");
-            run.Do("send upgrade.overview OnBackButton");
+            run.Do("click StatusBarUI/backButton");
             Assert.True(run.State.CurrentDriver.InitialUpgradePurchased);
             Assert.Equal("raceshop", run.Screen);
         }
@@ -161,7 +151,7 @@ namespace Tests
             }
             using (GameRun run = new GameRun(dataDir, null))
             {
-                run.Do("send DailyRewardPopup OnBackButton");
+                run.Do("click StatusBarUI/backButton");
                 run.Do("send careerPane OnPaneClicked");
                 run.Do("wait 2");
                 Assert.Equal("raceshop", run.Screen);
@@ -276,7 +266,7 @@ namespace Tests
                 // no bucks: the fast track asks for bucks and takes nothing
                 run.Do("click training.overview/mainPanel/purchasePanel/purchaseButtons/BucksButton");
                 Assert.Equal(new[] { "BucksPurchasePopup" }, Popups());
-                run.Do("send BucksPurchasePopup OnBackButton");
+                run.Do("click StatusBarUI/backButton");
                 Assert.Equal(0, run.State.CurrentDriver.AttributeWithType(UpgradeAttributeType.TrainingTires).LevelForSpecialisation(UpgradeSpecialisation.Type.General));
 
                 // $10,000 of credits against the training's price: exchange bucks for the rest
@@ -374,7 +364,7 @@ namespace Tests
             }
             using (GameRun run = new GameRun(dataDir, null))
             {
-                run.Do("send DailyRewardPopup OnBackButton");
+                run.Do("click StatusBarUI/backButton");
                 run.Do("send careerPane OnPaneClicked");
                 run.Do("wait 1");
                 Assert.Equal(new[] { "SponsorUnlockPopup" }, Popups());
