@@ -8,8 +8,9 @@ namespace Player
     /// The menus of GameScene's front end as the scene held them: the main menu's scrolling panes (tutorial, career
     /// and the five season tiers), the tutorial menu's panes, the daily reward calendar, the season's tier and team
     /// selection, the standings list and season browser, and the scene buttons whose target and function were set in
-    /// the inspector (the main menu's settings button, the options, name and audio popups, the crew chief's continue,
-    /// the status bar's back and energy buttons). Runs after SceneTools.FillInspectorFields: the parts it made for these fields are
+    /// the inspector (the main menu's settings and inbox buttons, the main menu's and race shop's background, the
+    /// options, name and audio popups, the crew chief's continue, the status bar's back and energy buttons). Runs after
+    /// SceneTools.FillInspectorFields: the parts it made for these fields are
     /// replaced; every field of the new parts that their code reads without a null check is set here.</summary>
     public static class MenuScene
     {
@@ -39,6 +40,8 @@ namespace Player
             TeirSelect(SceneTools.Screen<TeirSelectScreen>(ui, "season.teirselect"));
             TeamSelect(SceneTools.Screen<TeamSelectScreen>(ui, "season.teamselect"));
             Standings(SceneTools.Screen<StandingsScreen>(ui, "standings"));
+            Background(SceneTools.Screen<MainMenuScreen>(ui, "main"));
+            Background(SceneTools.Screen<RaceShopScreen>(ui, "raceshop"));
         }
 
         /// <summary>
@@ -90,6 +93,21 @@ namespace Player
             main.optionButtons = Levels.Child(main.gameObject, "optionButtons");
             OptionsMenu optionsMenu = ui.transform.FindChild("OptionsMenu").GetComponent<OptionsMenu>();
             Button(main.optionButtons, "settingsButton", "SETTINGS", optionsMenu.gameObject, "OnOptionsButtonClick");
+            // The inbox button beside it opens Appoxee's inbox.
+            GameObject inbox = Levels.Child(main.optionButtons, "inboxButton");
+            inbox.AddComponent<BoxCollider>();
+            SceneTools.Message(inbox, main.gameObject, "OnInboxButtonPress");
+        }
+
+        /// <summary>
+        /// The background behind a screen's menus, as tapped through them: a double tap on it sends
+        /// OnBackgroundDoubleTap to the screen (which hides or shows its UI camera).</summary>
+        static void Background(BasicScreen screen)
+        {
+            GameObject background = Levels.Child(screen.gameObject, "background");
+            background.AddComponent<BoxCollider>();
+            SceneTools.Message(background, screen.gameObject, "OnBackgroundDoubleTap");
+            background.GetComponent<UIButtonMessage>().trigger = UIButtonMessage.Trigger.OnDoubleClick;
         }
 
         static MainMenuPane Pane(GameObject grid, string name, string titleKey, string subtitleKey)

@@ -23,6 +23,7 @@ namespace Player
             Session session = new Session();
             session.Boot(serverUrl, verbose ? (Action<string>)Console.Error.WriteLine : null);
             Console.WriteLine("Log: " + session.LogPath);
+            if (session.BootErrors.Length > 0) Console.WriteLine(session.BootErrors);
             Console.WriteLine(session.Execute("screen"));
 
             string line;

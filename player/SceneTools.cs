@@ -96,6 +96,46 @@ namespace Player
         }
 
         /// <summary>
+        /// The popups the game shows by themselves (not pushed on the front end's stack) whose backdrop's collider
+        /// lies over the whole screen, as the store popups' communicating popup.</summary>
+        public static List<BasicPopup> CoveringPopups(FrontEnd frontEnd)
+        {
+            List<BasicPopup> stack = PopupStack(frontEnd);
+            return frontEnd.GetComponentsInChildren<BasicPopup>().Where(p => !stack.Contains(p) && p.GetComponent<Collider>() != null && p.GetComponent<Collider>().enabled).ToList();
+        }
+
+        /// <summary>
+        /// The covering popup a tap on that object lands on, or null: one is drawn over the popup that shows it (the
+        /// highest on the stack holding it in a field, else the top one), the popups under that and the screen;
+        /// popups pushed after it and the status bar are drawn above it.</summary>
+        public static BasicPopup CoveredBy(GameObject go)
+        {
+            FrontEnd frontEnd = FrontEnd.S_Instance();
+            if (frontEnd == null) return null;
+            List<BasicPopup> stack = PopupStack(frontEnd);
+            foreach (BasicPopup cover in CoveringPopups(frontEnd))
+            {
+                int over = stack.FindLastIndex(p => Holds(p, cover));
+                if (over < 0) over = stack.Count - 1;
+                if (frontEnd.CurrentScreen != null && go.transform.IsChildOf(frontEnd.CurrentScreen.transform)) return cover;
+                for (int i = 0; i <= over; i++)
+                {
+                    if (go.transform.IsChildOf(stack[i].transform)) return cover;
+                }
+            }
+            return null;
+        }
+
+        static bool Holds(object owner, object held)
+        {
+            for (Type type = owner.GetType(); type != null && type != typeof(MonoBehaviour); type = type.BaseType)
+            {
+                if (type.GetFields(kInstance).Any(f => !f.FieldType.IsValueType && f.GetValue(owner) == held)) return true;
+            }
+            return false;
+        }
+
+        /// <summary>
         /// A scene button's UIButtonMessage: SendMessage(message[, arg]) to the object, with the typed argument
         /// converted to what the handler takes. False when no component has the handler.</summary>
         public static bool SendMessageWithText(GameObject go, string message, string arg)

@@ -17,6 +17,8 @@ namespace Player
         public string LogPath { get; private set; }
         public string ServerUrl { get; private set; }
         public readonly List<string> Log = new List<string>();
+        /// <summary>What went wrong inside the game while it booted: its errors, one a line, as a command prints them.</summary>
+        public string BootErrors { get; private set; }
 
         private StreamWriter m_logWriter;
         private GameServer.ConfigServer m_server;
@@ -51,9 +53,12 @@ namespace Player
             Levels.ServerUrl = serverUrl;
             Levels.RegisterAll();
 
+            m_logMark = Log.Count;
             Application.LoadLevel(Levels.kBootScene);
             EngineHost.Run(1.0f);
-            m_logMark = Log.Count;
+            StringBuilder errors = new StringBuilder();
+            AppendErrors(errors);
+            BootErrors = errors.ToString();
         }
 
         public void Shutdown()
@@ -96,6 +101,13 @@ namespace Player
                 output.Append("error: " + e.GetType().Name + ": " + e.Message);
             }
             // What went wrong inside the game during the command is shown as well.
+            AppendErrors(output);
+            return output.ToString();
+        }
+
+        /// <summary>The errors logged since the last mark, appended a line each; moves the mark on.</summary>
+        void AppendErrors(StringBuilder output)
+        {
             for (int i = m_logMark; i < Log.Count; i++)
             {
                 if (Log[i].StartsWith("E: "))
@@ -105,7 +117,6 @@ namespace Player
                 }
             }
             m_logMark = Log.Count;
-            return output.ToString();
         }
 
         void NGUIInput(string path, Action<GameObject> input, StringBuilder output)
@@ -113,6 +124,8 @@ namespace Player
             GameObject go = SceneTools.Find(path);
             if (go == null) { output.Append("error: no such object '" + path + "'"); return; }
             if (!go.activeInHierarchy) { output.Append("error: '" + path + "' is not active"); return; }
+            BasicPopup cover = SceneTools.CoveredBy(go);
+            if (cover != null) { output.Append("error: '" + path + "' is covered by " + cover.name); return; }
             input(go);
             EngineHost.Step();
         }
@@ -194,6 +207,7 @@ namespace Player
             List<BasicPopup> popups = SceneTools.PopupStack(frontEnd);
             output.Append("\npopups: " + (popups.Count == 0 ? "(none)" : string.Join(", ", popups.Select(p => p.name).ToArray())));
             shown.AddRange(popups.Cast<Component>());
+            shown.AddRange(SceneTools.CoveringPopups(frontEnd).Cast<Component>());
             if (frontEnd.statusBarUI != null && frontEnd.statusBarUI.gameObject.activeInHierarchy) shown.Add(frontEnd.statusBarUI);
             // A race's action sequence shows its own HUD (speed, target, countdown, result) over the track.
             RaceSimulator race = UnityEngine.Object.FindObjectOfType(typeof(RaceSimulator)) as RaceSimulator;

@@ -7,9 +7,9 @@ namespace Player
     /// <summary>
     /// The shop parts of GameScene's front end as the scene and its prefabs held them: the purchase button pairs
     /// (credits and bucks buttons, and the target and messages set in the inspector), the paint shop's details panel,
-    /// the upgrade overview's attribute panes, the training screen's panels, the packs of the purchase popups, and
-    /// the share buttons with the share popup's gift alerts. Runs after SceneTools.FillInspectorFields: the parts it
-    /// made for these fields are replaced or moved where the prefab had them.</summary>
+    /// the upgrade overview's attribute panes, the training screen's panels, the packs of the purchase popups, the
+    /// store's communicating popup, and the share buttons with the share popup's gift alerts. Runs after
+    /// SceneTools.FillInspectorFields: the parts it made for these fields are replaced or moved where the prefab had them.</summary>
     public static class StoreScene
     {
         /// <summary>The car parts the upgrade overview pages through, in the order of the lower bar's upgrades.</summary>
@@ -40,6 +40,7 @@ namespace Player
             Packs(SceneTools.Screen<CreditsPurchasePopup>(ui, "CreditsPurchasePopup"), "packs", 6);  // CreditsPurchasePopup.ImageAssetForPack
             Packs(SceneTools.Screen<BucksPurchasePopup>(ui, "BucksPurchasePopup"), "packs", 6);      // BucksPurchasePopup.ImageAssetForPack
             Packs(SceneTools.Screen<EnergyPopup>(ui, "EnergyPopup"), "packs", 3);                    // the server's energy packs
+            CommunicatingPopup(SceneTools.Screen<StoreCommunicationPopup>(ui, "StoreCommunicationPopup"));
             SharePopup(ui);
             // Every pair the scene held: its two buttons and where their purchases go.
             foreach (PurchaseButtonPair pair in ui.GetComponentsInChildren<PurchaseButtonPair>(true)) Pair(pair);
@@ -177,6 +178,15 @@ namespace Player
                 packs.SetValue(pack, i);
             }
             info.SetValue(popup, packs);
+        }
+
+        /// <summary>
+        /// The popup the store popups show while they talk to the store ("Communicating with Google Play..."): its
+        /// message, and its backdrop's collider over the whole screen, which keeps taps off the packs until their list is in.</summary>
+        static void CommunicatingPopup(StoreCommunicationPopup popup)
+        {
+            popup.communicatingMessage = "STORE_COMMUNICATING";
+            popup.gameObject.AddComponent<BoxCollider>().size = new Vector3(UnityEngine.Screen.width, UnityEngine.Screen.height, 1f);
         }
 
         /// <summary>

@@ -6,8 +6,9 @@ namespace Player
 {
     /// <summary>
     /// The parts of GameScene that a race weekend uses, as the scene and its prefabs held them: the pre-race setup's
-    /// car part panes and area summary, the tuning screen's stage lamps and accelerator pedal, the race's own
-    /// accelerator and brake pedals, the race overview's driver list and ticker places, and the map's driver marker.</summary>
+    /// car part panes and area summary, the qualifying stats panels' modes, the tuning screen's stage lamps and
+    /// accelerator pedal, the race's own accelerator and brake pedals, the race overview's driver list and ticker
+    /// places, and the map's driver marker and size.</summary>
     public static class WeekendScene
     {
         public static void Build(GameObject game, GameObject ui)
@@ -20,6 +21,8 @@ namespace Player
             Pedal(Levels.Child(race.gameObject, "brakePedal"), race.gameObject, "OnBrakePedalPressed", "OnBrakePedalReleased");
             RevArc(race.actionSimulator.combinedActionMeter.revArc);
             Hints(race.actionSimulator);
+            // Qualifying: the leader's panel names the leader and the fastest lap, the player's shows their two laps.
+            ui.GetComponentsInChildren<QualifyingScreen>(true)[0].playerStats.mode = QualifyingStatsPanel.Mode.Normal;
             GameObject raceStages = ui.transform.FindChild("race.stages").gameObject;
             // The wipe between the overview and the action sequences is part of the race screen (the overview finds it there).
             race.transitionHelperUI.transform.parent = raceStages.transform;
@@ -38,7 +41,12 @@ namespace Player
             // A map driver is touched through the collider on its own object.
             GameObject mapDriver = GameSceneBuilder.Prefab("MapDriver", "OverviewMapDriver", "UnityEngine.BoxCollider");
             mapDriver.GetComponent<OverviewMapDriver>().touchCollider = mapDriver.GetComponent<BoxCollider>();
-            foreach (OverviewMap map in game.GetComponentsInChildren<OverviewMap>(true)) map.mapDriverPrefab = mapDriver;
+            foreach (OverviewMap map in game.GetComponentsInChildren<OverviewMap>(true))
+            {
+                map.mapDriverPrefab = mapDriver;
+                // The track's normalised square (-0.5 .. 0.5) drawn over the map's backdrop, in the UI's pixels.
+                map.positioner.scale = new Vector3(512f, 512f, 1f);
+            }
         }
 
         /// <summary>

@@ -79,6 +79,9 @@ namespace Tests
                 string shown = run.Do("screen");
                 Assert.Contains("eventLabel: Qualifying for the " + run.State.Data.races[0].raceName, shown);
                 Assert.Contains("playerPositionHelper/positionNumberLabel: ", shown);
+                // the leader's panel and the player's own laps
+                Assert.Contains("leaderStats/label1: LEADER", shown);
+                Assert.Contains("playerStats/label1: LAP 1", shown);
             }
         }
 
@@ -92,7 +95,10 @@ namespace Tests
                 OverviewMap map = driver.overviewMap;
                 Assert.True(map.testLayoutMode);
                 Assert.Same(run.State.Data.detailsForTracks[0], map.trackDetails);
-                Assert.True(map.GetComponentsInChildren<OverviewMapTestLayoutPosition>(true).Length >= 100);
+                // the markers go round the track, not all on the map's centre
+                OverviewMapTestLayoutPosition[] marks = map.GetComponentsInChildren<OverviewMapTestLayoutPosition>(true);
+                Assert.True(marks.Length >= 100);
+                Assert.True(marks.Select(m => m.transform.localPosition.ToString()).Distinct().Count() > marks.Length / 2);
 
                 // The inspector's nextTrack checkbox works as a button.
                 driver.nextTrack = true;

@@ -66,6 +66,15 @@ namespace Tests
                 Assert.False(main.tutorialPane.locked);
                 Assert.True(main.careerPane.locked);
                 Assert.True(main.resetCareerButton.locked);
+
+                // The inbox button opens Appoxee's inbox; a double tap on the background hides the menu's UI.
+                CloseDailyReward(run);
+                run.Do("click main/optionButtons/inboxButton");
+                Assert.Equal(1, Appoxee.instance.InboxOpenings);
+                run.Do("click main/background");
+                Assert.True(main.menuUICamera.enabled);
+                run.Do("click main/background");
+                Assert.False(main.menuUICamera.enabled);
             }
         }
 
@@ -289,6 +298,16 @@ namespace Tests
                 Assert.True(Player.SceneTools.Find("raceshop/lowerBarMenu/STANDINGS").GetComponent<MenuButton2>().locked);
                 run.Do("click raceshop/lowerBarMenu/STANDINGS");
                 Assert.Equal("raceshop", run.Screen);
+                // A double tap on the background hides the menus and the status bar; another shows them.
+                RaceShopScreen shop = (RaceShopScreen)run.State.FrontEnd.CurrentScreen;
+                run.Do("click raceshop/background");
+                run.Do("click raceshop/background");
+                Assert.False(shop.menuUICamera.enabled);
+                Assert.False(run.State.FrontEnd.statusBarUI.barEnabled);
+                run.Do("wait 1");
+                run.Do("click raceshop/background");
+                run.Do("click raceshop/background");
+                Assert.True(shop.menuUICamera.enabled);
                 // The race shop's back goes to the main menu.
                 run.Do("click StatusBarUI/backButton");
                 run.Do("wait 2");

@@ -325,6 +325,24 @@ namespace Tests
         }
 
         [Fact]
+        public void TheBucksStoreIsCoveredUntilItsListIsIn()
+        {
+            using (GameRun run = new GameRun())
+            {
+                // straight after the start, before the store has answered the game's product query
+                MenuTests.CloseDailyReward(run);
+                run.Do("send StatusBarUI OnBucksButtonClick");
+                run.Do("wait 1");
+                Assert.Contains("StoreCommunicationPopup/messageLabel: Communicating with Google Play.", run.Do("screen"));
+                Assert.Equal("error: 'BucksPurchasePopup/packs/pack1/purchaseButton' is covered by StoreCommunicationPopup", run.Do("click BucksPurchasePopup/packs/pack1/purchaseButton"));
+                run.Do("wait 5");
+                Assert.DoesNotContain("StoreCommunicationPopup", run.Do("screen"));
+                Assert.Equal("25", Label("BucksPurchasePopup/packs/pack1/bucksLabel"));
+                Assert.Equal("", run.Do("click BucksPurchasePopup/packs/pack1/purchaseButton"));
+            }
+        }
+
+        [Fact]
         public void APaidBucksPackIsCreditedAndReported()
         {
             using (GameRun run = Career())

@@ -1,7 +1,7 @@
 // Stand-in for the NGUI UI toolkit (NGUI 2.x, with the studio's own changes): UICamera, the input of the UI.
 // There is no screen to touch: the start's typed `click`/`press`/`release` commands and the tests call
 // UICamera.Click(go) and UICamera.Press(go, pressed), which send NGUI's messages to that object's components
-// (OnPress(true), OnPress(false), OnClick) exactly as a finger on a device would.
+// (OnPress(true), OnPress(false), OnClick, and OnDoubleClick for a quick second tap) exactly as a finger on a device would.
 using UnityEngine;
 
 public class UICamera : MonoBehaviour
@@ -15,6 +15,7 @@ public class UICamera : MonoBehaviour
 		public Vector2 totalDelta;	// movement since it went down
 		public GameObject current;	// the object under it
 		public GameObject pressed;	// the object it went down on
+		public float clickTime;		// when it last tapped
 	}
 
 	// The touch being handled while an event is sent; null outside events, as in NGUI.
@@ -23,6 +24,7 @@ public class UICamera : MonoBehaviour
 	public static int currentTouchID = -1;
 
 	static MouseOrTouch mTouch = new MouseOrTouch();
+	static GameObject mLastClicked;
 
 	// True while `go` is held down (between Press(go, true) and Press(go, false)).
 	public static bool IsHighlighted(GameObject go)
@@ -30,7 +32,8 @@ public class UICamera : MonoBehaviour
 		return go != null && mTouch.pressed != null && mTouch.pressed == go;
 	}
 
-	// A tap: the finger goes down on `go` and comes up again: OnPress(true), OnPress(false), OnClick.
+	// A tap: the finger goes down on `go` and comes up again: OnPress(true), OnPress(false), OnClick; a second tap
+	// on it within a quarter of a second (real time) is a double tap, and OnDoubleClick follows, as NGUI counts them.
 	public static void Click(GameObject go)
 	{
 		if (!CanTouch(go, "click")) return;
@@ -38,6 +41,10 @@ public class UICamera : MonoBehaviour
 		Press(go, false);
 		if (go == null || !go.activeInHierarchy) return;	// the release closed it
 		Send(go, "OnClick", null);
+		float time = Time.realtimeSinceStartup;
+		if (go == mLastClicked && mTouch.clickTime + 0.25f > time) Send(go, "OnDoubleClick", null);
+		mTouch.clickTime = time;
+		mLastClicked = go;
 	}
 
 	// The finger goes down on `go` (pressed) or comes up from it: OnPress(pressed).
