@@ -54,6 +54,8 @@ namespace Tests
             using (GameRun fresh = new GameRun(null, closed))
             {
                 Assert.Equal(1, FirstEnergyPackCost(fresh));
+                // every part of the data has its default: the training mechanics, boost and combo packs parse too
+                Assert.Equal("", fresh.Session.BootErrors);
             }
 
             string dataDir = Path.Combine(Path.GetTempPath(), "game-test-" + Guid.NewGuid().ToString("N"));

@@ -112,6 +112,8 @@ namespace Tests
                 run.Do("click raceshop/lowerBarMenu/SPONSORS");
                 run.Do("send paintshop OnBackButton");
                 Assert.Equal(new[] { "LevelUpPopup" }, StoreTests.Popups());
+                // the level as the level bar counts it (playerLevel is 0-based)
+                Assert.Equal("LEVEL 3!", StoreTests.Label("LevelUpPopup/levelLabel"));
                 run.Do("send LevelUpPopup OnContinueButton");
                 Assert.Equal(new[] { "RatingPopup" }, StoreTests.Popups());
                 run.Do("send RatingPopup OnRateNowButton");

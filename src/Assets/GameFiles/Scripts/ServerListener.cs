@@ -349,6 +349,10 @@ public class ServerListener : MonoBehaviour {
                 m_creditsData = defaultCreditsData;
                 m_levelData = defaultLevels;
                 m_upgradeData = defaultUpgrades;
+                m_simulationParameters = defaultSimulationParameters;
+                m_trainingMechanics = defaultTrainingMechanics;
+                m_boostPacks = defaultBoostData;
+                m_comboPacks = defaultComboData;
                 decrypted = true;
                 return;
             }

@@ -81,6 +81,13 @@ public class StandingsScreen : BasicScreen
                 raceDetailsPanel.driverManager = GameState.driverManager;
             }
 
+            // The season browser's own race panel names the winners the same way
+            if (seasonBrowser != null && seasonBrowser.raceInfoPanel != null)
+            {
+                seasonBrowser.raceInfoPanel.playState = GameState.PlayState;
+                seasonBrowser.raceInfoPanel.driverManager = GameState.driverManager;
+            }
+
             if (seasonBrowser != null && GameState.Data != null && firstRace < GameState.Data.races.Length)
             {
                 seasonBrowser.gameData = GameState.Data;

@@ -4,7 +4,7 @@ using System.Collections.Generic;
 
 public class Analytics
 {
-    private bool m_bLoggingEnabled = !Game.finalBuild;
+    private bool m_bLoggingEnabled = Game.finalBuild;
 
     public Analytics()
     {

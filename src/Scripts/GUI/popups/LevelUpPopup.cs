@@ -75,7 +75,7 @@ public class LevelUpPopup : BasicPopup
         if (levelLabel != null)
         {
             levelLabel.mPreLocalised = true;
-            levelLabel.text = StringDB.Get("LEVELUP_TITLE").Replace("%LEVEL%", level.ToString());
+            levelLabel.text = StringDB.Get("LEVELUP_TITLE").Replace("%LEVEL%", (level + 1).ToString());
         }
 
         SetAmount(creditsLabel, creditsReward);
