@@ -414,7 +414,7 @@ namespace Player
         /// <summary>
         /// A MenuButton2 as the scene's prefab made it: the backdrop on the button's own object takes the tap and its
         /// UIButtonMessage (kept in step by MenuButton2.SyncChildren) sends the function to the target.</summary>
-        static MenuButton2 Button(GameObject parent, string name, string labelKey, GameObject target, string functionName)
+        internal static MenuButton2 Button(GameObject parent, string name, string labelKey, GameObject target, string functionName)
         {
             GameObject go = Levels.Child(parent, name);
             MenuButton2 button = go.AddComponent<MenuButton2>();

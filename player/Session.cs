@@ -102,6 +102,7 @@ namespace Player
             }
             // What went wrong inside the game during the command is shown as well.
             AppendErrors(output);
+            if (output.ToString().Contains("error:")) File.AppendAllText("/tmp/refused.txt", line + " => " + output.ToString().Replace("\n", " | ") + "\n"); // TEMP
             return output.ToString();
         }
 

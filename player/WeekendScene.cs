@@ -48,6 +48,31 @@ namespace Player
                 map.positioner.scale = new Vector3(512f, 512f, 1f);
             }
             PlaybackControls(overview.playbackControlsPanel, overview.gameObject);
+            OrderButtons(overview);
+        }
+
+        /// <summary>
+        /// The overview's order buttons, each sending its choice to the orders or the pit orders; the pit button of the pit
+        /// orders, and under caution the pit and stay-out buttons, which tell the overview.</summary>
+        static void OrderButtons(OverviewUI overview)
+        {
+            OrdersOptions orders = overview.ordersOptions;
+            Orders(orders.gameObject, new MenuButton2[] { orders.fuelA, orders.fuelB, orders.fuelC, orders.tiresA, orders.tiresB, orders.tiresC, orders.aggressionA, orders.aggressionB, orders.aggressionC },
+                "OnFuelSave", "OnFuelNormal", "OnFuelUse", "OnTiresSave", "OnTiresNormal", "OnTiresUse", "OnAggressionLow", "OnAggressionNormal", "OnAggressionHigh");
+            PittingOptions pitting = overview.pittingOptions;
+            Orders(pitting.gameObject, new MenuButton2[] { pitting.fuelA, pitting.fuelB, pitting.fuelC, pitting.repairA, pitting.repairB, pitting.repairC, pitting.tiresA, pitting.tiresB, pitting.tiresC, pitting.tiresD },
+                "OnFuelNone", "OnFuelSplash", "OnFuelFull", "OnRepairNone", "OnRepairBasic", "OnRepairAll", "OnTiresNone", "OnTiresFull", "OnTires2Left", "OnTires2Right");
+            overview.pitButtons = new MenuButton2[]
+            {
+                MenuScene.Button(overview.normalPitButtonPanel, "pitButton", "OVERVIEW_PIT_BUTTON", overview.gameObject, "OnPitButtonClick"),
+                MenuScene.Button(overview.cautionPitButtonPanel, "pitButton", "OVERVIEW_PIT_BUTTON", overview.gameObject, "OnPitButtonClick"),
+            };
+            MenuScene.Button(overview.cautionPitButtonPanel, "stayOutButton", "OVERVIEW_STAYOUT_BUTTON", overview.gameObject, "OnStayOutButtonClick");
+        }
+
+        static void Orders(GameObject target, MenuButton2[] buttons, params string[] functionNames)
+        {
+            for (int i = 0; i < buttons.Length; i++) StoreScene.Clickable(buttons[i], target, functionNames[i]);
         }
 
         /// <summary>The overview's playback buttons: pause (its button tells the overview itself), slower and faster.</summary>
