@@ -1324,21 +1324,14 @@ public class DriverState : MonoBehaviour
         get { return strategy; }
     }
 
-    // Whether the driver's strategy is (one of) those given: in each of the groups that the query names, the
-    // driver's choice must be one of the named ones
+    // Whether the driver's strategy includes every one of those given (one choice of each group is held at a time)
     public bool StrategyIncludes(Strategy query)
     {
         if (query == Strategy.None)
         {
             return false;
         }
-        return GroupIncludes(query, kFuelStrategies) && GroupIncludes(query, kTiresStrategies) && GroupIncludes(query, kAggressionStrategies);
-    }
-
-    bool GroupIncludes(Strategy query, Strategy group)
-    {
-        Strategy asked = query & group;
-        return asked == Strategy.None || (strategy & asked) != Strategy.None;
+        return (strategy & query) == query;
     }
 
     public void SetFuelStrategy(Strategy fuelStrategy)
