@@ -215,6 +215,13 @@ namespace Player
             {
                 output.Append(string.Format("\ntuning: revs {0:0.00}, {1}{2}", tuning.currentLevel, tuning.InRange ? "in the target" : "off the target", SceneTools.TuningTarget(tuning)));
             }
+            // The race overview's tabs are icons: say which is open, which flashes for attention and which cannot be opened yet.
+            OverviewTabSet tabSet = frontEnd.CurrentScreen.GetComponentInChildren<OverviewTabSet>();
+            if (tabSet != null)
+            {
+                output.Append("\ntabs: " + string.Join(", ", tabSet.GetComponentsInChildren<OverviewTabButton>().Select(tab => tab.name
+                    + (tab.selected ? " (open)" : !tab.enabled ? " (locked)" : tab.GetComponent<OverviewTabButtonFlasher>().enabled ? " (flashing)" : "")).ToArray()));
+            }
             foreach (Component part in shown)
             {
                 foreach (UILabel label in part.GetComponentsInChildren<UILabel>())

@@ -7,7 +7,7 @@ namespace Player
     /// <summary>
     /// The parts of GameScene that a race weekend uses, as the scene and its prefabs held them: the pre-race setup's
     /// car part panes and area summary, the tuning screen's stage lamps and accelerator pedal, the race's own
-    /// accelerator and brake pedals, the race overview's driver list and ticker places, and the map's driver marker.</summary>
+    /// accelerator and brake pedals, the race overview's tabs, driver list and ticker places, and the map's driver marker.</summary>
     public static class WeekendScene
     {
         public static void Build(GameObject game, GameObject ui)
@@ -25,8 +25,12 @@ namespace Player
             race.transitionHelperUI.transform.parent = raceStages.transform;
             RaceList(raceStages.transform.FindChild("driverStandingsUI").GetComponent<StandingsListControl>());
             Ticker(raceStages.GetComponentsInChildren<RaceTicker>(true)[0]);
-            // The rewind buttons: in the race (the last action sequence), mid-tuning, on the tuning results and on the race summary.
+            // The overview's tabs; the orders and the pit orders sit on the panels that their tabs show.
             OverviewUI overview = raceStages.GetComponentsInChildren<OverviewUI>(true)[0];
+            Tabs(overview.tabSet);
+            overview.ordersOptions.transform.parent = overview.ordersPanel.transform;
+            overview.pittingOptions.transform.parent = overview.pitOptionsPanel.transform;
+            // The rewind buttons: in the race (the last action sequence), mid-tuning, on the tuning results and on the race summary.
             Rewind(overview.rewindButton != null ? overview.rewindButton.gameObject : Levels.Child(overview.gameObject, "rewindButton"), overview.gameObject,
                 "OnRewindPopupOpened", "OnRewindPopupCancelled", "OnRewindToPreviousActionSequence");
             TuningSimulator tuning = ui.GetComponentsInChildren<TuningSimulator>(true)[0];
@@ -122,6 +126,26 @@ namespace Player
             brake.strings = new string[] { "EASE OFF", "BRAKE", "BRAKE HARD!" };
             brake.from = Color.white;
             brake.to = Color.red;
+        }
+
+        /// <summary>
+        /// The race overview's tab set: a tab per view (the orders, the pit orders, the map, the field, the driver followed),
+        /// each tapped on its own object, whose backdrop the tab restyles as selected, disabled or flashing; its message tells the tab.</summary>
+        static void Tabs(OverviewTabSet tabSet)
+        {
+            foreach (OverviewTabSet.Tab tab in Enum.GetValues(typeof(OverviewTabSet.Tab)))
+            {
+                if (tab == OverviewTabSet.Tab.None) continue;
+                GameObject go = Levels.Child(tabSet.gameObject, tab.ToString());
+                OverviewTabButton button = go.AddComponent<OverviewTabButton>();
+                button.tab = tab;
+                go.AddComponent<OverviewTabButtonFlasher>().enabled = false;
+                button.backdropButton = go.AddComponent<UIImageButton>();
+                button.backdropButton.target = go.AddComponent<UISprite>();
+                button.icon = Levels.Child(go, "icon").AddComponent<UISprite>();
+                go.AddComponent<BoxCollider>();
+                SceneTools.Message(go, go, "OnBackdropClick");
+            }
         }
 
         /// <summary>The race overview's driver list: rows enough to fill its clipped height, and the player's latched row.</summary>
