@@ -6,10 +6,11 @@ namespace Player
 {
     /// <summary>
     /// The menus of GameScene's front end as the scene held them: the main menu's scrolling panes (tutorial, career
-    /// and the five season tiers), the tutorial menu's panes, the daily reward calendar, the season's tier and team
-    /// selection, the standings list and season browser, and the scene buttons whose target and function were set in
-    /// the inspector (the main menu's settings button, the options, name and audio popups, the crew chief's continue,
-    /// the status bar's back and energy buttons). Runs after SceneTools.FillInspectorFields: the parts it made for these fields are
+    /// and the five season tiers), the tutorial menu's panes, the tutorial results' stars, the name entry's fields, the
+    /// daily reward calendar, the season's tier and team selection, the standings list and season browser, and the scene
+    /// buttons whose target and function were set in the inspector (the main menu's settings button, the options, name
+    /// and audio popups, the crew chief's continue, the tutorial results' continue, the name entry's confirm, the status
+    /// bar's back and energy buttons). Runs after SceneTools.FillInspectorFields: the parts it made for these fields are
     /// replaced; every field of the new parts that their code reads without a null check is set here.</summary>
     public static class MenuScene
     {
@@ -36,6 +37,8 @@ namespace Player
             // The crew chief's lines: continue shows the next line, and closes the popup after the last.
             TutorialPopup tutorialPopup = SceneTools.Screen<TutorialPopup>(ui, "TutorialPopup");
             Button(tutorialPopup.gameObject, "continueButton", "CONTINUE", tutorialPopup.gameObject, "OnContinueButtonClick");
+            TutorialResults(SceneTools.Screen<TutorialResultsScreen>(ui, "tutorial.results"));
+            NameEntry(SceneTools.Screen<NameEntryScreen>(ui, "name.entry"));
             TeirSelect(SceneTools.Screen<TeirSelectScreen>(ui, "season.teirselect"));
             TeamSelect(SceneTools.Screen<TeamSelectScreen>(ui, "season.teamselect"));
             Standings(SceneTools.Screen<StandingsScreen>(ui, "standings"));
@@ -123,11 +126,42 @@ namespace Player
                 message.target = go;
                 message.functionName = "OnPaneClicked";
                 pane.titleLabel = Levels.Child(go, "titleLabel").AddComponent<UILabel>();
+                pane.starRating = Stars(Levels.Child(go, "starRating").AddComponent<StarRating>());
                 screen.tutorialPanes[i] = pane;
             }
             GameObject buttons = Levels.Child(screen.gameObject, "buttons");
             Button(buttons, "raceButton", "TUTORIALMENU_RACE_BUTTON", screen.gameObject, "OnRaceButton");
             Button(buttons, "reshowButton", "TUTORIALMENU_RESHOW_BUTTON", screen.gameObject, "OnReshowTutorialButton");
+        }
+
+        /// <summary>A tutorial's rating: three stars, lit up to the rating.</summary>
+        static StarRating Stars(StarRating rating)
+        {
+            rating.stars = new UISprite[3];
+            for (int i = 0; i < rating.stars.Length; i++) rating.stars[i] = Levels.Child(rating.gameObject, "star" + (i + 1)).AddComponent<UISprite>();
+            return rating;
+        }
+
+        /// <summary>The tutorial results: the stars the race earned, the energy reward (shown once it is given) and the continue button.</summary>
+        static void TutorialResults(TutorialResultsScreen screen)
+        {
+            Stars(screen.starRating);
+            Label(screen.energyReward, "label", "TUTORIALRESULTS_ENERGY_REWARD");
+            Button(screen.gameObject, "continueButton", "CONTINUE", screen.gameObject, "OnContinueButton");
+        }
+
+        /// <summary>
+        /// The name entry after the first tutorial race: the driver's and the team's name fields, each showing its hint
+        /// while nothing is typed, and the confirm button.</summary>
+        static void NameEntry(NameEntryScreen screen)
+        {
+            Label(screen.gameObject, "titleLabel", "NAMEENTRY_TITLE");
+            screen.driverNameInput.label = Levels.Child(screen.driverNameInput.gameObject, "label").AddComponent<UILabel>();
+            screen.driverNameInput.label.text = "DRIVER NAME";
+            screen.teamNameInput.label = Levels.Child(screen.teamNameInput.gameObject, "label").AddComponent<UILabel>();
+            screen.teamNameInput.label.text = "TEAM NAME";
+            Replace(screen.confirmButton, screen);
+            screen.confirmButton = Button(screen.gameObject, "confirmButton", "CONFIRM", screen.gameObject, "OnConfirmButton");
         }
 
         /// <summary>

@@ -231,6 +231,13 @@ namespace Player
                         output.Append("\n  " + SceneTools.PathOf(label.gameObject) + ": " + label.shownText.Replace("\n", " / "));
                     }
                 }
+                // Star ratings are drawn: say how many stars are lit.
+                foreach (StarRating rating in part.GetComponentsInChildren<StarRating>())
+                {
+                    if (rating.stars.Length == 0) continue;
+                    int lit = rating.stars.Count(star => star.spriteName == rating.litSprite);
+                    output.Append("\n  " + SceneTools.PathOf(rating.gameObject) + ": " + lit + " of " + rating.stars.Length + " stars");
+                }
             }
         }
     }
