@@ -113,9 +113,9 @@ namespace Player
                 frontEnd.backgroundLevelManager.LoadLevel(scene);
         }
 
-        /// <summary>The shown scene button (a UIButtonMessage, as MenuButton2 and the lower bar's items carry) that sends
-        /// the message to the object when tapped, or null.</summary>
-        public static UIButtonMessage ButtonSending(GameObject go, string message)
+        /// <summary>The shown scene button (a UIButtonMessage, or a MenuButton2, which keeps the one on its backdrop in step
+        /// with its target and function, as the lower bar's items are) that sends the message to the object when tapped, or null.</summary>
+        public static Component ButtonSending(GameObject go, string message)
         {
             foreach (GameObject candidate in AllObjects())
             {
@@ -123,6 +123,10 @@ namespace Player
                 foreach (UIButtonMessage button in candidate.GetComponents<UIButtonMessage>())
                 {
                     if (button.enabled && button.functionName == message && (button.target != null ? button.target : button.gameObject) == go) return button;
+                }
+                foreach (MenuButton2 button in candidate.GetComponents<MenuButton2>())
+                {
+                    if (button.functionName == message && button.target == go && button.backdrop != null && button.backdrop.GetComponent<UIButtonMessage>() != null) return button;
                 }
             }
             return null;

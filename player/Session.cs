@@ -102,7 +102,6 @@ namespace Player
             }
             // What went wrong inside the game during the command is shown as well.
             AppendErrors(output);
-            if (output.ToString().Contains("error:")) File.AppendAllText("/tmp/refused.txt", line + " => " + output.ToString().Replace("\n", " | ") + "\n"); // TEMP
             return output.ToString();
         }
 
@@ -139,7 +138,7 @@ namespace Player
             if (go == null) { output.Append("error: no such object '" + words[0] + "'"); return; }
             string arg = words.Length > 2 ? words[2] : null;
             // Only what a tap could send: a shown scene button's message to this object, or a developer tool's own handler.
-            UIButtonMessage button = SceneTools.ButtonSending(go, words[1]);
+            Component button = SceneTools.ButtonSending(go, words[1]);
             if (button != null && arg == null)
             {
                 go.SendMessage(words[1], button.gameObject, SendMessageOptions.DontRequireReceiver);

@@ -60,8 +60,8 @@ namespace Tests
                 run.Do("wait 6");
                 string results = run.Do("screen");
                 Assert.Equal("tutorial.results", run.Screen);
-                Assert.Contains("tutorial.results/titleLabel: TUTORIAL COMPLETE", results);
-                Assert.Contains("tutorial.results/feedbackLabel: You passed RACE DAY!", results);
+                Assert.Contains("tutorial.results/titleLabel: TUTORIAL PASSED", results);
+                Assert.Contains("tutorial.results/feedbackLabel: Well done: you passed RACE DAY!", results);
                 Assert.Contains("tutorial.results/playerPositionHelper/positionNumberLabel: " + place, results);
                 Assert.Contains("tutorial.results/starRating: 3 of 3 stars", results);
                 Assert.Contains("tutorial.results/levelBar/label: LEVEL 02", results);
