@@ -1,7 +1,7 @@
 // Stands in for the Amazon GameCircle plugin: AGSClient, AGSAchievementsClient, AGSAchievement (global namespace,
 // as SocialProfileAmazon uses them; that platform class is not selected by the game). No network: Init reports the
-// service ready; achievement progress is kept in memory (AchievementProgress, for tests), written as a line to
-// persistentDataPath/services.log and answered with the success event on the next frame.
+// service ready; achievement progress is kept in memory, written as a line to persistentDataPath/services.log and
+// answered with the success event on the next frame.
 using System;
 using System.Collections.Generic;
 
@@ -71,12 +71,6 @@ public static class AGSAchievementsClient
             UpdateAchievementFailedEvent = null;
             s_progress.Clear();
         });
-    }
-
-    /// <summary>For tests: the progress (0-100) reported for each achievement id.</summary>
-    public static IDictionary<string, float> AchievementProgress
-    {
-        get { return new Dictionary<string, float>(s_progress); }
     }
 
     public static void RequestAchievements(AGSClient.ForcedSync forceSync)

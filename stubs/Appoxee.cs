@@ -1,7 +1,7 @@
 // Stands in for the Appoxee push-notification and in-app inbox (CRM) SDK: the Appoxee class in the global namespace.
 // Appoxee.instance is always there (MainMenuScreen.OnInboxButtonPress uses it without a check). No network: the
-// device's tags, the bucks count and inbox openings are kept in memory (Tags, BucksCount, InboxOpenings, for tests)
-// and written as a line each to persistentDataPath/services.log.
+// device's tags and the bucks count are kept in memory (Tags, BucksCount, for tests); they and inbox openings are
+// written as a line each to persistentDataPath/services.log.
 using System.Collections.Generic;
 
 public class Appoxee
@@ -10,7 +10,6 @@ public class Appoxee
 
     readonly List<string> m_tags = new List<string>();
     int m_bucksCount;
-    int m_inboxOpenings;
 
     static Appoxee()
     {
@@ -41,12 +40,6 @@ public class Appoxee
         get { return m_bucksCount; }
     }
 
-    /// <summary>For tests: how many times the inbox was opened.</summary>
-    public int InboxOpenings
-    {
-        get { return m_inboxOpenings; }
-    }
-
     public void AddTag(string tag)
     {
         if (!m_tags.Contains(tag))
@@ -73,8 +66,7 @@ public class Appoxee
 
     public void OpenInbox()
     {
-        // there is no inbox to show here; the opening is recorded
-        m_inboxOpenings++;
+        // there is no inbox to show here; the opening is logged
         ServiceStandIns.ServiceLog("appoxee open inbox");
     }
 }

@@ -1,9 +1,8 @@
 // Stands in for the Mobiroo billing plugin (SWTComponents.Mobiroo.Billing: MobirooIAP, MobirooIAPManager, MobirooItem,
 // MobirooReceipt), used by MobirooInAppPurchaseValidator, an alternative store the game does not select. No store and
 // no payment, as with the Google stand-in: an item-data request lists every requested sku with a price; a purchase
-// always ends in purchaseFailedEvent (unpaid). Only a test's own call to MobirooIAP.TestSetNextPurchaseSucceeds(true)
-// makes the next purchase succeed. The SDK never announces itself (onSdkAvailableEvent), as nothing here starts it.
-// Answers come on the next frame.
+// always ends in purchaseFailedEvent (unpaid). The SDK never announces itself (onSdkAvailableEvent), as nothing here
+// starts it. Answers come on the next frame.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -54,11 +53,6 @@ namespace SWTComponents.Mobiroo.Billing
             if (itemDataRequestFinishedEvent != null) itemDataRequestFinishedEvent(unavailableSkus, items);
         }
 
-        internal static void RaisePurchaseSuccessful(MobirooReceipt receipt)
-        {
-            if (purchaseSuccessfulEvent != null) purchaseSuccessfulEvent(receipt);
-        }
-
         internal static void RaisePurchaseFailed(string error)
         {
             if (purchaseFailedEvent != null) purchaseFailedEvent(error);
@@ -76,27 +70,6 @@ namespace SWTComponents.Mobiroo.Billing
 
         // store prices by the item's place in the request, in US dollars
         static readonly string[] s_priceTiers = { "0.99", "1.99", "4.99", "9.99", "19.99", "49.99", "99.99" };
-
-        static bool s_nextPurchaseSucceeds;
-        static int s_receiptCount;
-
-        static MobirooIAP()
-        {
-            ServiceStandIns.RegisterReset(delegate
-            {
-                s_nextPurchaseSucceeds = false;
-                s_receiptCount = 0;
-            });
-        }
-
-        /// <summary>
-        /// Tests only: makes the next initiatePurchaseRequest succeed (purchaseSuccessfulEvent with a receipt)
-        /// instead of failing unpaid. Nothing in the game or the player calls this.
-        /// </summary>
-        public static void TestSetNextPurchaseSucceeds(bool succeeds)
-        {
-            s_nextPurchaseSucceeds = succeeds;
-        }
 
         public static void initiateGetUserIdRequest()
         {
@@ -119,18 +92,7 @@ namespace SWTComponents.Mobiroo.Billing
 
         public static void initiatePurchaseRequest(string sku)
         {
-            bool succeeds = s_nextPurchaseSucceeds;
-            s_nextPurchaseSucceeds = false;
-
-            if (!succeeds)
-            {
-                ServiceStandIns.NextFrame(delegate { MobirooIAPManager.RaisePurchaseFailed("Purchase of " + sku + " not made: no payment can be taken on this machine"); });
-                return;
-            }
-            MobirooReceipt receipt = new MobirooReceipt();
-            receipt.sku = sku;
-            receipt.token = "token." + (++s_receiptCount) + "." + sku;
-            ServiceStandIns.NextFrame(delegate { MobirooIAPManager.RaisePurchaseSuccessful(receipt); });
+            ServiceStandIns.NextFrame(delegate { MobirooIAPManager.RaisePurchaseFailed("Purchase of " + sku + " not made: no payment can be taken on this machine"); });
         }
 
         static decimal PriceForPosition(int position)

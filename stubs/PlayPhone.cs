@@ -1,7 +1,7 @@
 // Stands in for the PlayPhone plugin (namespace PlayPhone: Plugin, MyPlay, Expansions, Expansion), used by
 // SocialProfilePlayPhone (an alternative platform the game does not select) and by DownloadObb's PlayPhone half
 // (switched off by bPlayPhone = false). No network: Init reports ready; unlocked achievements are kept in memory
-// (MyPlay.UnlockedAchievements, for tests) and written to persistentDataPath/services.log; the expansion server offers
+// and written to persistentDataPath/services.log; the expansion server offers
 // one main expansion (version 1) for the package, whose "download" completes at once and only marks it downloaded.
 using System;
 using System.Collections.Generic;
@@ -48,12 +48,6 @@ namespace PlayPhone
         static MyPlay()
         {
             ServiceStandIns.RegisterReset(delegate { s_unlocked.Clear(); });
-        }
-
-        /// <summary>For tests: the achievement ids unlocked so far, in order.</summary>
-        public static IList<string> UnlockedAchievements
-        {
-            get { return s_unlocked.AsReadOnly(); }
         }
 
         public static void UnlockAchievement(string achievementId)

@@ -64,11 +64,6 @@ public static class GoogleIABManager
         if (billingSupportedEvent != null) billingSupportedEvent();
     }
 
-    internal static void RaiseBillingNotSupported(string error)
-    {
-        if (billingNotSupportedEvent != null) billingNotSupportedEvent(error);
-    }
-
     internal static void RaiseQueryInventorySucceeded(List<GooglePurchase> purchases, List<GoogleSkuInfo> skus)
     {
         if (queryInventorySucceededEvent != null) queryInventorySucceededEvent(purchases, skus);

@@ -1,7 +1,7 @@
 // Stands in for Prime31's Google Play Game Services plugin: PlayGameServices, GPGManager (its events),
 // GPGAchievementMetadata, GPGLeaderboardTimeScope (global namespace, as SocialProfileGooglePlay and SocialProfileBase use them).
 // No network: authenticate() signs in a local player; unlocked achievements and submitted scores are kept in memory
-// (UnlockedAchievements, SubmittedScores, for tests to read), written as a line each to persistentDataPath/services.log,
+// (UnlockedAchievements, for tests to read), written as a line each to persistentDataPath/services.log,
 // and answered with the success events on the next frame.
 using System;
 using System.Collections.Generic;
@@ -96,12 +96,6 @@ public static class PlayGameServices
     public static IList<string> UnlockedAchievements
     {
         get { return s_unlocked.AsReadOnly(); }
-    }
-
-    /// <summary>For tests: the best score submitted to each leaderboard id.</summary>
-    public static IDictionary<string, long> SubmittedScores
-    {
-        get { return new Dictionary<string, long>(s_scores); }
     }
 
     public static void init(string clientId, bool enableSavedGames, bool enableLogging, bool showToastOnError)

@@ -25,12 +25,6 @@ public class UITweener : MonoBehaviour
 	float mFactor = 0f;
 	bool mForward = true;
 
-	// How far along the tween is, 0 = from, 1 = to.
-	public float tweenFactor
-	{
-		get { return mFactor; }
-	}
-
 	float AmountPerDelta
 	{
 		get

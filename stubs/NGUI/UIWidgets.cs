@@ -45,12 +45,6 @@ public class UIWidget : MonoBehaviour
 		set { mDepth = value; }
 	}
 
-	public Pivot pivot
-	{
-		get { return mPivot; }
-		set { mPivot = value; }
-	}
-
 	public virtual Texture mainTexture
 	{
 		get { return mMainTexture; }

@@ -35,12 +35,7 @@ namespace UnityEngine
         public ReturnType Call<ReturnType>(string methodName, params object[] args) { Record(methodName, args); return Answer<ReturnType>(methodName + "(" + Describe(args) + ")"); }
         public void CallStatic(string methodName, params object[] args) { Record(methodName, args); }
         public ReturnType CallStatic<ReturnType>(string methodName, params object[] args) { Record(methodName, args); return Answer<ReturnType>(methodName + "(" + Describe(args) + ")"); }
-        public FieldType Get<FieldType>(string fieldName) { return Answer<FieldType>(ShortName + "." + fieldName); }
-        public void Set<FieldType>(string fieldName, FieldType val) { }
         public FieldType GetStatic<FieldType>(string fieldName) { return Answer<FieldType>(ShortName + "." + fieldName); }
-        public void SetStatic<FieldType>(string fieldName, FieldType val) { }
-        public IntPtr GetRawObject() { return IntPtr.Zero; }
-        public IntPtr GetRawClass() { return IntPtr.Zero; }
         public void Dispose() { }
 
         void Record(string methodName, object[] args)
@@ -81,7 +76,6 @@ namespace UnityEngine
     public class AndroidJavaClass : AndroidJavaObject
     {
         public AndroidJavaClass(string className) : base(className) { }
-        public AndroidJavaClass(string className, params object[] args) : base(className) { }
     }
 
     public static class AndroidJNI
@@ -89,7 +83,5 @@ namespace UnityEngine
         public static IntPtr ExceptionOccurred() { return IntPtr.Zero; }
         public static void ExceptionDescribe() { }
         public static void ExceptionClear() { }
-        public static int AttachCurrentThread() { return 0; }
-        public static int DetachCurrentThread() { return 0; }
     }
 }

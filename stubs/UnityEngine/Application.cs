@@ -9,7 +9,6 @@ using System.Text;
 namespace UnityEngine
 {
     public enum NetworkReachability { NotReachable, ReachableViaCarrierDataNetwork, ReachableViaLocalAreaNetwork }
-    public enum RuntimePlatform { OSXEditor = 0, OSXPlayer = 1, WindowsPlayer = 2, WindowsEditor = 7, IPhonePlayer = 8, Android = 11, LinuxPlayer = 13 }
 
     public static class Application
     {
@@ -25,25 +24,16 @@ namespace UnityEngine
                 return dir;
             }
         }
-        public static string temporaryCachePath { get { return persistentDataPath; } }
         public static string dataPath { get { return AppContext.BaseDirectory.TrimEnd('/', '\\'); } }
-        public static string streamingAssetsPath { get { return Path.Combine(dataPath, "StreamingAssets"); } }
 
         public static bool isEditor { get { return false; } }
         public static bool isPlaying { get { return true; } }
-        public static bool isMobilePlatform { get { return true; } }
-        public static RuntimePlatform platform { get { return RuntimePlatform.Android; } }
         // A stand-in cannot vouch for the build: the genuineness check is not available and not passed.
         public static bool genuineCheckAvailable { get { return false; } }
         public static bool genuine { get { return false; } }
         // The stand-in services live on this machine: reachable over the local network.
         public static NetworkReachability internetReachability { get { return NetworkReachability.ReachableViaLocalAreaNetwork; } }
         public static string loadedLevelName { get { return EngineHost.s_loadedLevelName; } }
-        public static int loadedLevel { get { return EngineHost.s_loadedLevelIndex; } }
-        public static bool isLoadingLevel { get { return EngineHost.s_pendingLoads.Count > 0; } }
-        public static int targetFrameRate { get { return 30; } set { } }
-        public static bool runInBackground { get { return true; } set { } }
-        public static string unityVersion { get { return "4.6.9f1"; } }
         public static string bundleIdentifier { get { return "com.melravia.elbetia.manager"; } }
 
         public static void LoadLevel(string name) { EngineHost.LoadLevelNow(name); }
@@ -56,7 +46,6 @@ namespace UnityEngine
             EngineHost.QuitRequested = true;
             EngineHost.SendToAll("OnApplicationQuit", null);
         }
-        public static void CaptureScreenshot(string filename) { Debug.Log("Application.CaptureScreenshot: " + filename); }
     }
 
     public static class PlayerPrefs
@@ -143,7 +132,6 @@ namespace UnityEngine
 
         public static bool HasKey(string key) { return key != null && Prefs.ContainsKey(key); }
         public static void DeleteKey(string key) { if (key != null && Prefs.Remove(key)) s_dirty = true; }
-        public static void DeleteAll() { Prefs.Clear(); s_dirty = true; }
         public static void Save() { Write(); }
 
         public static void SetInt(string key, int value) { Set(key, 'i', value.ToString(CultureInfo.InvariantCulture)); }

@@ -1,5 +1,5 @@
 // Stands in for the Unity 4 engine's assets: Resources.Load from a folder of text files, TextAsset, textures
-// (Texture2D encodes a real blank PNG), Material/Shader, Font, AudioClip and AnimationClip
+// (Texture2D encodes a real blank PNG), Material/Shader, AudioClip and AnimationClip
 // (with its AnimationEvents).
 using System;
 using System.IO;
@@ -39,7 +39,6 @@ namespace UnityEngine
             if (placeholder != null) placeholder.name = Path.GetFileName(path);
             return placeholder;
         }
-        public static T Load<T>(string path) where T : Object { return Load(path, typeof(T)) as T; }
 
         static TextAsset LoadText(string path)
         {
@@ -60,22 +59,16 @@ namespace UnityEngine
         public TextAsset() { m_text = ""; }
         internal TextAsset(string text) { m_text = text ?? ""; }
         public string text { get { return m_text; } }
-        public byte[] bytes { get { return Encoding.UTF8.GetBytes(m_text); } }
         public override string ToString() { return m_text; }
     }
 
     public enum TextureFormat { Alpha8 = 1, ARGB4444 = 2, RGB24 = 3, RGBA32 = 4, ARGB32 = 5, RGB565 = 7, DXT1 = 10, DXT5 = 12 }
-    public enum TextureWrapMode { Repeat, Clamp }
-    public enum FilterMode { Point, Bilinear, Trilinear }
 
     public class Texture : Object
     {
         internal int m_width, m_height;
         public virtual int width { get { return m_width; } set { m_width = value; } }
         public virtual int height { get { return m_height; } set { m_height = value; } }
-        public TextureWrapMode wrapMode;
-        public FilterMode filterMode;
-        public int anisoLevel;
     }
 
     public sealed class Texture2D : Texture
@@ -92,11 +85,7 @@ namespace UnityEngine
             m_pixels = new Color[m_width * m_height];
         }
 
-        public Color GetPixel(int x, int y) { return m_pixels[Mathf.Clamp(y, 0, m_height - 1) * m_width + Mathf.Clamp(x, 0, m_width - 1)]; }
         public void SetPixel(int x, int y, Color c) { if (x >= 0 && y >= 0 && x < m_width && y < m_height) m_pixels[y * m_width + x] = c; }
-        public Color[] GetPixels() { return (Color[])m_pixels.Clone(); }
-        public void SetPixels(Color[] colors) { if (colors != null && colors.Length == m_pixels.Length) colors.CopyTo(m_pixels, 0); }
-        public bool Resize(int width, int height) { m_width = Math.Max(1, width); m_height = Math.Max(1, height); m_pixels = new Color[m_width * m_height]; return true; }
         // Nothing is rendered here: the screen reads back black.
         public void ReadPixels(Rect source, int destX, int destY) { ReadPixels(source, destX, destY, true); }
         public void ReadPixels(Rect source, int destX, int destY, bool recalculateMipMaps)
@@ -106,9 +95,6 @@ namespace UnityEngine
                     SetPixel(destX + x, destY + y, Color.black);
         }
         public void Apply() { }
-        public void Apply(bool updateMipmaps) { }
-        public void Apply(bool updateMipmaps, bool makeNoLongerReadable) { }
-        public bool LoadImage(byte[] data) { return data != null && data.Length > 0; }
 
         // A real PNG of this size (8-bit RGB or RGBA), rows top-down as PNG wants.
         public byte[] EncodeToPNG()
@@ -167,19 +153,10 @@ namespace UnityEngine
 
     public sealed class Cubemap : Texture { }
 
-    public sealed class RenderTexture : Texture
-    {
-        public RenderTexture(int width, int height, int depth) { m_width = width; m_height = height; }
-        public static RenderTexture active;
-    }
-
     public sealed class Shader : Object
     {
         static readonly System.Collections.Generic.Dictionary<string, float> s_globalFloats = new System.Collections.Generic.Dictionary<string, float>();
-        public static Shader Find(string name) { Shader s = new Shader(); s.name = name; return s; }
         public static void SetGlobalFloat(string propertyName, float value) { s_globalFloats[propertyName] = value; }
-        public static void SetGlobalColor(string propertyName, Color value) { }
-        public static void SetGlobalTexture(string propertyName, Texture tex) { }
     }
 
     public class Material : Object
@@ -198,36 +175,11 @@ namespace UnityEngine
                 foreach (System.Collections.Generic.KeyValuePair<string, object> kv in source.m_props) m_props[kv.Key] = kv.Value;
             }
         }
-        public Material(string contents) { }
 
         public Texture mainTexture { get { return GetTexture("_MainTex"); } set { SetTexture("_MainTex", value); } }
-        public Color color { get { return GetColor("_Color"); } set { SetColor("_Color", value); } }
-        public Vector2 mainTextureOffset;
-        public Vector2 mainTextureScale = Vector2.one;
 
         public void SetTexture(string propertyName, Texture texture) { m_props[propertyName] = texture; }
         public Texture GetTexture(string propertyName) { object v; return m_props.TryGetValue(propertyName, out v) ? v as Texture : null; }
-        public void SetColor(string propertyName, Color c) { m_props[propertyName] = c; }
-        public Color GetColor(string propertyName) { object v; return m_props.TryGetValue(propertyName, out v) && v is Color ? (Color)v : Color.white; }
-        public void SetFloat(string propertyName, float f) { m_props[propertyName] = f; }
-        public float GetFloat(string propertyName) { object v; return m_props.TryGetValue(propertyName, out v) && v is float ? (float)v : 0f; }
-        public bool HasProperty(string propertyName) { return m_props.ContainsKey(propertyName); }
-        public void CopyPropertiesFromMaterial(Material mat) { foreach (System.Collections.Generic.KeyValuePair<string, object> kv in mat.m_props) m_props[kv.Key] = kv.Value; }
-    }
-
-    public sealed class Font : Object
-    {
-        public Material material;
-    }
-
-    public sealed class Mesh : Object
-    {
-        public Vector3[] vertices = new Vector3[0];
-        public int[] triangles = new int[0];
-        public Vector2[] uv = new Vector2[0];
-        public Color[] colors = new Color[0];
-        public void Clear() { vertices = new Vector3[0]; triangles = new int[0]; uv = new Vector2[0]; colors = new Color[0]; }
-        public void RecalculateBounds() { }
     }
 
     public sealed class AudioClip : Object
@@ -235,8 +187,6 @@ namespace UnityEngine
         public float length { get; internal set; }
         public int samples { get { return (int)(length * frequency); } }
         public int frequency { get { return 44100; } }
-        public int channels { get { return 2; } }
-        public bool isReadyToPlay { get { return true; } }
     }
 
     public enum WrapMode { Once = 1, Loop = 2, PingPong = 4, Default = 0, ClampForever = 8, Clamp = 1 }

@@ -9,9 +9,6 @@ namespace UnityEngine
     public class Renderer : Component
     {
         Material[] m_materials = new Material[0];
-        public bool enabled = true;
-        public bool castShadows, receiveShadows;
-        public int sortingOrder;
 
         public Material[] sharedMaterials { get { return (Material[])m_materials.Clone(); } set { m_materials = value != null ? (Material[])value.Clone() : new Material[0]; } }
         // Unity gives this renderer its own copies the first time .materials is read.
@@ -40,79 +37,24 @@ namespace UnityEngine
             get { Material[] m = materials; return m.Length > 0 ? m[0] : null; }
             set { sharedMaterial = value; }
         }
-        public bool isVisible { get { return enabled && gameObject.activeInHierarchy; } }
-    }
-
-    public class MeshRenderer : Renderer { }
-    public class SkinnedMeshRenderer : Renderer { }
-    public sealed class MeshFilter : Component { public Mesh mesh, sharedMesh; }
-
-    public enum CameraClearFlags { Skybox = 1, Color = 2, SolidColor = 2, Depth = 3, Nothing = 4 }
-
-    public struct Ray
-    {
-        public Vector3 origin, direction;
-        public Ray(Vector3 origin, Vector3 direction) { this.origin = origin; this.direction = direction.normalized; }
-        public Vector3 GetPoint(float d) { return origin + direction * d; }
     }
 
     public sealed class Camera : Behaviour
     {
         public float depth;
         public Rect rect = new Rect(0f, 0f, 1f, 1f);
-        public bool orthographic;
-        public float orthographicSize = 1f;
-        public float fieldOfView = 60f;
-        public float nearClipPlane = 0.3f, farClipPlane = 1000f;
         public int cullingMask = -1;
-        public CameraClearFlags clearFlags = CameraClearFlags.Skybox;
-        public Color backgroundColor = Color.black;
-        public RenderTexture targetTexture;
 
         public Rect pixelRect
         {
             get { return new Rect(rect.x * Screen.width, rect.y * Screen.height, rect.width * Screen.width, rect.height * Screen.height); }
             set { rect = new Rect(value.x / Screen.width, value.y / Screen.height, value.width / Screen.width, value.height / Screen.height); }
         }
-        public float pixelWidth { get { return pixelRect.width; } }
-        public float pixelHeight { get { return pixelRect.height; } }
-        public float aspect { get { return pixelRect.height > 0f ? pixelRect.width / pixelRect.height : 1f; } set { } }
-
-        public static Camera main
-        {
-            get
-            {
-                foreach (Object o in FindObjectsOfType(typeof(Camera)))
-                    if (((Camera)o).tag == "MainCamera" && ((Camera)o).enabled) return (Camera)o;
-                return null;
-            }
-        }
-        public static Camera[] allCameras
-        {
-            get
-            {
-                List<Camera> result = new List<Camera>();
-                foreach (Object o in FindObjectsOfType(typeof(Camera))) if (((Camera)o).enabled) result.Add((Camera)o);
-                return result.ToArray();
-            }
-        }
-        public static Camera current { get { return null; } }
-
-        // Nothing projects: screen and world points map one to one.
-        public Vector3 WorldToScreenPoint(Vector3 p) { return p; }
-        public Vector3 ScreenToWorldPoint(Vector3 p) { return p; }
-        public Vector3 WorldToViewportPoint(Vector3 p) { return new Vector3(p.x / Screen.width, p.y / Screen.height, p.z); }
-        public Vector3 ViewportToWorldPoint(Vector3 p) { return new Vector3(p.x * Screen.width, p.y * Screen.height, p.z); }
-        public Vector3 ScreenToViewportPoint(Vector3 p) { return WorldToViewportPoint(p); }
-        public Vector3 ViewportToScreenPoint(Vector3 p) { return ViewportToWorldPoint(p); }
-        public Ray ScreenPointToRay(Vector3 p) { return new Ray(p, Vector3.forward); }
-        public void Render() { }
     }
 
     public class Collider : Component
     {
         public bool enabled = true;
-        public bool isTrigger;
     }
 
     public sealed class BoxCollider : Collider
@@ -121,27 +63,9 @@ namespace UnityEngine
         public Vector3 size = Vector3.one;
     }
 
-    public sealed class SphereCollider : Collider
-    {
-        public Vector3 center = Vector3.zero;
-        public float radius = 0.5f;
-    }
-
     public sealed class ParticleSystem : Component
     {
-        bool m_playing;
         public bool enableEmission = true;
-        public bool loop = true;
-        public float emissionRate = 10f;
-        public bool isPlaying { get { return m_playing; } }
-        public bool isStopped { get { return !m_playing; } }
-        public void Play() { m_playing = true; }
-        public void Play(bool withChildren) { m_playing = true; }
-        public void Stop() { m_playing = false; }
-        public void Stop(bool withChildren) { m_playing = false; }
-        public void Pause() { m_playing = false; }
-        public void Clear() { }
-        public void Emit(int count) { }
     }
 
     // ---- animation: a clip "plays" for its length in game time, then stops
@@ -157,7 +81,6 @@ namespace UnityEngine
         public float weight;
         public bool enabled;
         public WrapMode wrapMode;
-        public int layer;
 
         public float length { get { return clip != null ? clip.length : 0f; } }
         internal bool playing
@@ -175,11 +98,6 @@ namespace UnityEngine
             get { return m_playing ? Mathf.Min((Time.time - m_startTime) * speed, length) : 0f; }
             set { m_startTime = Time.time - (speed != 0f ? value / speed : 0f); }
         }
-        public float normalizedTime
-        {
-            get { return length > 0f ? time / length : 0f; }
-            set { time = value * length; }
-        }
     }
 
     public sealed class Animation : Behaviour, IEnumerable
@@ -187,8 +105,6 @@ namespace UnityEngine
         readonly List<AnimationState> m_states = new List<AnimationState>();
         public AnimationClip clip;
         public bool playAutomatically = true;
-        public WrapMode wrapMode;
-        public bool animatePhysics;
 
         public AnimationState this[string name]
         {
@@ -211,8 +127,6 @@ namespace UnityEngine
         {
             m_states.RemoveAll(s => s.name == clipName);
         }
-        public void RemoveClip(AnimationClip clip) { m_states.RemoveAll(s => s.clip == clip); }
-        public int GetClipCount() { return m_states.Count; }
 
         public bool isPlaying
         {
@@ -222,14 +136,7 @@ namespace UnityEngine
                 return false;
             }
         }
-        public bool IsPlaying(string name) { AnimationState s = this[name]; return s != null && s.playing; }
 
-        public bool Play()
-        {
-            if (clip == null) return false;
-            if (this[clip.name] == null) AddClip(clip, clip.name);
-            return Play(clip.name);
-        }
         public bool Play(string animation)
         {
             AnimationState state = this[animation];
@@ -276,25 +183,14 @@ namespace UnityEngine
         }
 
         internal static void ResetAll() { s_animating.Clear(); }
-        public bool Play(string animation, PlayMode mode) { return Play(animation); }
-        public AnimationState CrossFade(string animation) { Play(animation); return this[animation]; }
-        public AnimationState CrossFade(string animation, float fadeLength) { return CrossFade(animation); }
-        public void Stop() { foreach (AnimationState s in m_states) { s.m_playing = false; s.enabled = false; } }
-        public void Stop(string name) { AnimationState s = this[name]; if (s != null) { s.m_playing = false; s.enabled = false; } }
-        public void Rewind() { foreach (AnimationState s in m_states) s.m_startTime = Time.time; }
-        public void Rewind(string name) { AnimationState s = this[name]; if (s != null) s.m_startTime = Time.time; }
-        public void Sample() { }
 
         public IEnumerator GetEnumerator() { return m_states.ToArray().GetEnumerator(); }
     }
-
-    public enum PlayMode { StopSameLayer = 0, StopAll = 4 }
 
     // ---- audio: nothing is heard; sources keep their flags and a play clock in game time
     public static class AudioSettings
     {
         public static double dspTime { get { return Time.time; } }
-        public static int outputSampleRate { get { return 44100; } }
     }
 
     public sealed class AudioSource : Behaviour
@@ -307,11 +203,7 @@ namespace UnityEngine
         public float volume = 1f;
         public float pitch = 1f;
         public bool loop;
-        public bool mute;
         public bool playOnAwake = true;
-        public float panLevel, pan, minDistance = 1f, maxDistance = 500f;
-        public bool ignoreListenerVolume, ignoreListenerPause;
-        public int priority = 128;
 
         public bool isPlaying
         {
@@ -347,35 +239,22 @@ namespace UnityEngine
             if (m_paused) { m_playStart = AudioSettings.dspTime - m_pausedAt / Math.Max(pitch, 0.0001f); m_paused = false; return; }
             PlayScheduled(AudioSettings.dspTime);
         }
-        public void Play(ulong delay) { PlayScheduled(AudioSettings.dspTime + delay / 44100.0); }
         public void PlayScheduled(double time)
         {
             m_playStart = time; m_endTime = double.MaxValue;
             m_playing = true; m_paused = false;
         }
-        public void SetScheduledStartTime(double time) { m_playStart = time; }
         public void SetScheduledEndTime(double time) { m_endTime = time; }
-        public void PlayDelayed(float delay) { PlayScheduled(AudioSettings.dspTime + delay); }
-        public void PlayOneShot(AudioClip clip) { }
-        public void PlayOneShot(AudioClip clip, float volumeScale) { }
         public void Pause()
         {
             if (!m_playing || m_paused) return;
             m_pausedAt = time; m_paused = true;
         }
         public void Stop() { m_playing = false; m_paused = false; }
-        public static void PlayClipAtPoint(AudioClip clip, Vector3 position) { }
     }
 
     public sealed class AudioLowPassFilter : Behaviour
     {
         public float cutoffFrequency = 5000f;
-        public float lowpassResonaceQ = 1f;
-    }
-
-    public sealed class AudioListener : Behaviour
-    {
-        public static float volume = 1f;
-        public static bool pause;
     }
 }

@@ -34,9 +34,6 @@ namespace UnityEngine
         /// <summary>The IMGUI Button/Toggle with that text answers pressed/flipped on the next OnGUI pass.</summary>
         public static void PressGui(string text) { if (text != null) s_guiPressed.Add(text); }
 
-        /// <summary>The Android back button: Input.GetKeyDown(KeyCode.Escape) is true during the next frame.</summary>
-        public static void PressBack() { s_backPressed = true; }
-
         /// <summary>Texts of the IMGUI buttons, toggles and grid cells drawn in the last OnGUI pass.</summary>
         public static IList<string> GuiTexts { get { return s_guiTexts.AsReadOnly(); } }
 
@@ -79,9 +76,6 @@ namespace UnityEngine
             if (was) HierarchyActivationChanged(root, false);
         }
 
-        /// <summary>The script class of that name (a Component type from any loaded assembly), or null.</summary>
-        public static Type FindComponentType(string className) { return FindType(className); }
-
         /// <summary>Sends a message (e.g. OnApplicationPause, OnApplicationQuit) to every component of every active object.</summary>
         public static void SendToAll(string methodName, object value)
         {
@@ -97,8 +91,6 @@ namespace UnityEngine
             try
             {
                 Time.Advance();
-                s_backThisFrame = s_backPressed;
-                s_backPressed = false;
 
                 // loads asked for with LoadLevelAsync in an earlier frame
                 while (s_pendingLoads.Count > 0)
@@ -194,10 +186,8 @@ namespace UnityEngine
             s_guiPressedThisPass = new List<string>();
             s_guiTexts = new List<string>();
             s_guiLabels = new List<string>();
-            s_backPressed = s_backThisFrame = false;
             s_loadedLevelName = "";
             s_loadedLevelIndex = 0;
-            s_levelLoadTime = 0f;
             QuitRequested = false;
             Animation.ResetAll();
             Time.Reset();
@@ -215,12 +205,10 @@ namespace UnityEngine
         static readonly List<string> s_levelNames = new List<string>();
         internal static string s_loadedLevelName = "";
         internal static int s_loadedLevelIndex;
-        internal static float s_levelLoadTime;
         internal static readonly List<KeyValuePair<string, AsyncOperation>> s_pendingLoads = new List<KeyValuePair<string, AsyncOperation>>();
         static readonly List<string> s_deferredLoads = new List<string>();
 
-        static bool s_inFrame, s_silent, s_backPressed;
-        internal static bool s_backThisFrame;
+        static bool s_inFrame, s_silent;
         static List<string> s_guiPressed = new List<string>();
         internal static List<string> s_guiPressedThisPass = new List<string>();
         internal static List<string> s_guiTextsDrawing = new List<string>();
@@ -402,24 +390,6 @@ namespace UnityEngine
         }
 
         // ---------------------------------------------------------------- components and activation
-        static readonly Dictionary<string, Type> s_typeCache = new Dictionary<string, Type>();
-
-        internal static Type FindType(string className)
-        {
-            Type found;
-            if (s_typeCache.TryGetValue(className, out found)) return found;
-            foreach (Assembly a in AppDomain.CurrentDomain.GetAssemblies())
-            {
-                Type[] types;
-                try { types = a.GetTypes(); } catch (ReflectionTypeLoadException e) { types = e.Types; }
-                foreach (Type t in types)
-                    if (t != null && (t.Name == className || t.FullName == className) && typeof(Component).IsAssignableFrom(t) && !t.IsAbstract)
-                    { found = t; break; }
-                if (found != null) break;
-            }
-            if (found != null) s_typeCache[className] = found;
-            return found;
-        }
 
         internal static Component CreateComponent(GameObject go, Type type)
         {
@@ -627,7 +597,6 @@ namespace UnityEngine
             s_destroyQueue.RemoveAll(p => Object.IsNull(p.obj));
             s_loadedLevelName = name;
             s_loadedLevelIndex = s_levelNames.IndexOf(name);
-            s_levelLoadTime = Time.time;
             try { build(); }
             catch (Exception e) { Debug.LogException(e); }
             SendToAll("OnLevelWasLoaded", s_loadedLevelIndex);
@@ -648,11 +617,6 @@ namespace UnityEngine
         internal static void CancelInvokes(MonoBehaviour target, string name)
         {
             s_invokes.RemoveAll(p => ReferenceEquals(p.target, target) && (name == null || p.name == name));
-        }
-
-        internal static bool IsInvoking(MonoBehaviour target, string name)
-        {
-            return s_invokes.Exists(p => ReferenceEquals(p.target, target) && (name == null || p.name == name));
         }
 
         static void RunInvokes()

@@ -41,8 +41,6 @@ namespace UnityEngine
                 return p == null ? !m_isPrefab : p.gameObject.activeInHierarchy;
             }
         }
-        // Unity 3 name still used by some code
-        public bool active { get { return activeInHierarchy; } set { SetActive(value); } }
 
         public void SetActive(bool value)
         {
@@ -54,11 +52,6 @@ namespace UnityEngine
         }
 
         public Animation animation { get { return GetComponent<Animation>(); } }
-        public Camera camera { get { return GetComponent<Camera>(); } }
-        public Collider collider { get { return GetComponent<Collider>(); } }
-        public Renderer renderer { get { return GetComponent<Renderer>(); } }
-        public AudioSource audio { get { return GetComponent<AudioSource>(); } }
-        public ParticleSystem particleSystem { get { return GetComponent<ParticleSystem>(); } }
 
         // ---- components
         public T AddComponent<T>() where T : Component { return (T)AddComponent(typeof(T)); }
@@ -70,12 +63,6 @@ namespace UnityEngine
             EngineHost.ComponentAdded(c);
             return c;
         }
-        public Component AddComponent(string className)
-        {
-            Type t = EngineHost.FindType(className);
-            if (t == null) { Debug.LogError("AddComponent: no script class named " + className); return null; }
-            return AddComponent(t);
-        }
 
         public Component GetComponent(Type type)
         {
@@ -84,12 +71,6 @@ namespace UnityEngine
             return null;
         }
         public T GetComponent<T>() where T : Component { return (T)GetComponent(typeof(T)); }
-        public Component GetComponent(string type)
-        {
-            foreach (Component c in m_components)
-                if (!c.m_destroyed && c.GetType().Name == type) return c;
-            return null;
-        }
 
         public Component[] GetComponents(Type type)
         {
@@ -114,19 +95,6 @@ namespace UnityEngine
         }
         public T GetComponentInChildren<T>() where T : Component { return (T)GetComponentInChildren(typeof(T)); }
 
-        public Component GetComponentInParent(Type type)
-        {
-            for (Transform t = m_transform; t != null; t = t.m_parent)
-            {
-                if (!t.gameObject.activeInHierarchy) continue;
-                Component c = t.gameObject.GetComponent(type);
-                if (c != null) return c;
-            }
-            return null;
-        }
-        public T GetComponentInParent<T>() where T : Component { return (T)GetComponentInParent(typeof(T)); }
-
-        public Component[] GetComponentsInChildren(Type type) { return GetComponentsInChildren(type, false); }
         public Component[] GetComponentsInChildren(Type type, bool includeInactive)
         {
             List<Component> result = new List<Component>();
@@ -166,7 +134,6 @@ namespace UnityEngine
                 Debug.LogError("SendMessage " + methodName + " has no receiver!");
         }
 
-        public void SendMessageUpwards(string methodName) { SendMessageUpwards(methodName, null, SendMessageOptions.RequireReceiver); }
         public void SendMessageUpwards(string methodName, object value) { SendMessageUpwards(methodName, value, SendMessageOptions.RequireReceiver); }
         public void SendMessageUpwards(string methodName, SendMessageOptions options) { SendMessageUpwards(methodName, null, options); }
         public void SendMessageUpwards(string methodName, object value, SendMessageOptions options)
@@ -176,23 +143,6 @@ namespace UnityEngine
                 found |= EngineHost.SendMessageTo(t.gameObject, methodName, value);
             if (!found && options == SendMessageOptions.RequireReceiver)
                 Debug.LogError("SendMessage " + methodName + " has no receiver!");
-        }
-
-        public void BroadcastMessage(string methodName) { BroadcastMessage(methodName, null, SendMessageOptions.RequireReceiver); }
-        public void BroadcastMessage(string methodName, object value) { BroadcastMessage(methodName, value, SendMessageOptions.RequireReceiver); }
-        public void BroadcastMessage(string methodName, SendMessageOptions options) { BroadcastMessage(methodName, null, options); }
-        public void BroadcastMessage(string methodName, object value, SendMessageOptions options)
-        {
-            bool found = Broadcast(this, methodName, value);
-            if (!found && options == SendMessageOptions.RequireReceiver)
-                Debug.LogError("BroadcastMessage " + methodName + " has no receiver!");
-        }
-        static bool Broadcast(GameObject go, string methodName, object value)
-        {
-            bool found = EngineHost.SendMessageTo(go, methodName, value);
-            foreach (Transform child in go.m_transform.m_children.ToArray())
-                found |= Broadcast(child.gameObject, methodName, value);
-            return found;
         }
 
         // ---- finding: "a/b" is a path from a root; a plain name is looked for anywhere. Active objects only.
@@ -217,20 +167,5 @@ namespace UnityEngine
                 if (!go.m_destroyed && go.name == name && go.activeInHierarchy) return go;
             return null;
         }
-
-        public static GameObject FindWithTag(string tag)
-        {
-            foreach (GameObject go in EngineHost.s_objects.ToArray())
-                if (!go.m_destroyed && go.tag == tag && go.activeInHierarchy) return go;
-            return null;
-        }
-        public static GameObject[] FindGameObjectsWithTag(string tag)
-        {
-            List<GameObject> result = new List<GameObject>();
-            foreach (GameObject go in EngineHost.s_objects.ToArray())
-                if (!go.m_destroyed && go.tag == tag && go.activeInHierarchy) result.Add(go);
-            return result.ToArray();
-        }
-        public bool CompareTag(string t) { return tag == t; }
     }
 }

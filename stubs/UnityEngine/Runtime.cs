@@ -1,5 +1,5 @@
 // Stands in for the Unity 4 engine's runtime services: Time (fixed 1/30 s frames), a deterministic Random,
-// Debug (to EngineHost.LogSink), Screen, SystemInfo and Input (the Android back button only).
+// Debug (to EngineHost.LogSink), Screen, SystemInfo and Input (no key pressed).
 using System;
 using System.Security.Cryptography;
 using System.Text;
@@ -14,13 +14,10 @@ namespace UnityEngine
 
         public static float time { get { return s_time; } }
         public static float deltaTime { get { return s_deltaTime; } }
-        public static float smoothDeltaTime { get { return s_deltaTime; } }
-        public static float unscaledDeltaTime { get { return kFrame; } }
         // the fixed step is unscaled, as Unity's; FixedUpdate runs once a frame here
         public static float fixedDeltaTime { get { return s_fixedDeltaTime; } set { s_fixedDeltaTime = value; } }
         public static float fixedTime { get { return s_time; } }
         public static float realtimeSinceStartup { get { return s_realtime; } }
-        public static float timeSinceLevelLoad { get { return s_time - EngineHost.s_levelLoadTime; } }
         public static int frameCount { get { return s_frameCount; } }
         public static float timeScale
         {
@@ -82,36 +79,20 @@ namespace UnityEngine
             if (max <= min) return min;
             return min + (int)(Next() % (uint)(max - min));
         }
-
-        public static Vector2 insideUnitCircle
-        {
-            get { float a = Range(0f, 2f * Mathf.PI), r = Mathf.Sqrt(value); return new Vector2(Mathf.Cos(a) * r, Mathf.Sin(a) * r); }
-        }
     }
 
     public static class Debug
     {
         public static void Log(object message) { EngineHost.Write("", message); }
-        public static void Log(object message, Object context) { Log(message); }
         public static void LogWarning(object message) { EngineHost.Write("W: ", message); }
-        public static void LogWarning(object message, Object context) { LogWarning(message); }
         public static void LogError(object message) { EngineHost.Write("E: ", message); }
-        public static void LogError(object message, Object context) { LogError(message); }
         public static void LogException(Exception exception) { EngineHost.Write("E: ", exception); }
-        public static void LogException(Exception exception, Object context) { LogException(exception); }
-        public static void Break() { }
-        public static void DrawLine(Vector3 start, Vector3 end) { }
-        public static void DrawLine(Vector3 start, Vector3 end, Color color) { }
-        public static bool isDebugBuild { get { return false; } }
     }
 
     public static class Screen
     {
         public static int width { get { return 1280; } }
         public static int height { get { return 720; } }
-        public static float dpi { get { return 160f; } }
-        public static bool fullScreen { get { return true; } set { } }
-        public static int sleepTimeout { get { return 0; } set { } }
     }
 
     public static class SystemInfo
@@ -136,22 +117,12 @@ namespace UnityEngine
         public static string deviceModel { get { return "PC"; } }
         public static string deviceName { get { return Environment.MachineName; } }
         public static string operatingSystem { get { return Environment.OSVersion.ToString(); } }
-        public static int systemMemorySize { get { return 2048; } }
     }
 
     public static class Input
     {
-        // The Android back button arrives as Escape on the frame after EngineHost.PressBack().
-        public static bool GetKeyDown(KeyCode key) { return key == KeyCode.Escape && EngineHost.s_backThisFrame; }
-        public static bool GetKey(KeyCode key) { return GetKeyDown(key); }
-        public static bool GetKeyUp(KeyCode key) { return false; }
-        public static bool GetMouseButton(int button) { return false; }
-        public static bool GetMouseButtonDown(int button) { return false; }
-        public static bool GetMouseButtonUp(int button) { return false; }
-        public static Vector3 mousePosition { get { return Vector3.zero; } }
-        public static int touchCount { get { return 0; } }
-        public static bool anyKeyDown { get { return GetKeyDown(KeyCode.Escape); } }
-        public static bool multiTouchEnabled { get { return false; } set { } }
+        // No key is ever pressed here.
+        public static bool GetKeyDown(KeyCode key) { return false; }
     }
 
     public enum KeyCode

@@ -46,18 +46,9 @@ namespace UnityEngine
 
         public int childCount { get { return m_children.Count; } }
         public Transform GetChild(int index) { return m_children[index]; }
-        public int GetSiblingIndex() { return m_parent == null ? 0 : m_parent.m_children.IndexOf(this); }
-        public bool IsChildOf(Transform parent)
-        {
-            for (Transform t = this; t != null; t = t.m_parent) if (ReferenceEquals(t, parent)) return true;
-            return false;
-        }
-        public void DetachChildren() { foreach (Transform c in m_children.ToArray()) c.parent = null; }
 
         public IEnumerator GetEnumerator() { return m_children.ToArray().GetEnumerator(); }
 
-        // Children are found whether active or not (as Unity's Transform.Find).
-        public Transform Find(string name) { return FindPath(name, false); }
         public Transform FindChild(string name) { return FindPath(name, false); }
 
         internal Transform FindPath(string path, bool activeOnly)
@@ -102,18 +93,10 @@ namespace UnityEngine
         }
 
         public Vector3 TransformPoint(Vector3 p) { return position + Vector3.Scale(lossyScale, p); }
-        public Vector3 TransformPoint(float x, float y, float z) { return TransformPoint(new Vector3(x, y, z)); }
         public Vector3 InverseTransformPoint(Vector3 p)
         {
             Vector3 s = lossyScale, d = p - position;
             return new Vector3(s.x != 0f ? d.x / s.x : 0f, s.y != 0f ? d.y / s.y : 0f, s.z != 0f ? d.z / s.z : 0f);
         }
-        public Vector3 InverseTransformPoint(float x, float y, float z) { return InverseTransformPoint(new Vector3(x, y, z)); }
-        public Vector3 TransformDirection(Vector3 d) { return d; }
-        public Vector3 InverseTransformDirection(Vector3 d) { return d; }
-
-        public void Translate(Vector3 d) { localPosition += d; }
-        public void Rotate(Vector3 e) { localEulerAngles += e; }
-        public void Rotate(float x, float y, float z) { localEulerAngles += new Vector3(x, y, z); }
     }
 }
