@@ -48,28 +48,6 @@ namespace Tests
         }
 
         [Fact]
-        public void GameStartsToTheMainMenuWithItsPanesAndStatusBar()
-        {
-            using (GameRun run = new GameRun())
-            {
-                string screen = run.Do("screen");
-                Assert.Equal("main", run.Screen);
-                Assert.Contains("paneGrid/tutorialPane/titleLabel: TUTORIALS", screen);
-                Assert.Contains("paneGrid/careerPane/titleLabel: CAREER", screen);
-                Assert.Contains("paneGrid/seasonPane4/subtitleLabel: TIER 5", screen);
-                Assert.Contains("paneGrid/seasonPane4/paneLabel: 7/7", screen);
-                Assert.Contains("StatusBarUI/energyBar/energyLabel: 5", screen);
-                Assert.Contains("StatusBarUI/bucksLabel: 000", screen);
-                Assert.Contains("StatusBarUI/levelBar/label: LEVEL 01", screen);
-                Assert.DoesNotContain("LEVEL_BAR", screen);
-                MainMenuScreen main = (MainMenuScreen)run.State.FrontEnd.CurrentScreen;
-                Assert.False(main.tutorialPane.locked);
-                Assert.True(main.careerPane.locked);
-                Assert.True(main.resetCareerButton.locked);
-            }
-        }
-
-        [Fact]
         public void DailyRewardShowsTheWeekOnFirstStartAndIsClaimedAfterARace()
         {
             using (GameRun run = new GameRun())

@@ -13,7 +13,21 @@ namespace Tests
                 Assert.Contains(run.Session.Log, line => line.Contains("Loading game scene: OBB Downloader"));
                 Assert.NotNull(Object.FindObjectOfType(typeof(Game)));
                 Assert.Equal("main", run.Screen);
-                Assert.Contains("screen: main", run.Do("screen"));
+                // The main menu with its panes and the status bar.
+                string screen = run.Do("screen");
+                Assert.Contains("screen: main", screen);
+                Assert.Contains("paneGrid/tutorialPane/titleLabel: TUTORIALS", screen);
+                Assert.Contains("paneGrid/careerPane/titleLabel: CAREER", screen);
+                Assert.Contains("paneGrid/seasonPane4/subtitleLabel: TIER 5", screen);
+                Assert.Contains("paneGrid/seasonPane4/paneLabel: 7/7", screen);
+                Assert.Contains("StatusBarUI/energyBar/energyLabel: 5", screen);
+                Assert.Contains("StatusBarUI/bucksLabel: 000", screen);
+                Assert.Contains("StatusBarUI/levelBar/label: LEVEL 01", screen);
+                Assert.DoesNotContain("LEVEL_BAR", screen);
+                MainMenuScreen main = (MainMenuScreen)run.State.FrontEnd.CurrentScreen;
+                Assert.False(main.tutorialPane.locked);
+                Assert.True(main.careerPane.locked);
+                Assert.True(main.resetCareerButton.locked);
             }
         }
     }
