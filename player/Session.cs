@@ -139,6 +139,8 @@ namespace Player
             string arg = words.Length > 2 ? words[2] : null;
             // Only what a tap could send: a shown scene button's message to this object, or a developer tool's own handler.
             Component button = SceneTools.ButtonSending(go, words[1]);
+            BasicPopup cover = button != null ? SceneTools.CoveredBy(button.gameObject) : null;
+            if (cover != null) { output.Append("error: the button is covered by " + cover.name); return; }
             if (button != null && arg == null)
             {
                 go.SendMessage(words[1], button.gameObject, SendMessageOptions.DontRequireReceiver);
