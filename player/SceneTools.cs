@@ -152,9 +152,9 @@ namespace Player
             List<BasicPopup> stack = PopupStack(frontEnd);
             foreach (BasicPopup cover in CoveringPopups(frontEnd))
             {
+                if (frontEnd.CurrentScreen != null && go.transform.IsChildOf(frontEnd.CurrentScreen.transform)) return cover;
                 int over = stack.FindLastIndex(p => Holds(p, cover));
                 if (over < 0) over = stack.Count - 1;
-                if (frontEnd.CurrentScreen != null && go.transform.IsChildOf(frontEnd.CurrentScreen.transform)) return cover;
                 for (int i = 0; i <= over; i++)
                 {
                     if (go.transform.IsChildOf(stack[i].transform)) return cover;
@@ -180,12 +180,16 @@ namespace Player
             foreach (MonoBehaviour component in go.GetComponents<MonoBehaviour>())
             {
                 if (Array.IndexOf(kDeveloperTools, component.GetType().Name) < 0) continue;
-                foreach (MethodInfo method in component.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
+                // The tool's own handlers, not the engine's members it inherits.
+                for (Type type = component.GetType(); type != null && type != typeof(MonoBehaviour); type = type.BaseType)
                 {
-                    if (method.Name != message) continue;
-                    ParameterInfo[] parameters = method.GetParameters();
-                    if (parameters.Length == 0 && arg == null) { go.SendMessage(message); return true; }
-                    if (parameters.Length == 1 && arg != null) { go.SendMessage(message, Convert(arg, parameters[0].ParameterType)); return true; }
+                    foreach (MethodInfo method in type.GetMethods(kInstance))
+                    {
+                        if (method.Name != message) continue;
+                        ParameterInfo[] parameters = method.GetParameters();
+                        if (parameters.Length == 0 && arg == null) { go.SendMessage(message); return true; }
+                        if (parameters.Length == 1 && arg != null) { go.SendMessage(message, Convert(arg, parameters[0].ParameterType)); return true; }
+                    }
                 }
             }
             return false;

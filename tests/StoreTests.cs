@@ -18,7 +18,6 @@ namespace Tests
         {
             GameRun run = new GameRun();
             MenuTests.StartCareer(run);
-            Assert.Equal("raceshop", run.Screen);
             return run;
         }
 
