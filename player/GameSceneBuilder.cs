@@ -93,8 +93,11 @@ namespace Player
             BackgroundLevelManager levelManager = Levels.Child(ui, "BackgroundLevelManager").AddComponent<BackgroundLevelManager>();
             levelManager.wipeUI = Levels.Child(levelManager.gameObject, "wipeUI").AddComponent<ScreenWipe>();
             levelManager.wipeUI.observer = levelManager.gameObject;
-            Add(Levels.Child(ui, "StatusBarUI"), "StatusBarUI");
-            Add(Levels.Child(ui, "NotificationUI"), "NotificationUI");
+            // The status bar and the notifications are drawn by cameras of their own, above the screens and popups.
+            StatusBarUI statusBar = Levels.Child(ui, "StatusBarUI").AddComponent<StatusBarUI>();
+            statusBar.statusBarCamera = UICameraOn(statusBar.gameObject).GetComponent<Camera>();
+            NotificationUI notifications = Levels.Child(ui, "NotificationUI").AddComponent<NotificationUI>();
+            notifications.notificationCamera = UICameraOn(notifications.gameObject).GetComponent<Camera>();
             Add(Levels.Child(ui, "MapBackdrop"), "MapBackdrop");
             Add(Levels.Child(ui, "OptionsMenu"), "OptionsMenu");
             Add(Levels.Child(ui, "PopupBackdrop"), "PopupBackdrop");
@@ -105,16 +108,17 @@ namespace Player
                 if (!kIds.TryGetValue(type.Name, out id)) id = type.Name;
                 GameObject screen = Levels.Child(ui, id);
                 screen.AddComponent(type);
-                Add(screen, "InteractiveScreen");
+                InteractiveCamera(screen);
             }
             // The tuning results are the tuning screen's second object; the summary has its own wipe.
             GameObject tuningResults = Levels.Child(ui, "tuning.results");
             tuningResults.AddComponent<TuningScreen>();
-            Add(tuningResults, "InteractiveScreen");
+            InteractiveCamera(tuningResults);
             // The tuning mini-game and the race's overview sit on the screens that show them.
             Add(Levels.Child(ui.transform.FindChild("tuning.stages").gameObject, "TuningSimulator"), "TuningSimulator");
             GameObject raceStages = ui.transform.FindChild("race.stages").gameObject;
-            Add(Levels.Child(raceStages, "overviewUI"), "OverviewUI");
+            // The overview is the race screen's UI: its camera takes the overview's taps.
+            Levels.Child(raceStages, "overviewUI").AddComponent<OverviewUI>().uiCamera = raceStages.GetComponent<UICamera>();
             Add(Levels.Child(raceStages, "raceTicker"), "RaceTicker");
             Add(Levels.Child(raceStages, "pittingUI"), "PittingUI");
             Add(Levels.Child(raceStages, "driverStandingsUI"), "StandingsListControl");
@@ -163,6 +167,26 @@ namespace Player
             {
                 if (!string.IsNullOrEmpty(track.sceneName)) EngineHost.RegisterLevel(track.sceneName, Levels.BuildTrack);
             }
+        }
+
+        /// <summary>
+        /// The camera that draws a screen or popup, with NGUI's UICamera on it taking the taps of the UI under it; the
+        /// screen's InteractiveScreen holds it, so that the front end switches its input off under a popup.</summary>
+        static void InteractiveCamera(GameObject screen)
+        {
+            UICamera input = UICameraOn(screen);
+            screen.AddComponent<InteractiveScreen>().cameras = new UICamera[] { input };
+            BasicScreen basicScreen = screen.GetComponent<BasicScreen>();
+            if (basicScreen != null) basicScreen.screenCamera = input.GetComponent<Camera>();
+            BasicPopup popup = screen.GetComponent<BasicPopup>();
+            if (popup != null) popup.popupCamera = input.GetComponent<Camera>();
+        }
+
+        /// <summary>A UI camera: a Camera with NGUI's UICamera, on the object whose UI it draws and takes the taps of.</summary>
+        internal static UICamera UICameraOn(GameObject go)
+        {
+            go.AddComponent<Camera>();
+            return go.AddComponent<UICamera>();
         }
 
         static IEnumerable<Type> ScreenTypes()

@@ -43,8 +43,12 @@ namespace Player
             TeirSelect(SceneTools.Screen<TeirSelectScreen>(ui, "season.teirselect"));
             TeamSelect(SceneTools.Screen<TeamSelectScreen>(ui, "season.teamselect"));
             Standings(SceneTools.Screen<StandingsScreen>(ui, "standings"));
-            Background(SceneTools.Screen<MainMenuScreen>(ui, "main"));
-            Background(SceneTools.Screen<RaceShopScreen>(ui, "raceshop"));
+            MainMenuScreen main = SceneTools.Screen<MainMenuScreen>(ui, "main");
+            Replace(main.menuUICamera, main);
+            main.menuUICamera = Background(main);
+            RaceShopScreen shop = SceneTools.Screen<RaceShopScreen>(ui, "raceshop");
+            Replace(shop.menuUICamera, shop);
+            shop.menuUICamera = Background(shop);
             ScreenButtons(ui);
         }
 
@@ -153,14 +157,18 @@ namespace Player
         }
 
         /// <summary>
-        /// The background behind a screen's menus, as tapped through them: a double tap on it sends
-        /// OnBackgroundDoubleTap to the screen (which hides or shows its UI camera).</summary>
-        static void Background(BasicScreen screen)
+        /// The background behind a screen's menus, drawn by a camera of its own and tapped through them: a double tap on
+        /// it sends OnBackgroundDoubleTap to the screen, which hides or shows its menu UI camera (the screen's own, which
+        /// draws and takes the menus). The screen's InteractiveScreen holds both cameras. Returns the menu UI camera.</summary>
+        static Camera Background(BasicScreen screen)
         {
             GameObject background = Levels.Child(screen.gameObject, "background");
+            InteractiveScreen interactive = screen.GetComponent<InteractiveScreen>();
+            interactive.cameras = new UICamera[] { interactive.cameras[0], GameSceneBuilder.UICameraOn(background) };
             background.AddComponent<BoxCollider>();
             SceneTools.Message(background, screen.gameObject, "OnBackgroundDoubleTap");
             background.GetComponent<UIButtonMessage>().trigger = UIButtonMessage.Trigger.OnDoubleClick;
+            return screen.screenCamera;
         }
 
         static MainMenuPane Pane(GameObject grid, string name, string titleKey, string subtitleKey)
@@ -424,7 +432,8 @@ namespace Player
         }
 
         /// <summary>
-        /// The status bar's back button and energy button: tapped, they send their message to the status bar.</summary>
+        /// The status bar's back button and energy button: tapped, they send their message to the status bar.
+        /// Everything of the bar is in its main pane.</summary>
         static void StatusBar(StatusBarUI statusBar)
         {
             Replace(statusBar.backButtonCollider, statusBar);
@@ -443,6 +452,10 @@ namespace Player
             SceneTools.Message(statusBar.bucksButtonTinter.gameObject, statusBar.gameObject, "OnBucksButtonClick");
             statusBar.creditsButtonTinter.gameObject.AddComponent<BoxCollider>();
             SceneTools.Message(statusBar.creditsButtonTinter.gameObject, statusBar.gameObject, "OnCreditsButtonClicked");
+            // The bar's parts sit in its main pane, which the status bar shows and hides (FrontEnd.EnableStatusBarUI).
+            List<Transform> parts = new List<Transform>();
+            for (int i = 0; i < statusBar.transform.childCount; i++) parts.Add(statusBar.transform.GetChild(i));
+            foreach (Transform part in parts) if (part != statusBar.mainBarPane.transform) part.parent = statusBar.mainBarPane.transform;
         }
 
         /// <summary>

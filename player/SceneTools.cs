@@ -113,23 +113,34 @@ namespace Player
                 frontEnd.backgroundLevelManager.LoadLevel(scene);
         }
 
-        /// <summary>The shown scene button (a UIButtonMessage, or a MenuButton2, which keeps the one on its backdrop in step
-        /// with its target and function, as the lower bar's items are) that sends the message to the object when tapped, or null.</summary>
-        public static Component ButtonSending(GameObject go, string message)
+        /// <summary>The shown scene buttons (a UIButtonMessage, or a MenuButton2, which keeps the one on its backdrop in step
+        /// with its target and function, as the lower bar's items are) that send the message to the object when tapped.</summary>
+        public static List<Component> ButtonsSending(GameObject go, string message)
         {
+            List<Component> buttons = new List<Component>();
             foreach (GameObject candidate in AllObjects())
             {
                 if (!candidate.activeInHierarchy) continue;
                 foreach (UIButtonMessage button in candidate.GetComponents<UIButtonMessage>())
                 {
-                    if (button.enabled && button.functionName == message && (button.target != null ? button.target : button.gameObject) == go) return button;
+                    if (button.enabled && button.functionName == message && (button.target != null ? button.target : button.gameObject) == go) buttons.Add(button);
                 }
                 foreach (MenuButton2 button in candidate.GetComponents<MenuButton2>())
                 {
-                    if (button.functionName == message && button.target == go && button.backdrop != null && button.backdrop.GetComponent<UIButtonMessage>() != null) return button;
+                    if (button.functionName == message && button.target == go && button.backdrop != null && button.backdrop.GetComponent<UIButtonMessage>() != null) buttons.Add(button.backdrop);
                 }
             }
-            return null;
+            return buttons;
+        }
+
+        /// <summary>
+        /// Why a tap on the object would not land on it, or null: what NGUI refuses (not active, its collider off, its UI
+        /// camera's input off or the camera not drawing), or a covering popup lying over it.</summary>
+        public static string TapRefusal(GameObject go)
+        {
+            string refusal = UICamera.Refusal(go);
+            BasicPopup cover = refusal == null ? CoveredBy(go) : null;
+            return cover != null ? "it is covered by " + cover.name : refusal;
         }
 
         /// <summary>
@@ -172,11 +183,19 @@ namespace Player
             return false;
         }
 
+        /// <summary>The messages the engine sends by itself, which are no handler of a tool's.</summary>
+        static readonly string[] kUnityMessages =
+        {
+            "Awake", "Start", "Update", "FixedUpdate", "LateUpdate", "OnGUI", "OnEnable", "OnDisable", "OnDestroy", "OnRenderObject", "Reset",
+            "OnValidate", "OnApplicationPause", "OnApplicationQuit", "OnApplicationFocus", "OnLevelWasLoaded",
+        };
+
         /// <summary>
-        /// A developer tool's own handler on the object: SendMessage(message[, arg]) to it, with the typed argument
-        /// converted to what the handler takes. False when no developer tool there has the handler.</summary>
+        /// A developer tool's own handler on the object: called on that tool only (no other component of the object hears it),
+        /// with the typed argument converted to what the handler takes. False when no developer tool there has the handler.</summary>
         public static bool SendToTool(GameObject go, string message, string arg)
         {
+            if (Array.IndexOf(kUnityMessages, message) >= 0) return false;
             foreach (MonoBehaviour component in go.GetComponents<MonoBehaviour>())
             {
                 if (Array.IndexOf(kDeveloperTools, component.GetType().Name) < 0) continue;
@@ -187,8 +206,8 @@ namespace Player
                     {
                         if (method.Name != message) continue;
                         ParameterInfo[] parameters = method.GetParameters();
-                        if (parameters.Length == 0 && arg == null) { go.SendMessage(message); return true; }
-                        if (parameters.Length == 1 && arg != null) { go.SendMessage(message, Convert(arg, parameters[0].ParameterType)); return true; }
+                        if (parameters.Length == 0 && arg == null) { EngineHost.SendMessageToComponent(component, message, null); return true; }
+                        if (parameters.Length == 1 && arg != null) { EngineHost.SendMessageToComponent(component, message, Convert(arg, parameters[0].ParameterType)); return true; }
                     }
                 }
             }

@@ -123,9 +123,9 @@ namespace Player
         {
             GameObject go = SceneTools.Find(path);
             if (go == null) { output.Append("error: no such object '" + path + "'"); return; }
-            if (!go.activeInHierarchy) { output.Append("error: '" + path + "' is not active"); return; }
-            BasicPopup cover = SceneTools.CoveredBy(go);
-            if (cover != null) { output.Append("error: '" + path + "' is covered by " + cover.name); return; }
+            // Letting go always reaches the object held, as NGUI sends the release to the pressed object.
+            string refusal = UICamera.IsHighlighted(go) ? null : SceneTools.TapRefusal(go);
+            if (refusal != null) { output.Append("error: '" + path + "' takes no tap: " + refusal); return; }
             input(go);
             EngineHost.Step();
         }
@@ -137,17 +137,23 @@ namespace Player
             GameObject go = SceneTools.Find(words[0]);
             if (go == null) { output.Append("error: no such object '" + words[0] + "'"); return; }
             string arg = words.Length > 2 ? words[2] : null;
-            // Only what a tap could send: a shown scene button's message to this object, or a developer tool's own handler.
-            Component button = SceneTools.ButtonSending(go, words[1]);
-            BasicPopup cover = button != null ? SceneTools.CoveredBy(button.gameObject) : null;
-            if (cover != null) { output.Append("error: the button is covered by " + cover.name); return; }
+            // Only what a tap could send: a shown scene button's message to this object, if a tap on the button lands, or a
+            // developer tool's own handler.
+            string refusal = null;
+            Component button = null;
+            foreach (Component candidate in SceneTools.ButtonsSending(go, words[1]))
+            {
+                string why = SceneTools.TapRefusal(candidate.gameObject);
+                if (why == null) { button = candidate; break; }
+                if (refusal == null) refusal = "error: the button " + SceneTools.PathOf(candidate.gameObject) + " takes no tap: " + why;
+            }
             if (button != null && arg == null)
             {
                 go.SendMessage(words[1], button.gameObject, SendMessageOptions.DontRequireReceiver);
             }
             else if (!SceneTools.SendToTool(go, words[1], arg))
             {
-                output.Append("error: no button of the scene sends '" + words[1] + "' to '" + words[0] + "'");
+                output.Append(refusal ?? "error: no button of the scene sends '" + words[1] + "' to '" + words[0] + "'");
                 return;
             }
             EngineHost.Step();
@@ -173,6 +179,7 @@ namespace Player
                 foreach (string label in EngineHost.GuiLabels) output.Append("\n  " + label);
                 return;
             }
+            if (!EngineHost.GuiTexts.Contains(text)) { output.Append("error: no IMGUI button or toggle '" + text + "' is drawn"); return; }
             EngineHost.PressGui(text);
             EngineHost.Step();
         }
@@ -245,12 +252,21 @@ namespace Player
                 output.Append("\ntabs: " + string.Join(", ", tabSet.GetComponentsInChildren<OverviewTabButton>().Select(tab => tab.name
                     + (tab.selected ? " (open)" : !tab.enabled ? " (locked)" : tab.GetComponent<OverviewTabButtonFlasher>().enabled ? " (flashing)" : "")).ToArray()));
             }
+            List<Camera> hidden = new List<Camera>();
             foreach (Component part in shown)
             {
                 foreach (UILabel label in part.GetComponentsInChildren<UILabel>())
                 {
                     if (label.gameObject.activeInHierarchy && label.enabled && !string.IsNullOrEmpty(label.text))
                     {
+                        // What a switched-off camera draws is not on screen: one line says so.
+                        Camera camera = NGUITools.FindInParents<Camera>(label.gameObject);
+                        if (camera != null && !camera.enabled)
+                        {
+                            if (!hidden.Contains(camera)) output.Append("\n  hidden: the UI that " + SceneTools.PathOf(camera.gameObject) + "'s camera draws (the camera is off)");
+                            hidden.Add(camera);
+                            continue;
+                        }
                         output.Append("\n  " + SceneTools.PathOf(label.gameObject) + ": " + label.shownText.Replace("\n", " / "));
                     }
                 }

@@ -125,23 +125,30 @@ namespace Tests
         {
             using (GameRun run = new GameRun())
             {
+                UserProfile profile = run.State.Profile;
                 // The debug screen is off in the final build: the long press on the menu does nothing, and no button sends its change of screen.
                 Assert.False(Find<DebugScreenActivator>().enabled);
                 run.Do("press Game/FrontEnd/main");
                 run.Do("wait 2");
-                Assert.Equal("main", run.Screen);
-                Assert.StartsWith("error: no button of the scene sends 'ChangeScreen'", run.Do("send Game/FrontEnd ChangeScreen debug"));
-                Assert.StartsWith("error: 'DebugScreen' is not one of the developer tools", run.Do("add Game DebugScreen"));
+                run.Do("send Game/FrontEnd ChangeScreen debug");
+                run.Do("add Game DebugScreen");
                 Assert.Equal("main", run.Screen);
 
-                // An import's success message is the purchase button's to send, once it is paid.
-                MenuTests.StartCareer(run);
-                run.Do("click raceshop/lowerBarMenu/UPGRADES");
-                UpgradeAttributeState aero = run.State.CurrentDriver.AttributeWithType(UpgradeAttributeType.Aero);
-                int level = aero.LevelForSpecialisation(UpgradeSpecialisation.Type.General);
-                Assert.StartsWith("error: no button of the scene sends 'OnImportPurchased'", run.Do("send Aero OnImportPurchased"));
-                Assert.Equal(level, aero.LevelForSpecialisation(UpgradeSpecialisation.Type.General));
-                Assert.Equal(0, run.State.Profile.playerBucks);
+                // Under the daily reward calendar the menu takes no tap, and so no send of its panes' either.
+                run.Do("send careerPane OnPaneClicked");
+                Assert.Equal(new[] { "DailyRewardPopup" }, WeekendTests.Popups(run));
+
+                // A developer tool's handler reaches that tool alone, and no engine message is sent: the tutorial menu's own
+                // skip, which only the developers' key shows, stays out of reach.
+                MenuTests.CloseDailyReward(run);
+                run.Do("add Game/FrontEnd/tutorial.select MockRaceSequencer");
+                MenuTests.EnterTutorials(run);
+                run.Do("send tutorial.select OnSkipButton");
+                run.Do("send tutorial.select Start");
+                Assert.Equal("tutorial.select", run.Screen);
+                Assert.Empty(WeekendTests.Popups(run));
+                Assert.False(profile.careerState.FullPlayUnlocked);
+                Assert.Equal(0, profile.playerBucks);
             }
         }
 
@@ -198,7 +205,7 @@ namespace Tests
         {
             using (GameRun run = new GameRun())
             {
-                run.Do("click StatusBarUI/backButton");
+                run.Do("click StatusBarUI/mainBarPane/backButton");
                 string added = run.Do("add Game MockRaceSequencer");
                 NoGameErrors(added);
                 Assert.Contains("trackSetup: Track", added);
@@ -234,7 +241,7 @@ namespace Tests
         {
             using (GameRun run = new GameRun())
             {
-                run.Do("click StatusBarUI/backButton");
+                run.Do("click StatusBarUI/mainBarPane/backButton");
                 // A developer's profile has done the interactive sequences' first-time tutorial.
                 RaceActionSimulator.MarkTutorialsAsSeen(run.State.Profile);
                 string added = run.Do("add Game SequenceActionTester");
@@ -286,7 +293,7 @@ namespace Tests
         {
             using (GameRun run = new GameRun())
             {
-                run.Do("click StatusBarUI/backButton");
+                run.Do("click StatusBarUI/mainBarPane/backButton");
                 // The tuning simulator of a screen that is not open: the tool gets its own copy, as its test scene held one.
                 string added = run.Do("add Game MockQualifyingSequencer QualifyingSimulatorObject=Game/FrontEnd/tuning.stages/TuningSimulator");
                 NoGameErrors(added);

@@ -34,7 +34,7 @@ namespace Tests
             PlayerPrefs.SetInt(TutorialMenuScreen.kTutorialSkipDebugSetting, 1);
             EnterTutorials(run);
             run.Do("click tutorial.select/debugButtons/skipButton");
-            run.Do("click StatusBarUI/backButton");
+            run.Do("click StatusBarUI/mainBarPane/backButton");
             run.Do("wait 2");
             Assert.Equal("main", run.Screen);
             run.Do("click careerPane");
@@ -65,7 +65,7 @@ namespace Tests
                 int credits = run.State.PlayState.PlayerCredits;
                 int rewinds = run.State.Profile.rewindsRemaining;
                 run.State.EarnDailyRewardOnRaceCompletion();     // as the end of a race does
-                run.Do("click StatusBarUI/backButton");
+                run.Do("click StatusBarUI/mainBarPane/backButton");
                 run.Do("wait 2");
                 run.Do("click careerPane");
                 run.Do("wait 2");
@@ -76,37 +76,8 @@ namespace Tests
                 Assert.Equal(credits + 500, run.State.PlayState.PlayerCredits);
                 Assert.Equal(rewinds + 1, run.State.Profile.rewindsRemaining);
                 Assert.Equal(1, run.State.Profile.consecutiveDaysPlayed);
-                Assert.Contains("StatusBarUI/creditsLabel: $10,500", run.Do("screen"));
+                Assert.Contains("StatusBarUI/mainBarPane/creditsLabel: $10,500", run.Do("screen"));
                 Assert.False(run.State.Profile.TestForConsecutiveDayReward());
-            }
-        }
-
-        [Fact]
-        public void TutorialMenuStartsTheFirstTutorialRace()
-        {
-            using (GameRun run = new GameRun())
-            {
-                CloseDailyReward(run);
-                run.Do("click tutorialPane");
-                string screen = run.Do("screen");
-                Assert.Equal("tutorial.select", run.Screen);
-                Assert.Contains("popups: TutorialPopup", screen);
-                Assert.Contains("TutorialPopup/label: Welcome to the team!", screen);
-                run.Do("click TutorialPopup/continueButton");
-                run.Do("click TutorialPopup/continueButton");
-                screen = run.Do("screen");
-                Assert.Contains("popups: (none)", screen);
-                Assert.Contains("panes/tutorial1/titleLabel: RACE DAY", screen);
-                Assert.Contains("panes/tutorial4/titleLabel: PIT CREW", screen);
-                Assert.Contains("crewChiefHelper/textLabel: Your first race", screen);
-
-                run.Do("click tutorial1");
-                Assert.Equal(0, run.State.Profile.careerState.TutorialInProgress);
-                Assert.Equal(4.0f, run.State.Profile.energyRemaining, 2);
-                run.Do("wait 2");
-                Assert.True(run.State.InTutorialMode);
-                Assert.Equal("race.stages", run.Screen);
-                Assert.Same(run.State.Data.tutorialRaces[0], run.State.CurrentRaceDetails);
             }
         }
 
@@ -124,7 +95,7 @@ namespace Tests
                 Assert.Null(run.State.Profile.careerState.TutorialInProgress);
                 // Unlocked but not focused: the first tap focuses it, the second starts it.
                 run.State.Profile.careerState.UnlockTutorial(1);
-                run.Do("click StatusBarUI/backButton");
+                run.Do("click StatusBarUI/mainBarPane/backButton");
                 run.Do("wait 2");
                 EnterTutorials(run);
                 Assert.Contains("crewChiefHelper/textLabel: Tune the engine", run.Do("screen"));
@@ -156,7 +127,7 @@ namespace Tests
                 EnterTutorials(run);
                 run.Do("send tutorial.select OnSkipButton");
                 Assert.Contains("SharableNewsPopup/titleLabel: CAREER UNLOCKED", run.Do("screen"));
-                run.Do("click StatusBarUI/backButton");
+                run.Do("click StatusBarUI/mainBarPane/backButton");
                 run.Do("wait 2");
                 Assert.False(((MainMenuScreen)run.State.FrontEnd.CurrentScreen).careerPane.locked);
                 run.Do("click careerPane");
@@ -166,8 +137,8 @@ namespace Tests
                 Assert.True(run.State.InCareerMode);
                 Assert.Contains("raceshop/titleLabel: CAREER", screen);
                 Assert.Contains("lowerBarMenu/NEXT_RACE_TITLE/Label: NEXT RACE", screen);
-                Assert.Contains("StatusBarUI/creditsLabel: $10,000", screen);
-                Assert.Contains("StatusBarUI/weekLabel: WEEK 1/8", screen);
+                Assert.Contains("StatusBarUI/mainBarPane/creditsLabel: $10,000", screen);
+                Assert.Contains("StatusBarUI/mainBarPane/weekLabel: WEEK 1/8", screen);
             }
         }
 
@@ -260,25 +231,30 @@ namespace Tests
                 {
                     run.Do("click raceshop/lowerBarMenu/" + item[0]);
                     Assert.Equal(item[1], run.Screen);
-                    run.Do("click StatusBarUI/backButton");
+                    run.Do("click StatusBarUI/mainBarPane/backButton");
                     Assert.Equal("raceshop", run.Screen);
                 }
                 // No standings before the first race: the item is locked and does nothing.
                 Assert.True(Player.SceneTools.Find("raceshop/lowerBarMenu/STANDINGS").GetComponent<MenuButton2>().locked);
                 run.Do("click raceshop/lowerBarMenu/STANDINGS");
                 Assert.Equal("raceshop", run.Screen);
-                // A double tap on the background hides the menus and the status bar; another shows them.
-                RaceShopScreen shop = (RaceShopScreen)run.State.FrontEnd.CurrentScreen;
+                // A double tap on the background hides the menus and the status bar: they are not drawn and take no tap;
+                // another shows them.
                 run.Do("click raceshop/background");
                 run.Do("click raceshop/background");
-                Assert.False(shop.menuUICamera.enabled);
-                Assert.False(run.State.FrontEnd.statusBarUI.barEnabled);
+                string screen = run.Do("screen");
+                Assert.DoesNotContain("lowerBarMenu", screen);
+                Assert.DoesNotContain("StatusBarUI", screen);
+                run.Do("click raceshop/lowerBarMenu/SPONSORS");
+                Assert.Equal("raceshop", run.Screen);
+                run.Do("click StatusBarUI/mainBarPane/backButton");
+                Assert.Equal("raceshop", run.Screen);
                 run.Do("wait 1");
                 run.Do("click raceshop/background");
                 run.Do("click raceshop/background");
-                Assert.True(shop.menuUICamera.enabled);
+                Assert.Contains("lowerBarMenu/NEXT_RACE_TITLE/Label: NEXT RACE", run.Do("screen"));
                 // The race shop's back goes to the main menu.
-                run.Do("click StatusBarUI/backButton");
+                run.Do("click StatusBarUI/mainBarPane/backButton");
                 run.Do("wait 2");
                 Assert.Equal("main", run.Screen);
                 Assert.False(run.State.InCareerMode);
@@ -291,28 +267,28 @@ namespace Tests
             using (GameRun run = new GameRun())
             {
                 StartCareer(run);
-                run.Do("click StatusBarUI/energyButton");
+                run.Do("click StatusBarUI/mainBarPane/energyButton");
                 Assert.Contains("popups: EnergyPopup", run.Do("screen"));
-                run.Do("click StatusBarUI/backButton");
+                run.Do("click StatusBarUI/mainBarPane/backButton");
                 Assert.Contains("popups: (none)", run.Do("screen"));
 
                 run.Do("send StatusBarUI OnBucksButtonClick");
                 Assert.Contains("popups: BucksPurchasePopup", run.Do("screen"));
-                run.Do("click StatusBarUI/backButton");
+                run.Do("click StatusBarUI/mainBarPane/backButton");
                 Assert.Contains("popups: (none)", run.Do("screen"));
 
                 run.Do("click raceshop/lowerBarMenu/SETTINGS");
                 Assert.Contains("popups: OptionsPopup", run.Do("screen"));
                 run.Do("click OptionsPopup/grid/nameButton");
                 Assert.Contains("popups: OptionsPopup, NameChangePopup", run.Do("screen"));
-                run.Do("click StatusBarUI/backButton");
+                run.Do("click StatusBarUI/mainBarPane/backButton");
                 run.Do("click OptionsPopup/grid/audioButton");
                 Assert.Contains("popups: OptionsPopup, AudioOptionsPopup", run.Do("screen"));
                 run.Do("click AudioOptionsPopup/confirmButton");
-                run.Do("click StatusBarUI/backButton");
+                run.Do("click StatusBarUI/mainBarPane/backButton");
                 Assert.Contains("popups: (none)", run.Do("screen"));
 
-                run.Do("click StatusBarUI/backButton");
+                run.Do("click StatusBarUI/mainBarPane/backButton");
                 run.Do("wait 2");
                 run.Do("click main/optionButtons/settingsButton");
                 run.Do("click OptionsPopup/grid/careerButton");
@@ -344,7 +320,7 @@ namespace Tests
                 run.State.PlayState.CurrentRace = 1;
                 run.State.PlayState.Save();
                 run.State.SaveDriverState();
-                run.Do("click StatusBarUI/backButton");
+                run.Do("click StatusBarUI/mainBarPane/backButton");
                 run.Do("wait 2");
                 run.Do("click careerPane");
                 run.Do("wait 2");
@@ -363,7 +339,7 @@ namespace Tests
                 Assert.Contains("playerRow/points: " + run.State.CurrentDriver.seasonPoints, screen);
                 Assert.Contains("seasonBrowser/race1/trackName: RIVERSIDE SPEEDWAY", screen);
                 Assert.True(winner.seasonPoints > run.State.CurrentDriver.seasonPoints);
-                run.Do("click StatusBarUI/backButton");
+                run.Do("click StatusBarUI/mainBarPane/backButton");
                 Assert.Equal("raceshop", run.Screen);
             }
         }

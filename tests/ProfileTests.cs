@@ -24,14 +24,14 @@ namespace Tests
                 MenuTests.EnterTutorials(run);
                 run.Do("click tutorial1");
                 Assert.Equal(profile.energyMechanics.nominalEnergyLevel - profile.energyMechanics.energyCostPerRace, profile.energyRemaining, 2);
-                Assert.Contains("StatusBarUI/energyBar/energyLabel: 4", run.Do("screen"));
+                Assert.Contains("StatusBarUI/mainBarPane/energyBar/energyLabel: 4", run.Do("screen"));
 
                 // Below the nominal level the energy popup says when the next delivery comes.
-                run.Do("click StatusBarUI/energyButton");
+                run.Do("click StatusBarUI/mainBarPane/energyButton");
                 string screen = run.Do("screen");
                 Assert.Contains("popups: EnergyPopup", screen);
                 Assert.Contains("EnergyPopup/promptLabel: More energy arrives in " + Math.Round(between.TotalMinutes) + " MIN.", screen);
-                run.Do("click StatusBarUI/energyButton");
+                run.Do("click StatusBarUI/mainBarPane/energyButton");
                 Assert.Contains("popups: (none)", run.Do("screen"));
                 profile.Save();
             }
@@ -42,7 +42,7 @@ namespace Tests
             {
                 UserProfile profile = run.State.Profile;
                 Assert.Equal(profile.energyMechanics.nominalEnergyLevel, profile.energyRemaining, 2);
-                Assert.Contains("StatusBarUI/energyBar/energyLabel: 5", run.Do("screen"));
+                Assert.Contains("StatusBarUI/mainBarPane/energyBar/energyLabel: 5", run.Do("screen"));
                 Assert.Equal(TimeSpan.Zero, profile.TimeUntilNextEnergyDelivery);
             }
         }
@@ -140,7 +140,7 @@ namespace Tests
                 run.State.PlayState.AddCredits(25000);
                 run.State.PlayState.CurrentRace = 3;
                 run.State.PlayState.Save();
-                run.Do("click StatusBarUI/backButton");
+                run.Do("click StatusBarUI/mainBarPane/backButton");
                 run.Do("wait 2");
                 Assert.False(((MainMenuScreen)run.State.FrontEnd.CurrentScreen).resetCareerButton.locked);
 
@@ -175,14 +175,14 @@ namespace Tests
                 run.Do("click season.teirselect/menu/confirmButton");
                 run.Do("wait 2");
                 Assert.True(run.State.Profile.seasonState.Started);
-                run.Do("click StatusBarUI/backButton");
+                run.Do("click StatusBarUI/mainBarPane/backButton");
                 run.Do("wait 2");
                 // With a season under way, the season pane goes straight to its race shop.
                 run.Do("click seasonPane0");
                 run.Do("wait 2");
                 Assert.Equal("raceshop", run.Screen);
                 Assert.Equal(98, run.State.CurrentDriver.DriverNumber);
-                run.Do("click StatusBarUI/backButton");
+                run.Do("click StatusBarUI/mainBarPane/backButton");
                 run.Do("wait 2");
 
                 run.Do("click main/optionButtons/settingsButton");
@@ -192,7 +192,7 @@ namespace Tests
                 run.Do("click ConfirmPopup/buttonBar/Confirm");
                 Assert.False(run.State.Profile.seasonState.Started);
                 Assert.Null(run.State.Profile.seasonState.CurrentDriver(run.State.Data.driverList));
-                run.Do("click StatusBarUI/backButton");
+                run.Do("click StatusBarUI/mainBarPane/backButton");
                 run.Do("click seasonPane0");
                 run.Do("wait 1");
                 Assert.Equal("season.teirselect", run.Screen);
@@ -212,7 +212,7 @@ namespace Tests
                 run.State.Profile.AddBucks(12);
                 run.State.Profile.AddLevelProgress(100000);
                 run.State.Profile.Save();
-                run.Do("click StatusBarUI/backButton");
+                run.Do("click StatusBarUI/mainBarPane/backButton");
                 run.Do("wait 2");
                 run.Do("quit");
             }
@@ -225,8 +225,8 @@ namespace Tests
                 string screen = run.Do("screen");
                 Assert.Contains("popups: DailyRewardPopup", screen);
                 MenuTests.CloseDailyReward(run);
-                Assert.Contains("StatusBarUI/bucksLabel: 012", screen);
-                Assert.Contains("StatusBarUI/levelBar/label: LEVEL " + (profile.playerLevel + 1).ToString("D2"), screen);
+                Assert.Contains("StatusBarUI/mainBarPane/bucksLabel: 012", screen);
+                Assert.Contains("StatusBarUI/mainBarPane/levelBar/label: LEVEL " + (profile.playerLevel + 1).ToString("D2"), screen);
                 Assert.False(((MainMenuScreen)run.State.FrontEnd.CurrentScreen).careerPane.locked);
                 run.Do("click careerPane");
                 run.Do("wait 2");
@@ -234,8 +234,8 @@ namespace Tests
                 Assert.Equal(2, run.State.PlayState.CurrentRace);
                 Assert.Equal(15000, run.State.PlayState.PlayerCredits);
                 screen = run.Do("screen");
-                Assert.Contains("StatusBarUI/weekLabel: WEEK 3/8", screen);
-                Assert.Contains("StatusBarUI/creditsLabel: $15,000", screen);
+                Assert.Contains("StatusBarUI/mainBarPane/weekLabel: WEEK 3/8", screen);
+                Assert.Contains("StatusBarUI/mainBarPane/creditsLabel: $15,000", screen);
             }
         }
 
@@ -258,6 +258,7 @@ namespace Tests
                 Assert.Equal("main", run.Screen);
                 Assert.Equal(0, run.State.Profile.careerState.TutorialInProgress);
                 Assert.True(run.State.Profile.energyRemaining < run.State.Profile.energyMechanics.nominalEnergyLevel);
+                MenuTests.CloseDailyReward(run);
                 MenuTests.EnterTutorials(run);
                 Assert.Equal("tutorial.select", run.Screen);
             }

@@ -86,8 +86,11 @@ namespace Tests
 
                 // back in the race shop: the level-up, then the rating
                 run.Do("click raceshop/lowerBarMenu/SPONSORS");
-                run.Do("click StatusBarUI/backButton");
+                run.Do("click StatusBarUI/mainBarPane/backButton");
                 Assert.Equal(new[] { "LevelUpPopup" }, StoreTests.Popups());
+                // the race shop under it takes no tap
+                run.Do("click raceshop/lowerBarMenu/NEXT_RACE_TITLE");
+                Assert.Equal("raceshop", run.Screen);
                 // the level as the level bar counts it (playerLevel is 0-based)
                 Assert.Equal("LEVEL 3!", StoreTests.Label("LevelUpPopup/levelLabel"));
                 run.Do("send LevelUpPopup OnContinueButton");
@@ -100,7 +103,7 @@ namespace Tests
                 // rated: the next level-up brings no rating
                 profile.AddLevelProgress(profile.ProgressForNextLevel - profile.levelProgress + 1);
                 run.Do("click raceshop/lowerBarMenu/SPONSORS");
-                run.Do("click StatusBarUI/backButton");
+                run.Do("click StatusBarUI/mainBarPane/backButton");
                 run.Do("send LevelUpPopup OnContinueButton");
                 Assert.Empty(StoreTests.Popups());
             }

@@ -21,9 +21,9 @@ namespace Tests
                 Assert.Contains("paneGrid/careerPane/titleLabel: CAREER", screen);
                 Assert.Contains("paneGrid/seasonPane4/subtitleLabel: TIER 5", screen);
                 Assert.Contains("paneGrid/seasonPane4/paneLabel: 7/7", screen);
-                Assert.Contains("StatusBarUI/energyBar/energyLabel: 5", screen);
-                Assert.Contains("StatusBarUI/bucksLabel: 000", screen);
-                Assert.Contains("StatusBarUI/levelBar/label: LEVEL 01", screen);
+                Assert.Contains("StatusBarUI/mainBarPane/energyBar/energyLabel: 5", screen);
+                Assert.Contains("StatusBarUI/mainBarPane/bucksLabel: 000", screen);
+                Assert.Contains("StatusBarUI/mainBarPane/levelBar/label: LEVEL 01", screen);
                 Assert.DoesNotContain("LEVEL_BAR", screen);
                 MainMenuScreen main = (MainMenuScreen)run.State.FrontEnd.CurrentScreen;
                 Assert.False(main.tutorialPane.locked);

@@ -29,7 +29,7 @@ namespace Tests
             run.Do("click raceshop/lowerBarMenu/UPGRADES");
             run.Do("click Engine/Specialisation2");
             run.Do("click Engine/researchPurchasePanel/purchaseButtons/BucksButton");
-            run.Do("click StatusBarUI/backButton");
+            run.Do("click StatusBarUI/mainBarPane/backButton");
             Assert.True(run.State.CurrentDriver.InitialUpgradePurchased);
             Assert.Equal("raceshop", run.Screen);
         }
@@ -150,7 +150,7 @@ namespace Tests
             }
             using (GameRun run = new GameRun(dataDir, null))
             {
-                run.Do("click StatusBarUI/backButton");
+                run.Do("click StatusBarUI/mainBarPane/backButton");
                 run.Do("send careerPane OnPaneClicked");
                 run.Do("wait 2");
                 Assert.Equal("raceshop", run.Screen);
@@ -265,7 +265,7 @@ namespace Tests
                 // no bucks: the fast track asks for bucks and takes nothing
                 run.Do("click training.overview/mainPanel/purchasePanel/purchaseButtons/BucksButton");
                 Assert.Equal(new[] { "BucksPurchasePopup" }, Popups());
-                run.Do("click StatusBarUI/backButton");
+                run.Do("click StatusBarUI/mainBarPane/backButton");
                 Assert.Equal(0, run.State.CurrentDriver.AttributeWithType(UpgradeAttributeType.TrainingTires).LevelForSpecialisation(UpgradeSpecialisation.Type.General));
 
                 // $10,000 of credits against the training's price: exchange bucks for the rest
@@ -308,7 +308,7 @@ namespace Tests
                 run.Do("click ConfirmPopup/buttonBar/Confirm");
                 Assert.Empty(Popups());
                 Assert.Equal(0, run.State.Profile.playerBucks);
-                Assert.Equal("000", Label("StatusBarUI/bucksLabel"));
+                Assert.Equal("000", Label("StatusBarUI/mainBarPane/bucksLabel"));
                 Assert.DoesNotContain("transaction", deltaDNA.DD.RecordedEvents);
             }
         }
@@ -323,7 +323,7 @@ namespace Tests
                 run.Do("send StatusBarUI OnBucksButtonClick");
                 run.Do("wait 1");
                 Assert.Contains("StoreCommunicationPopup/messageLabel: Communicating with Google Play.", run.Do("screen"));
-                Assert.Equal("error: 'BucksPurchasePopup/packs/pack1/purchaseButton' is covered by StoreCommunicationPopup", run.Do("click BucksPurchasePopup/packs/pack1/purchaseButton"));
+                Assert.Equal("error: 'BucksPurchasePopup/packs/pack1/purchaseButton' takes no tap: it is covered by StoreCommunicationPopup", run.Do("click BucksPurchasePopup/packs/pack1/purchaseButton"));
                 run.Do("wait 5");
                 Assert.DoesNotContain("StoreCommunicationPopup", run.Do("screen"));
                 Assert.Equal("25", Label("BucksPurchasePopup/packs/pack1/bucksLabel"));
@@ -381,7 +381,7 @@ namespace Tests
             }
             using (GameRun run = new GameRun(dataDir, null))
             {
-                run.Do("click StatusBarUI/backButton");
+                run.Do("click StatusBarUI/mainBarPane/backButton");
                 run.Do("send careerPane OnPaneClicked");
                 run.Do("wait 1");
                 Assert.Equal(new[] { "SponsorUnlockPopup" }, Popups());

@@ -15,10 +15,22 @@ namespace Tests
         {
             using (GameRun run = new GameRun())
             {
+                // The tutorial menu: the owner's welcome, then the tutorials and the crew chief's word on the first.
                 MenuTests.CloseDailyReward(run);
-                MenuTests.EnterTutorials(run);
+                run.Do("click tutorialPane");
+                Assert.Contains("TutorialPopup/label: Welcome to the team!", run.Do("screen"));
+                run.Do("click TutorialPopup/continueButton");
+                run.Do("click TutorialPopup/continueButton");
+                string menu = run.Do("screen");
+                Assert.Contains("popups: (none)", menu);
+                Assert.Contains("panes/tutorial1/titleLabel: RACE DAY", menu);
+                Assert.Contains("panes/tutorial4/titleLabel: PIT CREW", menu);
+                Assert.Contains("crewChiefHelper/textLabel: Your first race", menu);
                 run.Do("click tutorial1");
+                Assert.Equal(4.0f, run.State.Profile.energyRemaining, 2);
                 run.Do("wait 2");
+                Assert.Equal("race.stages", run.Screen);
+                Assert.Same(run.State.Data.tutorialRaces[0], run.State.CurrentRaceDetails);
                 RaceSimulator race = run.State.RaceWeekend.raceSimulator;
 
                 // At lap 10 the race waits for the orders: the orders tab flashes until it is opened.
@@ -67,7 +79,7 @@ namespace Tests
                 Assert.Contains("tutorial.results/levelBar/label: LEVEL 02", results);
                 Assert.Contains("tutorial.results/cashReward: Completion bonus: $", results);
                 Assert.Contains("tutorial.results/energyReward/label: +1 ENERGY", results);
-                Assert.Contains("StatusBarUI/energyBar/energyLabel: " + (energy + 1), results);
+                Assert.Contains("StatusBarUI/mainBarPane/energyBar/energyLabel: " + (energy + 1), results);
 
                 // A new player names the driver first; an empty name is refused.
                 run.Do("click tutorial.results/continueButton");

@@ -84,31 +84,26 @@ public class UICamera : MonoBehaviour
 	}
 
 	// What NGUI's raycast would refuse: an inactive object, one whose collider is switched off, or one under a
-	// UICamera that is switched off (the game disables its UI cameras to block input).
+	// UICamera that is switched off (the game disables its UI cameras to block input) or whose Camera is switched off
+	// (what it draws is not on screen).
 	static bool CanTouch(GameObject go, string what)
 	{
-		if (go == null)
-		{
-			Debug.LogWarning("UICamera: nothing to " + what);
-			return false;
-		}
-		if (!go.activeInHierarchy)
-		{
-			Debug.LogWarning("UICamera: cannot " + what + " " + go.name + ": it is not active");
-			return false;
-		}
+		string refusal = Refusal(go);
+		if (refusal != null) Debug.LogWarning("UICamera: cannot " + what + " " + (go != null ? go.name : "nothing") + ": " + refusal);
+		return refusal == null;
+	}
+
+	// Why a touch on `go` would not reach it, or null when it would.
+	public static string Refusal(GameObject go)
+	{
+		if (go == null) return "there is nothing there";
+		if (!go.activeInHierarchy) return "it is not active";
 		Collider col = go.GetComponent<Collider>();
-		if (col != null && !col.enabled)
-		{
-			Debug.LogWarning("UICamera: cannot " + what + " " + go.name + ": its collider is disabled");
-			return false;
-		}
+		if (col != null && !col.enabled) return "its collider is disabled";
 		UICamera cam = NGUITools.FindInParents<UICamera>(go);
-		if (cam != null && !cam.enabled)
-		{
-			Debug.LogWarning("UICamera: cannot " + what + " " + go.name + ": input is off (UICamera " + cam.name + " disabled)");
-			return false;
-		}
-		return true;
+		if (cam != null && !cam.enabled) return "input is off (UICamera " + cam.name + " disabled)";
+		Camera drawing = cam != null ? cam.GetComponent<Camera>() : null;
+		if (drawing != null && !drawing.enabled) return "it is not drawn (Camera " + drawing.name + " disabled)";
+		return null;
 	}
 }

@@ -83,6 +83,12 @@ namespace UnityEngine
                 if (!go.m_destroyed && go.activeInHierarchy) SendMessageTo(go, methodName, value);
         }
 
+        /// <summary>Calls a message on that one component only, as SendMessage does on each component of an object.</summary>
+        public static void SendMessageToComponent(Component c, string methodName, object value)
+        {
+            if (!c.m_destroyed) Invoke(c, methodName, value, true);
+        }
+
         /// <summary>Runs one frame.</summary>
         public static void Step()
         {
