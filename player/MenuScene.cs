@@ -67,6 +67,9 @@ namespace Player
             { "race.results", "continueButton", "CONTINUE", "OnContinueButton" },
             { "postrace.standings", "continueButton", "CONTINUE", "OnContinue" },
             { "season.victory", "continueButton", "CONTINUE", "OnContinueButton" },
+            { "UpgradeCompletePopup", "continueButton", "CONTINUE", "OnContinue" },
+            { "SponsorUnlockPopup", "continueButton", "CONTINUE", "OnContinue" },
+            { "PayToSkipTuningPopup", "cancelButton", "CANCEL", "OnCancelClicked" },
         };
 
         static void ScreenButtons(GameObject ui)

@@ -61,7 +61,8 @@ namespace Player
             return path;
         }
 
-        /// <summary>The tuning's current target band, as the bar on screen shows it (" (target 0.40-0.55)"), or "".</summary>
+        /// <summary>The tuning's live target band, the one the needle is scored against (" (target 0.40-0.55)"), or "" while
+        /// none is active (the next band is still on its way in).</summary>
         public static string TuningTarget(TuningSimulator tuning)
         {
             IList ranges = (IList)typeof(TuningSimulator).GetField("activeRanges", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(tuning);
@@ -71,7 +72,8 @@ namespace Player
             Type type = range.GetType();
             float start = (float)type.GetField("rangeStart").GetValue(range);
             float end = (float)type.GetField("rangeEnd").GetValue(range);
-            return start < 0 ? "" : string.Format(" (target {0:0.00}-{1:0.00})", start, end);
+            bool active = (bool)type.GetProperty("active").GetValue(range);
+            return start < 0 || !active ? "" : string.Format(" (target {0:0.00}-{1:0.00})", start, end);
         }
 
         /// <summary>The screen or popup with that id under the front end, or null.</summary>

@@ -226,8 +226,8 @@ namespace Player
         /// <summary>
         /// A purchase button pair as its prefab was: children "CreditsButton" and "BucksButton", pointed at the pair
         /// as PurchaseButtonPair.EstablishDefaults points them (the credits button is switched off where the owner
-        /// sells for bucks only); and the pair's target and success messages as the inspector set them for each
-        /// owner. Owners that set the target in their code (BoostPack, ComboPack, PartExchangePopup,
+        /// sells for bucks only); and the pair's target and success messages (and the research panels' zero bucks
+        /// cost shown) as the inspector set them for each owner. Owners that set the target in their code (BoostPack, ComboPack, PartExchangePopup,
         /// RewindPurchasePopup) keep theirs.</summary>
         static void Pair(PurchaseButtonPair pair)
         {
@@ -269,6 +269,8 @@ namespace Player
             }
             if (owner.GetComponent<ResearchPurchasePanel>() != null)
             {
+                // A free import (the first upgrade, the tutorial's) shows its cost of 0 on the bucks button.
+                pair.showZeroBucksCost = true;
                 if (owner.parent != null && owner.parent.GetComponent<TrainingMainPanel>() != null)
                 {
                     creditsMessage = "OnStartTrainingClicked";

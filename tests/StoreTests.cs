@@ -110,6 +110,7 @@ namespace Tests
                 run.Do("click Engine/Specialisation2");
                 Assert.Equal("RESEARCH SHORT TRACK", Label("Engine/researchPurchasePanel/researchPromptLabel"));
                 Assert.Equal(0, engine.CostToBuy(UpgradeSpecialisation.Type.Specialisation2));
+                Assert.Equal("0", Label("Engine/researchPurchasePanel/purchaseButtons/BucksButton/Label"));
                 run.Do("click Engine/researchPurchasePanel/purchaseButtons/BucksButton");
                 Assert.Empty(Popups());
                 Assert.Equal(engineLevel + 1, engine.LevelForSpecialisation(UpgradeSpecialisation.Type.Specialisation2));
@@ -161,6 +162,8 @@ namespace Tests
                 Assert.False(Game.DefaultKeyStore.HasKey(completionKey));
                 // the first part developed in the career
                 Assert.Contains("achievement_07", PlayGameServices.UnlockedAchievements);
+                run.Do("click UpgradeCompletePopup/continueButton");
+                Assert.Empty(Popups());
             }
         }
 
@@ -390,6 +393,8 @@ namespace Tests
                 Assert.False(run.State.Profile.careerState.SponsorNegotiationInProgress);
                 Assert.Contains("hasSponsors", Appoxee.instance.Tags);
                 Assert.Contains(run.Session.Log, l => l.StartsWith("Notification: cleared") && l.Contains("NI_COMPLETE"));
+                run.Do("click SponsorUnlockPopup/continueButton");
+                Assert.Empty(Popups());
             }
         }
     }
