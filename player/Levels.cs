@@ -119,6 +119,8 @@ namespace Player
             switcher.sequenceCameras = cameras.ToArray();
             switcher.sequenceCars = cars.ToArray();
             if (interactive) switcher.actionWindowOpenTime = 2.0f;
+            // The keys of its commentary lines (SEQUENCE_<name>_PRE/WIN/FAIL), set in the scene with the inspector's "Establish defaults".
+            typeof(CameraSwitcher).GetMethod("EstablishDefaults", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(switcher, null);
         }
 
         static AnimationClip Clip(Animation animation, string name, float length, params AnimationEvent[] events)

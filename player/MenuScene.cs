@@ -230,9 +230,9 @@ namespace Player
         {
             Label(screen.gameObject, "titleLabel", "NAMEENTRY_TITLE");
             screen.driverNameInput.label = Levels.Child(screen.driverNameInput.gameObject, "label").AddComponent<UILabel>();
-            screen.driverNameInput.label.text = "DRIVER NAME";
+            screen.driverNameInput.label.text = "NAMEENTRY_DRIVER_NAME";
             screen.teamNameInput.label = Levels.Child(screen.teamNameInput.gameObject, "label").AddComponent<UILabel>();
-            screen.teamNameInput.label.text = "TEAM NAME";
+            screen.teamNameInput.label.text = "NAMEENTRY_TEAM_NAME";
             Replace(screen.confirmButton, screen);
             screen.confirmButton = Button(screen.gameObject, "confirmButton", "CONFIRM", screen.gameObject, "OnConfirmButton");
         }

@@ -173,8 +173,8 @@ public class UIInput : MonoBehaviour
 		if (mInit) return;
 		mInit = true;
 		if (label == null) label = GetComponentInChildren<UILabel>();
-		// The label's text from the scene is the hint shown while nothing is typed.
-		if (label != null) mDefaultText = label.text;
+		// The label's text from the scene is the hint shown while nothing is typed: a StringDB id, as the scene's labels hold.
+		if (label != null) mDefaultText = label.shownText;
 	}
 
 	public string text
