@@ -178,7 +178,7 @@ public class InAppPurchaseValidator : MonoBehaviour, IInAppPurchaseValidator
 	
 	public bool IsValidStoreID (int storeID)
 	{
-		return platformSpecificValidator.IsValidStoreID(storeID);
+		return platformSpecificValidator.CheckValidity();
 	}
 	
 	public IList<PurchasableBucksPack> PurchasableBucksPacks

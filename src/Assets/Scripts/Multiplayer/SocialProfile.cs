@@ -78,7 +78,7 @@ public class SocialProfile : MonoBehaviour
     {
         if (platformSpecificInstance != null)
         {
-            platformSpecificInstance.EarnedAchievementProgress(achievementID, progress);
+            platformSpecificInstance.PlatformSpecificAwardAchievementProgess(achievementID, progress);
         }
     }
 }

@@ -96,7 +96,7 @@ public class UserProfile : MonoBehaviour
         lastEnergyDelivery = LoadTime(keyStore, Key("energy_last_delivery"));
 
         unlockedSeasonMode = keyStore.GetInt(Key("season_unlocked")) != 0;
-        unlockedSeasonTeir = keyStore.GetInt(Key("season_teir"));
+        unlockedSeasonTeir = keyStore.HasKey(Key("season_teir")) ? keyStore.GetInt(Key("season_teir")) : -1;
 
         tuningDifficultyLevel = keyStore.GetInt(Key("tuning_difficulty"));
         interactiveDifficulty = keyStore.GetInt(Key("interactive_difficulty"));
