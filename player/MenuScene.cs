@@ -71,6 +71,9 @@ namespace Player
             { "race.results", "continueButton", "CONTINUE", "OnContinueButton" },
             { "postrace.standings", "continueButton", "CONTINUE", "OnContinue" },
             { "season.victory", "continueButton", "CONTINUE", "OnContinueButton" },
+            { "UpgradeCompletePopup", "continueButton", "CONTINUE", "OnContinue" },
+            { "SponsorUnlockPopup", "continueButton", "CONTINUE", "OnContinue" },
+            { "PayToSkipTuningPopup", "cancelButton", "CANCEL", "OnCancelClicked" },
         };
 
         static void ScreenButtons(GameObject ui)
@@ -235,9 +238,9 @@ namespace Player
         {
             Label(screen.gameObject, "titleLabel", "NAMEENTRY_TITLE");
             screen.driverNameInput.label = Levels.Child(screen.driverNameInput.gameObject, "label").AddComponent<UILabel>();
-            screen.driverNameInput.label.text = "DRIVER NAME";
+            screen.driverNameInput.label.text = "NAMEENTRY_DRIVER_NAME";
             screen.teamNameInput.label = Levels.Child(screen.teamNameInput.gameObject, "label").AddComponent<UILabel>();
-            screen.teamNameInput.label.text = "TEAM NAME";
+            screen.teamNameInput.label.text = "NAMEENTRY_TEAM_NAME";
             Replace(screen.confirmButton, screen);
             screen.confirmButton = Button(screen.gameObject, "confirmButton", "CONFIRM", screen.gameObject, "OnConfirmButton");
         }
