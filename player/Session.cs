@@ -252,7 +252,7 @@ namespace Player
                 output.Append("\ntabs: " + string.Join(", ", tabSet.GetComponentsInChildren<OverviewTabButton>().Select(tab => tab.name
                     + (tab.selected ? " (open)" : !tab.enabled ? " (locked)" : tab.GetComponent<OverviewTabButtonFlasher>().enabled ? " (flashing)" : "")).ToArray()));
             }
-            List<Camera> hidden = new List<Camera>();
+            HashSet<Camera> hidden = new HashSet<Camera>();
             foreach (Component part in shown)
             {
                 foreach (UILabel label in part.GetComponentsInChildren<UILabel>())
@@ -263,8 +263,7 @@ namespace Player
                         Camera camera = NGUITools.FindInParents<Camera>(label.gameObject);
                         if (camera != null && !camera.enabled)
                         {
-                            if (!hidden.Contains(camera)) output.Append("\n  hidden: the UI that " + SceneTools.PathOf(camera.gameObject) + "'s camera draws (the camera is off)");
-                            hidden.Add(camera);
+                            if (hidden.Add(camera)) output.Append("\n  hidden: the UI that " + SceneTools.PathOf(camera.gameObject) + "'s camera draws (the camera is off)");
                             continue;
                         }
                         output.Append("\n  " + SceneTools.PathOf(label.gameObject) + ": " + label.shownText.Replace("\n", " / "));
