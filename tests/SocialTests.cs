@@ -100,6 +100,15 @@ namespace Tests
                 Assert.Contains("Application.OpenURL: market://details?id=com.melravia.elbetia.manager", run.Session.Log);
                 Assert.True(profile.playerHasRatedGame);
 
+                // LEVEL 3 unlocked its sponsor: the paint shop announces it, with the reason
+                Assert.True(profile.careerState.SponsorUnlocked("IonBatteries"));
+                run.Do("click raceshop/lowerBarMenu/SPONSORS");
+                Assert.Equal(new[] { "SponsorUnlockPopup" }, StoreTests.Popups());
+                Assert.Equal("New sponsor unlocked: Ion Batteries! Reach level 3.", StoreTests.Label("SponsorUnlockPopup/promptLabel"));
+                run.Do("click SponsorUnlockPopup/continueButton");
+                Assert.Empty(StoreTests.Popups());
+                run.Do("click StatusBarUI/mainBarPane/backButton");
+
                 // rated: the next level-up brings no rating
                 profile.AddLevelProgress(profile.ProgressForNextLevel - profile.levelProgress + 1);
                 run.Do("click raceshop/lowerBarMenu/SPONSORS");

@@ -1,7 +1,7 @@
 using UnityEngine;
 
 /// <summary>
-/// Congratulates the player on reaching a new level and hands out that level's rewards (credits, bucks, rewinds).
+/// Congratulates the player on reaching a new level and hands out that level's rewards (credits, bucks, rewinds, the level's sponsor).
 /// Shown by the race shop and the tutorial menu when UserProfile.CanLevelUp says a rise has not been shown yet;
 /// they carry on with their other prompts when it is dismissed.
 /// </summary>
@@ -64,6 +64,10 @@ public class LevelUpPopup : BasicPopup
         {
             gameState.Profile.AddBoughtRewinds(rewindsReward);
         }
+
+        // the level's sponsor, counted from 1 as the popup shows it; the paint shop announces it on the next visit
+        gameState.Profile.careerState.HandleLevelUnlocks(level + 1, frontEnd);
+        gameState.Profile.careerState.Save();
 
         gameState.Profile.Save();
     }
