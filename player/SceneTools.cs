@@ -518,7 +518,7 @@ namespace Player
                 child.transform.parent = owner.transform;
                 return child;
             }
-            if (ft.IsClass && !typeof(UnityEngine.Object).IsAssignableFrom(ft) && ft.IsSerializable && ft.GetConstructor(Type.EmptyTypes) != null && !typeof(Delegate).IsAssignableFrom(ft))
+            if (depth <= 4 && ft.IsClass && !typeof(UnityEngine.Object).IsAssignableFrom(ft) && ft.IsSerializable && ft.GetConstructor(Type.EmptyTypes) != null && !typeof(Delegate).IsAssignableFrom(ft))
             {
                 object made = Activator.CreateInstance(ft);
                 Fill(made, owner, scene, depth + 1);
