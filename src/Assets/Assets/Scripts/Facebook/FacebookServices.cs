@@ -187,10 +187,10 @@ public class FacebookServices : MonoBehaviour {
       }
     }
 
-		if (autoPost)
+		if (autoPost && FB.IsLoggedIn)
 		{
       //Contact Facebook to update the user's status.
-      FB.Feed(string.Empty, string.Empty, string.Empty, string.Empty, string.Empty, string.Empty, string.Empty, string.Empty, string.Empty, string.Empty, null, PostResult);
+      FB.Feed(string.Empty, string.Empty, string.Empty, string.Empty, whatToPost, string.Empty, string.Empty, string.Empty, string.Empty, string.Empty, null, PostResult);
 		}		
 		else if (FB.IsLoggedIn)								//To make the user manually post
 		{
