@@ -526,7 +526,10 @@ public class RaceActionSimulator : MonoBehaviour
         else if (m_numTargetsToHit == 3 && !alreadySeenThreeTargetTutorial)
         {
             TriggerTutorial("CONVERSATION_THREETARGETS_INTERACTIVE", null);
-            userProfile.MarkTutorialAsSeen("CONVERSATION_THREETARGETS_INTERACTIVE");
+            if (userProfile)
+            {
+                userProfile.MarkTutorialAsSeen("CONVERSATION_THREETARGETS_INTERACTIVE");
+            }
             showedSomething = true;
             alreadySeenThreeTargetTutorial = true;
         }
