@@ -20,7 +20,7 @@ public class ArrangeAlongArc : MonoBehaviour
 	{
 		get
 		{
-			return (ArcRange / (items.Length-1));
+			return items.Length > 1 ? (ArcRange / (items.Length-1)) : 0f;
 		}
 	}
 
