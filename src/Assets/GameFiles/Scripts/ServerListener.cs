@@ -215,16 +215,17 @@ public class ServerListener : MonoBehaviour {
         m_raceData = decodeData(m_encryptedRaceData, m_deviceKey);
         m_purchaseData = decodeData(m_encryptedPurchaseData, m_deviceKey);
         m_skins = decodeData(m_encryptedSkins, m_deviceKey);
-        m_teirs = decodeData(m_encryptedTeirs, m_deviceKey);
-        m_levelData = decodeData(m_encryptedlevelData, m_deviceKey);
-        m_raceRewards = decodeData(m_encryptedRewards, m_deviceKey);
-        m_energyCosts = decodeData(m_encryptedEnergyCosts, m_deviceKey);
-        m_creditsData = decodeData(m_encryptedCreditsData, m_deviceKey);
-        m_simulationParameters = decodeData(m_encryptedSimulationParameters, m_deviceKey);
-        m_trainingMechanics = decodeData(m_encryptedTrainingMechanics, m_deviceKey);
-        m_boostPacks = decodeData(m_encryptedboostPacks, m_deviceKey);
-        m_comboPacks = decodeData(m_encryptedcomboPacks, m_deviceKey);
+        if (m_encryptedTeirs != string.Empty) m_teirs = decodeData(m_encryptedTeirs, m_deviceKey);
+        if (m_encryptedlevelData != string.Empty) m_levelData = decodeData(m_encryptedlevelData, m_deviceKey);
+        if (m_encryptedRewards != string.Empty) m_raceRewards = decodeData(m_encryptedRewards, m_deviceKey);
+        if (m_encryptedEnergyCosts != string.Empty) m_energyCosts = decodeData(m_encryptedEnergyCosts, m_deviceKey);
+        if (m_encryptedCreditsData != string.Empty) m_creditsData = decodeData(m_encryptedCreditsData, m_deviceKey);
+        if (m_encryptedSimulationParameters != string.Empty) m_simulationParameters = decodeData(m_encryptedSimulationParameters, m_deviceKey);
+        if (m_encryptedTrainingMechanics != string.Empty) m_trainingMechanics = decodeData(m_encryptedTrainingMechanics, m_deviceKey);
+        if (m_encryptedboostPacks != string.Empty) m_boostPacks = decodeData(m_encryptedboostPacks, m_deviceKey);
+        if (m_encryptedcomboPacks != string.Empty) m_comboPacks = decodeData(m_encryptedcomboPacks, m_deviceKey);
 
+        m_upgradeData = string.Empty;
         for (int i = 0; i < m_encryptedUpgradeData.Count; ++i) {
             if (m_upgradeData != string.Empty)
                 m_upgradeData += "|";
