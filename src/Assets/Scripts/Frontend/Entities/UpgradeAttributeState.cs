@@ -135,7 +135,7 @@ public class UpgradeAttributeState
 		float totalMax = 0f;
 		foreach ( UpgradeAttributeState state in attributeStates )
 		{
-			totalValue += state.ValueForSpecialisation( specialisation );
+			totalValue += Mathf.Max( 0f, state.ValueForSpecialisation( specialisation ) );
 			totalMax += (float)kMaxSpecialisationLevel;
 		}
 
