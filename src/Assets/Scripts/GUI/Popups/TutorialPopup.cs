@@ -94,9 +94,9 @@ public class TutorialPopup : BasicPopup {
 		bool forceBackdropUse = (options & OwnerCrewChiefPopup.TriggerOptions.ForceUseOfPopupBackdrop) == OwnerCrewChiefPopup.TriggerOptions.ForceUseOfPopupBackdrop;
     bool pauseSimulatorWhileTutorial = (options & OwnerCrewChiefPopup.TriggerOptions.PauseSimulatorWhileActive) == OwnerCrewChiefPopup.TriggerOptions.PauseSimulatorWhileActive;
     bool preTranslated = (options & OwnerCrewChiefPopup.TriggerOptions.PreTranslated) == OwnerCrewChiefPopup.TriggerOptions.PreTranslated;
-    shouldPauseGame = pauseWhileActive;
-		if (shouldPauseGame)
+		if (pauseWhileActive && !shouldPauseGame)
 		{
+			shouldPauseGame = true;
 			timeScaleBeforePause = Time.timeScale;
 			Time.timeScale = 0;
 		}
