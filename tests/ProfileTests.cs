@@ -30,7 +30,8 @@ namespace Tests
                 run.Do("click StatusBarUI/mainBarPane/energyButton");
                 string screen = run.Do("screen");
                 Assert.Contains("popups: EnergyPopup", screen);
-                Assert.Contains("EnergyPopup/promptLabel: More energy arrives in " + Math.Round(between.TotalMinutes) + " MIN.", screen);
+                // minutes and the seconds left over (a moment has passed since the race took its energy)
+                Assert.Matches("EnergyPopup/promptLabel: More energy arrives in " + (Math.Ceiling(between.TotalMinutes) - 1) + " MIN [0-5]?[0-9] SEC\\.", screen);
                 run.Do("click StatusBarUI/mainBarPane/energyButton");
                 Assert.Contains("popups: (none)", run.Do("screen"));
                 profile.Save();

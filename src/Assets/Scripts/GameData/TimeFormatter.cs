@@ -19,9 +19,9 @@ public static class TimeFormatter
 
     public static string FormattedTime(TimeSpan span, TimeFormatStyle style)
     {
-        string seconds = string.Format("{0:0.0}", span.TotalSeconds);
-        string seconds_int = string.Format("{0:0}", span.TotalSeconds);
-        string minutes = string.Format("{0:0}", span.TotalMinutes);
+        string seconds = string.Format("{0:0.0}", Math.Floor((span.TotalSeconds % 60) * 10) / 10);
+        string seconds_int = string.Format("{0:0}", Math.Floor(span.TotalSeconds % 60));
+        string minutes = string.Format("{0:0}", Math.Floor(span.TotalMinutes));
 
         if (style == TimeFormatStyle.Short)
         {			
