@@ -148,7 +148,7 @@ public static class ChaseMechanics
     {
         public bool DriverHasMadeTheChase(DriverState driver, DriverManager driverManager)
         {
-            return driver.chaseEligibility == DriverState.ChaseEligibility.LockedIn;
+            return driver.ParticipatingInChase;
         }
 
         private List<DriverState> EligibleDrivers(DriverManager driverManager)
@@ -327,7 +327,7 @@ public static class ChaseMechanics
             else
             {
                 DebugOut.LogWarning(string.Format("Somehow already less drivers in the Chase than we want ({0}/{1})", driversInChase.Count, driversAllowedInNextRound));
-                return driversInChase;
+                return new List<DriverState>();
             }
         }
 
