@@ -25,7 +25,7 @@ public class BrakeIndicator : MonoBehaviour
 			return;
 		}
 		base.enabled = true;
-		int index = (int)(strings.Length * outBy);
+		int index = Mathf.Min((int)(strings.Length * outBy), strings.Length - 1);
 		text.text = StringDB.Get(strings[index]);
 		middle.color = Color.Lerp(from, to, outBy);
 	}
