@@ -9,7 +9,7 @@ public class FMODEvent : MonoBehaviour
     {
         Stop();
 		Name = node.SelectSingleNode("name").InnerText;
-		float db = float.Parse(node.SelectSingleNode("volume_db").InnerText);
+		float db = float.Parse(node.SelectSingleNode("volume_db").InnerText, System.Globalization.CultureInfo.InvariantCulture);
 		
 		if(db <= -60.0f)
 			Volume = 0.0f;
