@@ -34,7 +34,7 @@ public class FMODEventParameter : MonoBehaviour
     public void Initialise(XmlNode node)
     {
         Name = node.SelectSingleNode("name").InnerText;
-        Min = float.Parse(node.SelectSingleNode("rangemin").InnerText);
-		Max = float.Parse(node.SelectSingleNode("rangemax").InnerText);
+        Min = float.Parse(node.SelectSingleNode("rangemin").InnerText, System.Globalization.CultureInfo.InvariantCulture);
+		Max = float.Parse(node.SelectSingleNode("rangemax").InnerText, System.Globalization.CultureInfo.InvariantCulture);
     }
 }
