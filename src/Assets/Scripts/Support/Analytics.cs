@@ -88,7 +88,10 @@ public class Analytics
 
 		long lVal = (long) val;
 		AndroidJavaObject jfLongValue = new AndroidJavaObject("java.lang.Long", lVal);
-       	m_tracker.Call("sendEvent", new object[]{category.ToString(), action, label, jfLongValue});
+       	if (m_tracker != null)
+       	{
+       		m_tracker.Call("sendEvent", new object[]{category.ToString(), action, label, jfLongValue});
+       	}
     }
 
     public void TrackEvent(TrackingEventCategories_e category, string action, string label, int val,
@@ -106,14 +109,20 @@ public class Analytics
         log("Tracking TimeInterval: Category - " + category.ToString() + " timeInterval - " + timeInterval.ToString() + " Name - " + name + " Label - " + label);
 
         long timeMS = (long)(timeInterval*1000);
-       	m_tracker.Call("sendTiming", new object[]{category.ToString(), timeMS, name, label});
+       	if (m_tracker != null)
+       	{
+       		m_tracker.Call("sendTiming", new object[]{category.ToString(), timeMS, name, label});
+       	}
     }
 
     public void StartNewSession(IPlayState state,UserProfile profile,int buildRevision)
     {
         log("Starting new session");
 
-        m_tracker.Call("setStartSession", new object[]{true});
+        if (m_tracker != null)
+        {
+            m_tracker.Call("setStartSession", new object[]{true});
+        }
 
         if (DeltaDNAInstance.S_Instance() != null)
         {
@@ -126,7 +135,10 @@ public class Analytics
     {
         log("Tracking social interaction: Network - " + network.ToString() + " Action - " + action.ToString() + " Target - " + target);
 
-       	m_tracker.Call("sendSocial", new object[]{network.ToString(), action.ToString(), target});
+       	if (m_tracker != null)
+       	{
+       		m_tracker.Call("sendSocial", new object[]{network.ToString(), action.ToString(), target});
+       	}
         if (DeltaDNAInstance.S_Instance() != null)
         {
             DeltaDNAInstance.S_Instance().TriggerEvent("social",new Dictionary<string,object>{ {"socialType","Post" } }, null);
@@ -137,7 +149,10 @@ public class Analytics
     {
         log("Tracking screen view: "+viewName);
 
-        m_tracker.Call("sendView", new object[] {viewName});
+        if (m_tracker != null)
+        {
+            m_tracker.Call("sendView", new object[] {viewName});
+        }
         if (DeltaDNAInstance.S_Instance() != null)
         {
             Dictionary<string,object> eventParams = new Dictionary<string, object>
@@ -173,7 +188,10 @@ public class Analytics
                     }
                 }
 
-                m_tracker.Call("sendTransaction", new object[] { transaction });
+                if (m_tracker != null)
+                {
+                    m_tracker.Call("sendTransaction", new object[] { transaction });
+                }
             }
             else
             {
