@@ -207,8 +207,8 @@ namespace Tests
                 Assert.Equal(3, menu.currentlySelectedTeir.teirNumber);
                 Assert.False(menu.confirmButton.gameObject.activeSelf);
                 Assert.True(menu.bucksButton.gameObject.activeSelf);
-                // The tiers open by level are the ones the menu unlocks (level 1 opens the first only).
-                Assert.Equal(0, run.State.Profile.unlockedSeasonTeir);
+                // The menu opens the tiers the level reaches (the first) and keeps the one the season unlock added.
+                Assert.Equal(1, run.State.Profile.unlockedSeasonTeir);
                 run.Do("click Teir0");
                 run.Do("wait 2");
                 Assert.Equal(0, menu.currentlySelectedTeir.teirNumber);

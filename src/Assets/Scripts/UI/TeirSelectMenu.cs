@@ -133,7 +133,7 @@ public class TeirSelectMenu : MonoBehaviour
 		CheckLevels();
 		
 		initialPanel = teirPanels[0];
-		currentlySelectedTeir = initialPanel.teir;
+		currentlySelectedTeir = null;
 		scrollMenu.CenterOnChild(initialPanel.gameObject);
 		OnTeirScrollFinished();
 	}
@@ -144,7 +144,7 @@ public class TeirSelectMenu : MonoBehaviour
 		{
 			if(teirPanels[i].teir != null && getUserProfile() != null)
 			{
-				if(getUserProfile().playerLevel >= teirPanels[i].teir.levelCost)
+				if(getUserProfile().playerLevel >= teirPanels[i].teir.levelCost && getUserProfile().unlockedSeasonTeir < i)
 				{
 					getUserProfile().unlockedSeasonTeir = i;
 				}
