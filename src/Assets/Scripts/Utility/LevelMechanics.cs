@@ -64,9 +64,10 @@ public static class LevelMechanics
     {
         finalLevel = startLevel;
         remainingLevelProgress = 	partialLevelProgress - additionalExperience;
-        while ( remainingLevelProgress < 0 ) {
+        while ( remainingLevelProgress < 0 && finalLevel > 0 ) {
             remainingLevelProgress = remainingLevelProgress + ProgressForNextLevel( finalLevel - 1);
             finalLevel = finalLevel - 1;
         }
+        remainingLevelProgress = Mathf.Max( remainingLevelProgress, 0 );
     }
 }
