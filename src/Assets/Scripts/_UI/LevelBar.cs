@@ -25,6 +25,10 @@ public class LevelBar : MonoBehaviour
 		{
 			clampProgressToFull = true;
 		}
+		else
+		{
+			clampProgressToFull = false;
+		}
 		
 		SyncChildren( true );
 	}
