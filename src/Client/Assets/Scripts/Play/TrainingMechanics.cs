@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using UnityEngine;
 
 public static class TrainingMechanics
@@ -140,20 +141,20 @@ public static class TrainingMechanics
 	{
 		string resultString = string.Empty;
 
-		resultString += pitTimeVariation.ToString() + separator;
-		resultString += minimumPitTime.ToString() + separator;
+		resultString += pitTimeVariation.ToString(CultureInfo.InvariantCulture) + separator;
+		resultString += minimumPitTime.ToString(CultureInfo.InvariantCulture) + separator;
 		
 		// Fuel and tires
 		
 		foreach (float f in fuelLevels2Cans)
 		{
-			resultString += f.ToString() + subSeparator;
+			resultString += f.ToString(CultureInfo.InvariantCulture) + subSeparator;
 		}
 		resultString += separator;
 		
 		foreach (float f in fuelLevels1Can)
 		{
-			resultString += f.ToString() + subSeparator;
+			resultString += f.ToString(CultureInfo.InvariantCulture) + subSeparator;
 		}
 		resultString += separator;
 
@@ -161,13 +162,13 @@ public static class TrainingMechanics
 		
 		foreach (float f in tireLevels4Tires)
 		{
-			resultString += f.ToString() + subSeparator;
+			resultString += f.ToString(CultureInfo.InvariantCulture) + subSeparator;
 		}
 		resultString += separator;
 
 		foreach (float f in tireLevels2Tires)
 		{
-			resultString += f.ToString() + subSeparator;
+			resultString += f.ToString(CultureInfo.InvariantCulture) + subSeparator;
 		}
 		resultString += separator;
 
@@ -175,13 +176,13 @@ public static class TrainingMechanics
 		
 		foreach (float f in repairLevelsFull)
 		{
-			resultString += f.ToString() + subSeparator;
+			resultString += f.ToString(CultureInfo.InvariantCulture) + subSeparator;
 		}
 		resultString += separator;
 
 		foreach (float f in repairLevelsBasic)
 		{
-			resultString += f.ToString() + subSeparator;
+			resultString += f.ToString(CultureInfo.InvariantCulture) + subSeparator;
 		}
 		resultString += separator;
 
@@ -192,21 +193,21 @@ public static class TrainingMechanics
 	{
 		string[] pitStop = dataString.Split(new string[] { separator }, StringSplitOptions.None);
 		
-		float.TryParse(pitStop[0], out pitTimeVariation);
-		float.TryParse(pitStop[1], out minimumPitTime);
+		float.TryParse(pitStop[0], NumberStyles.Float, CultureInfo.InvariantCulture, out pitTimeVariation);
+		float.TryParse(pitStop[1], NumberStyles.Float, CultureInfo.InvariantCulture, out minimumPitTime);
 		
 		// Fuel time
 
 		string[] fuelTime = pitStop[2].Split(new string[] { subSeparator }, StringSplitOptions.RemoveEmptyEntries);
 		for (int i = 0; i < fuelTime.Length; ++i)
 		{
-			float.TryParse(fuelTime[i], out fuelLevels2Cans[i]);
+			float.TryParse(fuelTime[i], NumberStyles.Float, CultureInfo.InvariantCulture, out fuelLevels2Cans[i]);
 		}
 
 		fuelTime = pitStop[3].Split(new string[] { subSeparator }, StringSplitOptions.RemoveEmptyEntries);
 		for (int i = 0; i < fuelTime.Length; ++i)
 		{
-			float.TryParse(fuelTime[i], out fuelLevels1Can[i]);
+			float.TryParse(fuelTime[i], NumberStyles.Float, CultureInfo.InvariantCulture, out fuelLevels1Can[i]);
 		}
 
 
@@ -215,13 +216,13 @@ public static class TrainingMechanics
 		fuelTime = pitStop[4].Split(new string[] { subSeparator }, StringSplitOptions.RemoveEmptyEntries);
 		for (int i = 0; i < fuelTime.Length; ++i)
 		{
-			float.TryParse(fuelTime[i], out tireLevels4Tires[i]);
+			float.TryParse(fuelTime[i], NumberStyles.Float, CultureInfo.InvariantCulture, out tireLevels4Tires[i]);
 		}
 
 		fuelTime = pitStop[5].Split(new string[] { subSeparator }, StringSplitOptions.RemoveEmptyEntries);
 		for (int i = 0; i < fuelTime.Length; ++i)
 		{
-			float.TryParse(fuelTime[i], out tireLevels2Tires[i]);
+			float.TryParse(fuelTime[i], NumberStyles.Float, CultureInfo.InvariantCulture, out tireLevels2Tires[i]);
 		}
 
 		// Repair
@@ -229,13 +230,13 @@ public static class TrainingMechanics
 		fuelTime = pitStop[6].Split(new string[] { subSeparator }, StringSplitOptions.RemoveEmptyEntries);
 		for (int i = 0; i < fuelTime.Length; ++i)
 		{
-			float.TryParse(fuelTime[i], out repairLevelsFull[i]);
+			float.TryParse(fuelTime[i], NumberStyles.Float, CultureInfo.InvariantCulture, out repairLevelsFull[i]);
 		}
 
 		fuelTime = pitStop[7].Split(new string[] { subSeparator }, StringSplitOptions.RemoveEmptyEntries);
 		for (int i = 0; i < fuelTime.Length; ++i)
 		{
-			float.TryParse(fuelTime[i], out repairLevelsBasic[i]);
+			float.TryParse(fuelTime[i], NumberStyles.Float, CultureInfo.InvariantCulture, out repairLevelsBasic[i]);
 		}
 	}
 }
