@@ -197,11 +197,11 @@ public abstract class SocialProfilePlatformSpecifc : MonoBehaviour
     {
         SocialProfile.AchievementID_e achievement = SocialProfile.AchievementID_e.A_MIN;
 
-        for ( SocialProfile.AchievementID_e i = SocialProfile.AchievementID_e.A_COMPLETE_A_RACE; (int)i < 27; ++i )
+        foreach ( int key in m_data.Keys )
         {
-            if (m_data[(int)i].m_achievementExternalId == achievementId)
+            if (m_data[key].m_achievementExternalId == achievementId)
             {
-                achievement = i;
+                achievement = (SocialProfile.AchievementID_e)key;
                 break;
             }
         }
@@ -221,11 +221,11 @@ public abstract class SocialProfilePlatformSpecifc : MonoBehaviour
     {
         SocialProfile.AchievementID_e achievement = SocialProfile.AchievementID_e.A_MIN;
 
-        for (SocialProfile.AchievementID_e i = SocialProfile.AchievementID_e.A_COMPLETE_A_RACE; (int)i < 27; ++i)
+        foreach ( int key in m_data.Keys )
         {
-            if (m_data[(int)i].m_achievementExternalId == achievementId)
+            if (m_data[key].m_achievementExternalId == achievementId)
             {
-                achievement = i;
+                achievement = (SocialProfile.AchievementID_e)key;
                 break;
             }
         }
