@@ -109,7 +109,10 @@ public class DriverManager : MonoBehaviour
 
 	// Run for each race to reset all driver positions to grid
 	public void SetupForRace(RaceDetails raceDetails, DriverState _currentDriver, int weekendSeed) {
-		m_paceCar.SetupForRace( raceDetails, weekendSeed );
+		if( m_paceCar != null )
+		{
+			m_paceCar.SetupForRace( raceDetails, weekendSeed );
+		}
 	
 		foreach (DriverState driver in m_racingDrivers) {
 			driver.SetupForRace (raceDetails, weekendSeed );
