@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using UnityEngine;
 
 public class EnergyMechanics : MonoBehaviour
@@ -69,17 +70,17 @@ public class EnergyMechanics : MonoBehaviour
         
         var dataPieces = data.Split(',');
 
-        float.TryParse(dataPieces[0], out maxEnergy);
-        float.TryParse(dataPieces[1], out nominalEnergyLevel);
-        float.TryParse(dataPieces[2], out energyPerDelivery);
-        float.TryParse(dataPieces[3], out energyCostPerRace);
+        float.TryParse(dataPieces[0], NumberStyles.Float, CultureInfo.InvariantCulture, out maxEnergy);
+        float.TryParse(dataPieces[1], NumberStyles.Float, CultureInfo.InvariantCulture, out nominalEnergyLevel);
+        float.TryParse(dataPieces[2], NumberStyles.Float, CultureInfo.InvariantCulture, out energyPerDelivery);
+        float.TryParse(dataPieces[3], NumberStyles.Float, CultureInfo.InvariantCulture, out energyCostPerRace);
         int.TryParse(dataPieces[4], out bucksToReplenishEnergy);
 
         int.TryParse(dataPieces[5], out secondsBetweenDeliveries);
 
-        float.TryParse(dataPieces[6], out energyCostForAggressionLow2);
-        float.TryParse(dataPieces[7], out energyCostForAggressionNormal2);
-        float.TryParse(dataPieces[8], out energyCostForAggressionHigh2);
+        float.TryParse(dataPieces[6], NumberStyles.Float, CultureInfo.InvariantCulture, out energyCostForAggressionLow2);
+        float.TryParse(dataPieces[7], NumberStyles.Float, CultureInfo.InvariantCulture, out energyCostForAggressionNormal2);
+        float.TryParse(dataPieces[8], NumberStyles.Float, CultureInfo.InvariantCulture, out energyCostForAggressionHigh2);
 
         if(int.TryParse(dataPieces[9], out numEnergyPacks))
         {
