@@ -91,6 +91,11 @@ public class BoostPurchasePopup : BasicPopup
 		
 		for ( int i = 0; i < packs.Length; ++i )
         {
+			if ( i >= packSpecifications.Count )
+			{
+				packs[i].gameObject.SetActive( false );
+				continue;
+			}
 			packs[i].Setup(
                 packSpecifications[i].costInBucks,
                 packSpecifications[i].numberOfRaces,
