@@ -178,7 +178,7 @@ public class Game : MonoBehaviour
             }
             if(trigger_tutorial && game.tutorialPopup != null)
             {
-                game.State.Profile.MarkTutorialAsSeen(line_prefix);
+                if(game.State.Profile != null) { game.State.Profile.MarkTutorialAsSeen(line_prefix); }
                 game.tutorialPopup.TriggerWithLines(line_prefix, completionDelegate, options);
                 return true;
             }
