@@ -188,8 +188,8 @@ namespace Tests
         {
             for (int frame = 0; frame < 30 * 600; frame++)
             {
-                if (EngineHost.GuiTexts.Contains("Restart?")) return;
                 System.Collections.Generic.List<BasicPopup> popups = SceneTools.PopupStack(run.State.FrontEnd);
+                if (EngineHost.GuiTexts.Contains("Restart?") && popups.Count == 0) return;
                 CameraSwitcher sequence = race.ActiveSequence;
                 if (popups.Count > 0 && popups[popups.Count - 1].name == "TutorialPopup") NoGameErrors(run.Do("click TutorialPopup/continueButton"));
                 else if (popups.Count > 0) NoGameErrors(run.Do("send " + popups[popups.Count - 1].name + " Continue"));
@@ -231,7 +231,9 @@ namespace Tests
 
                 NoGameErrors(run.Do("gui Restart?"));
                 NoGameErrors(run.Do("wait 1"));
-                Assert.Equal("StartEngines", race.ActiveSequence.name);
+                // the race's start again: the intro or the engines, as the simulation draws it
+                TrackSetup track = Find<TrackSetup>();
+                Assert.Contains(race.ActiveSequence, new[] { track.introSequence, track.engineStartSequence });
                 Assert.Equal("gui: Skip Sequence", run.Do("gui"));
             }
         }

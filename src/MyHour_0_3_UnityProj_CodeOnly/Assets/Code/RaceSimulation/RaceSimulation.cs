@@ -919,7 +919,7 @@ public class RaceSimulation : MonoBehaviour
     
     RaceEvent CheckForDamageAndDraftEvents(DriverState driverState)
     {
-        if(m_pendingBump || m_pendingSmallCrash || m_pendingMediumCrash) // If we can possibly generate a damage event
+        if(m_pendingBump || m_pendingSmallCrash || m_pendingMediumCrash || m_pendingBigCrash) // If we can possibly generate a damage event
         {
             if(driverState.racePosition+1 < simulationState.driverManager.m_racingDrivers.Count)
             {
