@@ -265,7 +265,7 @@ public class RaceResultsScreen : BasicScreen
 			LevelMechanics.LogLevelStats("Progressing to PostRace: after", GameState.Profile);
 		}
 		
-		experienceGained = GameState.Profile.levelProgress - levelBar.levelProgress;
+		experienceGained = (levelBar != null) ? GameState.Profile.levelProgress - levelBar.levelProgress : 0;
 
 		lines.Clear();
 		if ((GameState.InCareerMode) && (GameState.PlayState.OnFirstRace))
