@@ -124,8 +124,7 @@ public class QualifyingSimulator : MonoBehaviour
             }
             case Phase.InProgress:
             {
-                SkipToComplete();
-                return true;
+                return TickInProgress(playTime);
             }
         }
         return false;

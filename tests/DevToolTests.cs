@@ -78,6 +78,12 @@ namespace Tests
                 NoGameErrors(run.Do("wait 3"));
                 string shown = run.Do("screen");
                 Assert.Contains("eventLabel: Qualifying for the " + run.State.Data.races[0].raceName, shown);
+                // The drivers run their laps one after another (a second and a half each), then the session is over.
+                Assert.Equal(QualifyingSimulator.Phase.InProgress, Find<QualifyingSimulator>().CurrentPhase);
+                NoGameErrors(run.Do("wait 70"));
+                shown = run.Do("screen");
+                Assert.Equal(QualifyingSimulator.Phase.Complete, Find<QualifyingSimulator>().CurrentPhase);
+                Assert.Contains("eventLabel: Qualifying is over: ", shown);
                 Assert.Contains("playerPositionHelper/positionNumberLabel: ", shown);
                 // the leader's panel and the player's own laps
                 Assert.Contains("leaderStats/label1: LEADER", shown);
