@@ -310,7 +310,8 @@ public class RaceWeekend : MonoBehaviour
             playState.TuningStageResults[stageIndex] = result;
         }
 
-        playState.DidAutoTune = tuningSimulator.DidAutoTune;
+        if (tuningSimulator != null)
+            playState.DidAutoTune = tuningSimulator.DidAutoTune;
         playState.TuningPercentageScore = currentPercent;
 
         return ProgressToNextTuningStage();
