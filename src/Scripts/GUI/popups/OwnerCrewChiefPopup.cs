@@ -145,10 +145,13 @@ public class OwnerCrewChiefPopup : BasicPopup
         bool shouldPauseSimulator = ((options & TriggerOptions.PauseSimulatorWhileActive) == TriggerOptions.PauseSimulatorWhileActive);
         bool isPreTranslated = ((options & TriggerOptions.PreTranslated) == TriggerOptions.PreTranslated);
 
-        m_shouldPauseGame = shouldPause;
-        if (m_shouldPauseGame)
+        if (shouldPause)
         {
-            m_timeScaleBeforePause = Time.timeScale;
+            if (!m_shouldPauseGame)
+            {
+                m_timeScaleBeforePause = Time.timeScale;
+            }
+            m_shouldPauseGame = true;
             Time.timeScale = 0;
         }
 
