@@ -862,7 +862,7 @@ public class GameState : MonoBehaviour {
 		sortedVersion.Sort(delegate(DriverState x, DriverState y) {
 			float attr1 = x.details.AbilityOnTrackType(raceDetails.trackDetails.trackType);
 			float attr2 = y.details.AbilityOnTrackType(raceDetails.trackDetails.trackType);
-			return attr1.CompareTo(attr2);
+			return attr2.CompareTo(attr1);
 		});
 
 		// just chose the N best ones per this pool
