@@ -25,7 +25,8 @@ public abstract class SocialProfileBase : MonoBehaviour
 	IEnumerator Login()
 	{
 		while(m_authenticationStage == AuthenticationStage_e.AS_NOT_YET_ATTEMPTED 
-			|| m_authenticationStage == AuthenticationStage_e.AS_PENDING)
+			|| m_authenticationStage == AuthenticationStage_e.AS_PENDING
+			|| m_authenticationStage == AuthenticationStage_e.AS_FAIL)
 		{
 			switch(m_authenticationStage)
 			{
@@ -207,6 +208,8 @@ public abstract class SocialProfileBase : MonoBehaviour
 		if(!bHadValidData)
 		{
 			Log("Have no valid information to give achievement award with, despite request from game code to report progress.");
+			if(m_authenticationStage != AuthenticationStage_e.AS_SUCCESS)
+				AddPending(achievementId, progress);
 		}
 	}
 	#endregion
@@ -301,6 +304,8 @@ public abstract class SocialProfileBase : MonoBehaviour
 		else
 		{
 			Log("Trying to submit score to invalid leaderboard. Name is: " + leaderboardID);
+			if(m_authenticationStage != AuthenticationStage_e.AS_SUCCESS)
+				AddPendingLeaderboard(leaderboardID, score);
 		}
 	}
 	
