@@ -117,7 +117,7 @@ public class TwitterServices : MonoBehaviour
 	#region helpers
 	public void AuthenticateIfRequired(bool bForceRelogin, System.Action _authenticateComplete)
 	{
-		authenticateComplete = _authenticateComplete;
+		authenticateComplete += _authenticateComplete;
 		DebugOut.Log("Attempting authentication to Twitter");
 	    if(!m_bLoggedIn)
 	    {
@@ -139,6 +139,7 @@ public class TwitterServices : MonoBehaviour
 		    }
 		    else
 		    {
+		      authenticateComplete -= _authenticateComplete;
 		      _authenticateComplete();
 		    }
 	    }
@@ -226,7 +227,9 @@ public class TwitterServices : MonoBehaviour
 
 		if(authenticateComplete != null)
 		{
-			authenticateComplete();
+			System.Action pending = authenticateComplete;
+			authenticateComplete = null;
+			pending();
 		}
 	}
 
