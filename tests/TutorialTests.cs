@@ -97,6 +97,33 @@ namespace Tests
                 Assert.Equal(3, run.State.Profile.careerState.BestRatingForTutorial(0));
                 Assert.True(run.State.Profile.careerState.TutorialUnlocked(1));
                 Assert.Contains("panes/tutorial1/starRating: 3 of 3 stars", run.Do("screen"));
+
+                // Played again (once the level's and the day's rewards are taken): three stars cannot be bettered, so it earns no more experience.
+                run.Do("click LevelUpPopup/continueButton");
+                run.Do("click CrewChiefConfirmPopup/buttonBar/Confirm");
+                int level = run.State.Profile.playerLevel, progress = run.State.Profile.levelProgress;
+                run.Do("click tutorial1");
+                run.Do("click tutorial.select/buttons/raceButton");
+                run.Do("wait 2");
+                race = run.State.RaceWeekend.raceSimulator;
+                WeekendTests.DriveRace(run, () => race.TutorialPhase == RaceSimulator.kTutorial1HighlightingTactics);
+                run.Do("click TutorialPopup/continueButton");
+                run.Do("click " + kOverview + "/tabSet/Tactics");
+                WeekendTests.DriveRace(run, () => race.TutorialPhase == RaceSimulator.kTutorial1ChangeFuelTactic && WeekendTests.Popups(run).Count == 0);
+                run.Do("send " + kOverview + "/ordersPanel/ordersOptions OnFuelUse");
+                run.Do("click TutorialPopup/continueButton");
+                run.Do("send " + kOverview + "/ordersPanel/ordersOptions OnTiresUse");
+                WeekendTests.DriveRace(run, () => race.TutorialPhase == RaceSimulator.kTutorial1WaitingToGoAllOut);
+                run.Do("click TutorialPopup/continueButton");
+                run.Do("click " + kOverview + "/tabSet/Tactics");
+                run.Do("wait 0.5");
+                run.Do("send " + kOverview + "/ordersPanel/ordersOptions OnAggressionHigh");
+                WeekendTests.DriveRace(run, null);
+                run.Do("send race.summary OnContinueButton");
+                run.Do("wait 6");
+                Assert.Equal("tutorial.results", run.Screen);
+                Assert.Equal(level, run.State.Profile.playerLevel);
+                Assert.Equal(progress, run.State.Profile.levelProgress);
             }
         }
 

@@ -96,6 +96,7 @@ public class TutorialResultsScreen : BasicScreen
 	{
 		previousRating = TutorialState.BestRatingForTutorial(tutorialBeingCompleted);
 		newRating = CalculateRating(tutorialBeingCompleted, GameState.RaceWeekend);	
+		experienceGained = 0;
 
 		if (newRating > previousRating)
 		{
