@@ -1,5 +1,6 @@
 using UnityEngine;
 using System.Xml;
+using System.Globalization;
 
 public class FMODEnvelopePoint : MonoBehaviour
 {
@@ -17,7 +18,7 @@ public class FMODEnvelopePoint : MonoBehaviour
         DebugOut.Log("Initalising " + name);
 
         float x;
-        if (!float.TryParse(values[0].Replace(",", string.Empty), out x))
+        if (!float.TryParse(values[0].Replace(",", string.Empty), NumberStyles.Float, CultureInfo.InvariantCulture, out x))
         {
             DebugOut.Log("Couldn't get X from " + values[0].Replace(",", string.Empty));
         }
@@ -27,7 +28,7 @@ public class FMODEnvelopePoint : MonoBehaviour
         }
 
         float y;
-        if (!float.TryParse(values[1].Replace(",", string.Empty), out y))
+        if (!float.TryParse(values[1].Replace(",", string.Empty), NumberStyles.Float, CultureInfo.InvariantCulture, out y))
         {
             DebugOut.Log("Couldn't get Y from " + values[1].Replace(",", string.Empty));
         }
