@@ -20,7 +20,7 @@ public class GasIndicator : MonoBehaviour
 			return;
 		}
 		base.enabled = true;
-		int index = (int)(strings.Length * outBy);
+		int index = Mathf.Min((int)(strings.Length * outBy), strings.Length - 1);
 		text.text = StringDB.Get(strings[index]);
 		float barWidth = 0.5f / (float)bars.Length;
 		float barStart = 0f;
