@@ -3,6 +3,7 @@ using UnityEngine;
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 #endif
 
 /// <summary>
@@ -391,13 +392,13 @@ public class Game : MonoBehaviour
                 {
                     UpgradeSpecialisation spec_obj = upgradeAttribute.GetSpecialisation((UpgradeSpecialisation.Type)spec);
                     
-                    float.TryParse(specialisation[1], out spec_obj.capacityCost);
-                    float.TryParse(specialisation[2], out spec_obj.min1);
-                    float.TryParse(specialisation[3], out spec_obj.max1);
-                    float.TryParse(specialisation[4], out spec_obj.min2);
-                    float.TryParse(specialisation[5], out spec_obj.max2);
-                    float.TryParse(specialisation[6], out spec_obj.min3);
-                    float.TryParse(specialisation[7], out spec_obj.max3);
+                    float.TryParse(specialisation[1], NumberStyles.Float, CultureInfo.InvariantCulture, out spec_obj.capacityCost);
+                    float.TryParse(specialisation[2], NumberStyles.Float, CultureInfo.InvariantCulture, out spec_obj.min1);
+                    float.TryParse(specialisation[3], NumberStyles.Float, CultureInfo.InvariantCulture, out spec_obj.max1);
+                    float.TryParse(specialisation[4], NumberStyles.Float, CultureInfo.InvariantCulture, out spec_obj.min2);
+                    float.TryParse(specialisation[5], NumberStyles.Float, CultureInfo.InvariantCulture, out spec_obj.max2);
+                    float.TryParse(specialisation[6], NumberStyles.Float, CultureInfo.InvariantCulture, out spec_obj.min3);
+                    float.TryParse(specialisation[7], NumberStyles.Float, CultureInfo.InvariantCulture, out spec_obj.max3);
                     
                     for (int k = 0; k < 5; ++k)
                     {
@@ -422,12 +423,12 @@ public class Game : MonoBehaviour
                         {
                             for (int k = 0; k < 5; ++k)
                             {
-                                float.TryParse(specialisation[k+23], out trainingSpec.chanceOfMistakePerLevel[k]);
+                                float.TryParse(specialisation[k+23], NumberStyles.Float, CultureInfo.InvariantCulture, out trainingSpec.chanceOfMistakePerLevel[k]);
                             }
                             
                             for (int k = 0; k < 5; ++k)
                             {
-                                float.TryParse(specialisation[k+28], out trainingSpec.efficiencyPerLevel[k]);
+                                float.TryParse(specialisation[k+28], NumberStyles.Float, CultureInfo.InvariantCulture, out trainingSpec.efficiencyPerLevel[k]);
                             }                    
                         }
                     }
