@@ -1,6 +1,7 @@
 using UnityEngine;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 
 public class TuningSimulator : MonoBehaviour
 {
@@ -1204,11 +1205,11 @@ public class TuningSimulator : MonoBehaviour
 				DebugOut.Log("Array overrun detected at " + start);
 				return;
 			}
-			difficultySettings[i] = new DifficultySetting(float.Parse(splitData[start]),
-			                                              float.Parse(splitData[start + 1]),
-			                                              float.Parse(splitData[start + 2]),
+			difficultySettings[i] = new DifficultySetting(float.Parse(splitData[start], CultureInfo.InvariantCulture),
+			                                              float.Parse(splitData[start + 1], CultureInfo.InvariantCulture),
+			                                              float.Parse(splitData[start + 2], CultureInfo.InvariantCulture),
 			                                              int.Parse(splitData[start + 3]),
-			                                              new Vector2(float.Parse(splitData[start + 4]), float.Parse(splitData[start + 5])));
+			                                              new Vector2(float.Parse(splitData[start + 4], CultureInfo.InvariantCulture), float.Parse(splitData[start + 5], CultureInfo.InvariantCulture)));
 		}
 	}
 
