@@ -1,6 +1,7 @@
 using System;
 using UnityEngine;
 using System.Collections.Generic;
+using System.Globalization;
 
 public class RaceActionSimulator : MonoBehaviour
 {
@@ -1315,7 +1316,7 @@ public class RaceActionSimulator : MonoBehaviour
         for (int i = 0; i < numSettings; i++)
         {
             int baseIndex = i * 3;
-            m_difficultySettings[i] = new RaceDifficultySetting(int.Parse(lines[baseIndex]), int.Parse(lines[baseIndex + 1]), float.Parse(lines[baseIndex + 2]));
+            m_difficultySettings[i] = new RaceDifficultySetting(int.Parse(lines[baseIndex]), int.Parse(lines[baseIndex + 1]), float.Parse(lines[baseIndex + 2], CultureInfo.InvariantCulture));
         }
     }
 
