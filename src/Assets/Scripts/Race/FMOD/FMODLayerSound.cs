@@ -1,4 +1,5 @@
 using System.Xml;
+using System.Globalization;
 using UnityEngine;
 
 /// <summary>
@@ -34,7 +35,7 @@ public class FMODLayerSound : MonoBehaviour
     {
         XmlNode child = node.SelectSingleNode(childName);
         float result;
-        if (child != null && float.TryParse(child.InnerText, out result))
+        if (child != null && float.TryParse(child.InnerText, NumberStyles.Float, CultureInfo.InvariantCulture, out result))
         {
             return result;
         }
