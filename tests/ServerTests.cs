@@ -73,5 +73,37 @@ namespace Tests
                 Assert.Equal(6, FirstEnergyPackCost(offline));
             }
         }
+
+        /// <summary>The numbers the game reads from the server's data (Game.initGameData), on a device whose culture writes them as given.</summary>
+        static float[] NumbersRead(GameRun run, string decimalMark, string groupMark)
+        {
+            System.Globalization.CultureInfo before = System.Globalization.CultureInfo.CurrentCulture;
+            System.Globalization.CultureInfo device = (System.Globalization.CultureInfo)System.Globalization.CultureInfo.InvariantCulture.Clone();
+            device.NumberFormat.NumberDecimalSeparator = decimalMark;
+            device.NumberFormat.NumberGroupSeparator = groupMark;
+            System.Globalization.CultureInfo.CurrentCulture = device;
+            try
+            {
+                Game game = run.State.FrontEnd.Game;
+                typeof(Game).GetMethod("initGameData", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(game, null);
+                EnergyMechanics energy = run.State.Profile.energyMechanics;
+                UpgradeSpecialisation brakes = UnityEngine.GameObject.Find("UpgradeAttributes/Brakes").GetComponent<UpgradeAttribute>().GetSpecialisation(UpgradeSpecialisation.Type.Specialisation1);
+                return new float[] { energy.energyCostForAggressionNormal2, energy.energyCostForAggressionHigh2, TrainingMechanics.minimumPitTime,
+                    TrainingMechanics.fuelLevels2Cans[0], TuningSimulator.difficultySettings[0].revSpeed, brakes.min1, brakes.max1 };
+            }
+            finally
+            {
+                System.Globalization.CultureInfo.CurrentCulture = before;
+            }
+        }
+
+        [Fact]
+        public void ADeviceWithADecimalCommaReadsTheServersNumbersAlike()
+        {
+            using (GameRun run = new GameRun())
+            {
+                Assert.Equal(NumbersRead(run, ".", ","), NumbersRead(run, ",", "."));
+            }
+        }
     }
 }
