@@ -166,6 +166,29 @@ namespace Tests
         }
 
         [Fact]
+        public void ASecondPausingConversationWhileOneShowsLeavesTheGameRunningOnceHeard()
+        {
+            using (GameRun run = new GameRun())
+            {
+                MenuTests.CloseDailyReward(run);
+                OwnerCrewChiefPopup.TriggerOptions pause = OwnerCrewChiefPopup.TriggerOptions.PauseWhileActive | OwnerCrewChiefPopup.TriggerOptions.ForceTutorial;
+                // The crew chief's tutorial lines, twice over.
+                Game.TriggerTutorialPopupWithLines("TUTORIAL_INTRO", null, pause);
+                Game.TriggerTutorialPopupWithLines("TUTORIAL_INTRO", null, pause);
+                Assert.Equal(0f, Time.timeScale);
+                while (WeekendTests.Popups(run).Contains("TutorialPopup")) run.Do("click TutorialPopup/continueButton");
+                Assert.Equal(1f, Time.timeScale);
+                // The owner's and crew chief's popup of the race, likewise.
+                OwnerCrewChiefPopup owner = (OwnerCrewChiefPopup)run.State.FrontEnd.FindPopup("OwnerCrewChiefPopup");
+                owner.TriggerWithLines("TUTORIAL_INTERACTIVE_SEQUENCE_T1_1", pause);
+                owner.TriggerWithLines("TUTORIAL_INTERACTIVE_SEQUENCE_T1_2", pause);
+                Assert.Equal(0f, Time.timeScale);
+                while (WeekendTests.Popups(run).Contains("OwnerCrewChiefPopup")) run.Do("send OwnerCrewChiefPopup Continue");
+                Assert.Equal(1f, Time.timeScale);
+            }
+        }
+
+        [Fact]
         public void TheLastTutorialUnlocksTheCareerOnlyWhenItEarnsAStar()
         {
             using (GameRun run = new GameRun())
