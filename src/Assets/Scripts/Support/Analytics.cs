@@ -74,6 +74,15 @@ public class Analytics
         }
     }
 
+    private void SendToTracker(string methodName, object[] args)
+    {
+        // The tracker is only there when the Google Analytics instance was found (JavaConnection)
+        if (m_tracker != null)
+        {
+            m_tracker.Call(methodName, args);
+        }
+    }
+
     private void log(string s)
     {
         if (m_bLoggingEnabled)
@@ -88,10 +97,7 @@ public class Analytics
 
 		long lVal = (long) val;
 		AndroidJavaObject jfLongValue = new AndroidJavaObject("java.lang.Long", lVal);
-       	if (m_tracker != null)
-       	{
-       		m_tracker.Call("sendEvent", new object[]{category.ToString(), action, label, jfLongValue});
-       	}
+       	SendToTracker("sendEvent", new object[]{category.ToString(), action, label, jfLongValue});
     }
 
     public void TrackEvent(TrackingEventCategories_e category, string action, string label, int val,
@@ -109,20 +115,14 @@ public class Analytics
         log("Tracking TimeInterval: Category - " + category.ToString() + " timeInterval - " + timeInterval.ToString() + " Name - " + name + " Label - " + label);
 
         long timeMS = (long)(timeInterval*1000);
-       	if (m_tracker != null)
-       	{
-       		m_tracker.Call("sendTiming", new object[]{category.ToString(), timeMS, name, label});
-       	}
+       	SendToTracker("sendTiming", new object[]{category.ToString(), timeMS, name, label});
     }
 
     public void StartNewSession(IPlayState state,UserProfile profile,int buildRevision)
     {
         log("Starting new session");
 
-        if (m_tracker != null)
-        {
-            m_tracker.Call("setStartSession", new object[]{true});
-        }
+        SendToTracker("setStartSession", new object[]{true});
 
         if (DeltaDNAInstance.S_Instance() != null)
         {
@@ -135,10 +135,7 @@ public class Analytics
     {
         log("Tracking social interaction: Network - " + network.ToString() + " Action - " + action.ToString() + " Target - " + target);
 
-       	if (m_tracker != null)
-       	{
-       		m_tracker.Call("sendSocial", new object[]{network.ToString(), action.ToString(), target});
-       	}
+       	SendToTracker("sendSocial", new object[]{network.ToString(), action.ToString(), target});
         if (DeltaDNAInstance.S_Instance() != null)
         {
             DeltaDNAInstance.S_Instance().TriggerEvent("social",new Dictionary<string,object>{ {"socialType","Post" } }, null);
@@ -149,10 +146,7 @@ public class Analytics
     {
         log("Tracking screen view: "+viewName);
 
-        if (m_tracker != null)
-        {
-            m_tracker.Call("sendView", new object[] {viewName});
-        }
+        SendToTracker("sendView", new object[] {viewName});
         if (DeltaDNAInstance.S_Instance() != null)
         {
             Dictionary<string,object> eventParams = new Dictionary<string, object>
@@ -188,10 +182,7 @@ public class Analytics
                     }
                 }
 
-                if (m_tracker != null)
-                {
-                    m_tracker.Call("sendTransaction", new object[] { transaction });
-                }
+                SendToTracker("sendTransaction", new object[] { transaction });
             }
             else
             {
