@@ -428,7 +428,7 @@ public static class ChaseMechanics
             List<DriverState> validDriverList = new List<DriverState>(driverManager.m_racingDrivers);
             List<DriverState> homestretchDrivers = validDriverList.FindAll(delegate(DriverState driver)
             {
-                return driver.chaseEligibility == DriverState.ChaseEligibility.LockedIn;
+                return driver.ParticipatingInChase;
             });
 
             homestretchDrivers.Sort(delegate(DriverState driverA, DriverState driverB)
