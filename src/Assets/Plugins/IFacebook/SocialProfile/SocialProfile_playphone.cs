@@ -52,7 +52,7 @@ class SocialProfilePlayPhone : SocialProfilePlatformSpecifc
         if (progress >= 100 && m_data.ContainsKey(achievementId))
         {
 			PlayPhone.MyPlay.UnlockAchievement(m_data[achievementId].m_achievementExternalId);
+            updateAchievementSucceeded(m_data[achievementId].m_achievementExternalId);
         }
-        updateAchievementSucceeded(m_data[achievementId].m_achievementExternalId);
     }
 }
