@@ -225,7 +225,7 @@ public static class ChaseMechanics
             {
                 finalChaseDrivers.AddRange(driversByWins.GetRange(0, 15));
 
-                DriverState firstPosition = driverManager.m_racingDrivers[0];
+                DriverState firstPosition = driverManager.DriversBySeasonRank[0];
                 if (firstPosition.seasonWins == 0)
                 {
                     finalChaseDrivers.Add(firstPosition);
